@@ -1,0 +1,34 @@
+using UnityEngine;
+
+
+//================================
+public class ChangeZeppelinScreenAnimTask : BaseTask
+{
+	public Computer computer;
+	public int bufferId;
+
+	private int verticalLines;
+	
+	//=============
+	public override void run()
+	{
+		if (enlapsedFrames == 0)
+		{
+			verticalLines = computer.getStartLogRow ();
+		}
+
+		computer.clearBufferUntilStartLog (Computer.mainBuffer);
+		
+		// A blank label moves up one row per frame from the log start row while the "log" label is
+		// redrawn.
+		computer.drawLabel (bufferId, verticalLines - enlapsedFrames - 1, "", 4);
+		computer.drawLabel (Computer.mainBuffer, verticalLines - 1, "log", 4);
+
+		computer.bufferUpdateComplete (bufferId);
+		
+		if (enlapsedFrames == verticalLines - 1)
+			isDone = true;
+
+	}
+
+}
