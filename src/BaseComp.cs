@@ -182,7 +182,7 @@ public class BaseComp : MonoBehaviour {
     /// Name must be "object.component.method"; a name with fewer than three dot-separated parts
     /// throws an index error. On a lookup failure the call logs and returns null.
     /// </summary>
-    protected object executeAction(string name, object[] args) {
+    protected object executeAction(string name, params object[] args) {
 
         string[] nameSplit = name.Split('.');
 

@@ -1,0 +1,42 @@
+// Stand-in for the Unity engine (UnityEngine): Color value type.
+using System;
+
+namespace UnityEngine
+{
+	public struct Color : IEquatable<Color>
+	{
+		public float r, g, b, a;
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+		public static Color black => new Color(0f, 0f, 0f, 1f);
+		public static Color white => new Color(1f, 1f, 1f, 1f);
+		public static Color red => new Color(1f, 0f, 0f, 1f);
+		public static Color green => new Color(0f, 1f, 0f, 1f);
+		public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
+
+		public static Color Lerp(Color a, Color b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+		}
+
+		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
+		public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
+		public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+		public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
+		public static Color operator *(float d, Color a) => a * d;
+		public static Color operator /(Color a, float d) => new Color(a.r / d, a.g / d, a.b / d, a.a / d);
+		// Unity compares colours as Vector4: squared distance under 1e-10
+		public static bool operator ==(Color x, Color y)
+		{
+			float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a;
+			return dr * dr + dg * dg + db * db + da * da < 1e-10f;
+		}
+		public static bool operator !=(Color x, Color y) => !(x == y);
+		public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
+		public override bool Equals(object o) => o is Color c && Equals(c);
+		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+		public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
+	}
+}
