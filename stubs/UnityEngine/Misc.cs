@@ -25,6 +25,9 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static bool isEditor => false;
+		// Quit only marks the request; the host ends its loop on it.
+		public static bool quitRequested;
+		public static void Quit() { quitRequested = true; }
 	}
 
 	public enum CursorMode { Auto, ForceSoftware }

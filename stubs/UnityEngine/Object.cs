@@ -23,6 +23,18 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.instantiate(original, null, false);
 
 		internal Object cloneRaw() => (Object)MemberwiseClone();
+
+		// Takes a GameObject and its children out of the scene, or a component off its object.
+		public static void Destroy(Object obj)
+		{
+			if (obj is Component c && !(obj is Transform)) { c.gameObject.components.Remove(c); return; }
+			GameObject go = obj is Transform t ? t.gameObject : obj as GameObject;
+			if (go == null) return;
+			go.transform.setParent(null, false);
+			List<Transform> all = new List<Transform> { go.transform };
+			for (int i = 0; i < all.Count; i++) all.AddRange(all[i].children);
+			foreach (Transform tr in all) GameObject.sceneObjects.Remove(tr.gameObject);
+		}
 	}
 
 	// Instantiate: MemberwiseClone of the hierarchy, then fields pointing inside the original are remapped to the clones.
