@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// Plays the engine's part: runs the scene's messages frame by frame as Unity does and turns
+/// text commands into mouse and key input on named objects.
+/// </summary>
+public class Host
+{
+	const BindingFlags anyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+	const int dragSteps = 5;
+
+	static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
+	HashSet<GameObject> built;
+	HashSet<GameObject> awoken = new HashSet<GameObject>();
+	HashSet<Component> started = new HashSet<Component>();
+	HashSet<string> reported = new HashSet<string>();
+	List<string> keys = new List<string>();
+	int frame;
+
+	public static readonly (string name, Func<int> id)[] buffers = {
+		("mainBuffer", () => Computer.mainBuffer),
+		("landMenuBuffer", () => Computer.landMenuBuffer),
+		("statsBuffer", () => Computer.statsBuffer),
+		("finderBuffer", () => Computer.finderBuffer),
+		("zeppMenuBuffer", () => Computer.zeppMenuBuffer),
+	};
+
+	public TextWriter errors = Console.Error;
+
+	/// <summary>Builds the scene and wakes it, as a scene load does.</summary>
+	public Host()
+	{
+		Time.reset();
+		Application.quitRequested = false;
+		Input.mousePosition = Vector3.zero;
+		Scene.build();
+		built = new HashSet<GameObject>(GameObject.sceneObjects);
+		wakeUp();
+	}
+
+	public int getFrame()
+	{
+		return frame;
+	}
+
+	//================================ frame loop
+	public void tick()
+	{
+		Input.setKeys(keys);
+		keys = new List<string>();
+		wakeUp();
+		foreach (GameObject go in GameObject.sceneObjects.ToArray())
+			if (go.activeInHierarchy)
+				foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+					if (mb.enabled && started.Add(mb))
+						send(mb, "Start");
+		broadcast("FixedUpdate");
+		broadcast("Update");
+		broadcast("OnRenderObject");
+		Time.advance();
+		frame++;
+	}
+
+	// Awake for scene objects once active; Instantiate already woke the clones.
+	void wakeUp()
+	{
+		foreach (GameObject go in GameObject.sceneObjects.ToArray())
+		{
+			if (awoken.Contains(go) || (built.Contains(go) && !go.activeInHierarchy))
+				continue;
+			awoken.Add(go);
+			if (built.Contains(go))
+				foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+					send(mb, "Awake");
+		}
+	}
+
+	void broadcast(string message)
+	{
+		foreach (GameObject go in GameObject.sceneObjects.ToArray())
+			if (go.activeInHierarchy)
+				foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+					if (mb.enabled && started.Contains(mb))
+						send(mb, message);
+	}
+
+	/// <summary>
+	/// Calls a message method by name, private or inherited. A script exception is reported once
+	/// per place and the frame goes on, as in Unity.
+	/// </summary>
+	public void send(MonoBehaviour mb, string message)
+	{
+		MethodInfo m = findMessage(mb.GetType(), message);
+		if (m == null)
+			return;
+		try
+		{
+			m.Invoke(mb, null);
+		}
+		catch (TargetInvocationException e)
+		{
+			Exception inner = e.InnerException;
+			while (inner is TargetInvocationException && inner.InnerException != null)
+				inner = inner.InnerException;
+			string where = inner.GetType().Name + " in " + mb.GetType().Name + "." + message + ": " + inner.Message;
+			if (reported.Add(where + inner.StackTrace))
+				errors.WriteLine("frame " + frame + ": " + where + "\n" + inner.StackTrace);
+		}
+	}
+
+	static MethodInfo findMessage(Type type, string message)
+	{
+		if (messages.TryGetValue((type, message), out MethodInfo found))
+			return found;
+		for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			found = t.GetMethod(message, anyInstance, null, Type.EmptyTypes, null);
+			if (found != null)
+				break;
+		}
+		messages[(type, message)] = found;
+		return found;
+	}
+
+	//================================ commands
+	/// <summary>
+	/// Runs one command line. Returns false on "quit".
+	/// </summary>
+	public bool run(string command, TextWriter output)
+	{
+		string[] args = command.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (args.Length == 0 || args[0].StartsWith("#"))
+			return true;
+		switch (args[0])
+		{
+			case "quit":
+				return false;
+			case "wait":
+				int n = 1;
+				if (args.Length > 1 && !int.TryParse(args[1], out n))
+					break;
+				wait(n);
+				return true;
+			case "key":
+				if (args.Length < 2)
+					break;
+				keys.Add(args[1]);
+				tick();
+				return true;
+			case "show":
+				show(output);
+				return true;
+			case "click":
+			case "drag":
+				float dx = 0, dy = 0;
+				if (args.Length < 2 || (args[0] == "drag" && (args.Length < 4 || !float.TryParse(args[2], out dx) || !float.TryParse(args[3], out dy))))
+					break;
+				GameObject go = findObject(args[1]);
+				if (go == null)
+				{
+					output.WriteLine("unknown object: " + args[1]);
+					return true;
+				}
+				if (args[0] == "click")
+					click(go);
+				else
+					drag(go, dx, dy);
+				return true;
+		}
+		output.WriteLine("unknown command: " + command.Trim());
+		return true;
+	}
+
+	// The game's own "quit" (start menu) ends the session too.
+	public bool isQuitRequested()
+	{
+		return Application.quitRequested;
+	}
+
+	public void wait(int n)
+	{
+		for (int i = 0; i < n; i++)
+			tick();
+	}
+
+	public void click(GameObject go)
+	{
+		mouse(go, "OnMouseEnter");
+		tick();
+		mouse(go, "OnMouseDown");
+		wait(2);
+		mouse(go, "OnMouseUp");
+		tick();
+		mouse(go, "OnMouseExit");
+		tick();
+	}
+
+	// Press at the screen centre, move by (dx, dy) pixels over a few frames, release.
+	public void drag(GameObject go, float dx, float dy)
+	{
+		Vector3 start = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+		Input.mousePosition = start;
+		mouse(go, "OnMouseEnter");
+		tick();
+		mouse(go, "OnMouseDown");
+		tick();
+		for (int i = 1; i <= dragSteps; i++)
+		{
+			Input.mousePosition = start + new Vector3(dx, dy, 0) * ((float)i / dragSteps);
+			mouse(go, "OnMouseDrag");
+			tick();
+		}
+		mouse(go, "OnMouseUp");
+		tick();
+		mouse(go, "OnMouseExit");
+		Input.mousePosition = start;
+		tick();
+	}
+
+	// Mouse messages reach disabled scripts too, as in Unity.
+	void mouse(GameObject go, string message)
+	{
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+			send(mb, message);
+	}
+
+	/// <summary>
+	/// A scene object by name, inactive ones included (an active one wins); "name#2" picks the
+	/// second of several with that name.
+	/// </summary>
+	public static GameObject findObject(string name)
+	{
+		int index = 1;
+		int hash = name.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index))
+			name = name.Substring(0, hash);
+		List<GameObject> found = GameObject.sceneObjects.FindAll(go => go.name == name);
+		if (index == 1 && found.Exists(go => go.activeInHierarchy))
+			return found.Find(go => go.activeInHierarchy);
+		return index >= 1 && index <= found.Count ? found[index - 1] : null;
+	}
+
+	public void show(TextWriter output)
+	{
+		Computer computer = Computer.getInstance();
+		foreach ((string name, Func<int> id) in buffers)
+		{
+			output.WriteLine("=== " + name + (computer.isBufferEnabled(id()) ? "" : " (off)") + " ===");
+			string[] lines = computer.getBufferLines(id());
+			int n = lines.Length;
+			while (n > 0 && lines[n - 1].Trim() == "")
+				n--;
+			for (int i = 0; i < n; i++)
+				output.WriteLine(lines[i]);
+		}
+		// The radar monitor is drawn, not written: its text form is the pawn and the contacts.
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		List<string> inSight = RadarComp.getInstance().getVisibleMapObjects().ConvertAll(m => m.name);
+		output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== radar{0} === pawn ({1:F2}, {2:F2}) heading {3:F0}, in sight: {4}",
+			RadarComp.getInstance().isSwitchedOn() ? "" : " (off)", pawn.position.x, pawn.position.y, pawn.localEulerAngles.z,
+			inSight.Count == 0 ? "none" : string.Join(", ", inSight)));
+	}
+}

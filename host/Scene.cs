@@ -1,0 +1,505 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+/// <summary>
+/// Builds in code the scene the scripts expect: the objects they find by name, the components
+/// they fetch, the inspector fields (references and "Object.Component.method" action strings) and
+/// the prefabs served by Resources.Load. Nothing is drawn, so there is no art and no layout.
+/// </summary>
+public static class Scene
+{
+	// Layers hard-coded in the scripts: map objects 9, island walls 10, the pawn 11 (seen by the
+	// turrets' and movers' 9|10|11 rays, not by its own 9|10 radar and motion rays).
+	public const int mapObjLayer = 9;
+	public const int wallLayer = 10;
+	public const int pawnLayer = 11;
+
+	static List<GameObject> prefabs = new List<GameObject>();
+	static List<string> prefabNames = new List<string>();
+
+	public static void build()
+	{
+		GameObject.sceneObjects.Clear();
+		Resources.clear();
+		prefabs.Clear();
+		prefabNames.Clear();
+
+		// Managers. Source order on "game" matters: AudioSource [0] background, [1] engine, rest free.
+		GameObject game = obj("game");
+		game.AddComponent<GameManager>();
+		game.AddComponent<Computer>();
+		game.AddComponent<Ship>();
+		game.AddComponent<SystemMenu>();
+		for (int i = 0; i < 10; i++)
+			game.AddComponent<AudioSource>();
+
+		buildMap();
+		buildCameras();
+		buildLandCockpit();
+		buildZeppelin();
+		buildFinalRoom();
+		buildPrefabs();
+
+		// Unity's serializer leaves no string or list null and the scene fills every plain object
+		// slot; then the prefab templates leave the scene.
+		foreach (GameObject go in GameObject.sceneObjects.ToArray())
+			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+				fillDefaults(mb);
+		for (int i = 0; i < prefabs.Count; i++)
+			Resources.addPrefab(prefabNames[i], prefabs[i]);
+	}
+
+	//================================ radar map
+	static void buildMap()
+	{
+		obj("mapWalls");
+		obj("grid").AddComponent<MeshRenderer>();
+
+		GameObject pawn = obj("mapPlayerPawn", null, pawnLayer, "player");
+		pawn.AddComponent<MeshRenderer>();
+		pawn.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 1f);
+		pawn.AddComponent<MapObject>();
+
+		// The radar camera rides on the pawn (RadarComp puts it back at local (0,0,-10)).
+		GameObject mapCamera = obj("mapCamera", pawn);
+		mapCamera.transform.localPosition = new Vector3(0, 0, -10);
+		mapCamera.AddComponent<Camera>().orthographicSize = 8;
+		// Disabled in the scene, so RadarComp switches it with the radar display.
+		mapCamera.AddComponent<RadarCameraDraw>().enabled = false;
+		mapCamera.AddComponent<Bloom>();
+		obj("mapCenterShape", pawn).AddComponent<MeshRenderer>();
+
+		// Outside the map container, which is emptied with each new island.
+		GameObject letters = obj("mapCardinals");
+		Vector3[] dirs = { new Vector3(0, 1, 0), new Vector3(1, 0, 0), new Vector3(0, -1, 0), new Vector3(-1, 0, 0) };
+		for (int i = 0; i < 4; i++)
+			obj("cardinal" + "NESW"[i], letters).transform.localPosition = dirs[i];
+	}
+
+	static void buildCameras()
+	{
+		GameObject landParent = obj("landCameraParent");
+		landParent.AddComponent<Animation>();
+		GameObject landCamera = obj("landCamera", landParent, 0, "MainCamera");
+		landCamera.AddComponent<Camera>();
+		landCamera.AddComponent<Bloom>();
+
+		GameObject zeppParent = obj("zeppelinCameraParent");
+		zeppParent.AddComponent<Animation>();
+		GameObject zeppCamera = obj("zeppelinCamera", zeppParent);
+		zeppCamera.AddComponent<Camera>();
+		zeppCamera.AddComponent<Bloom>();
+
+		GameObject finderCamera = obj("finderCamera");
+		finderCamera.AddComponent<Camera>();
+		finderCamera.AddComponent<FinderCameraDraw>();
+		GameObject zeppRadar = obj("zeppelinRadarCamera");
+		zeppRadar.AddComponent<Camera>();
+		zeppRadar.AddComponent<ZeppelinRadarCameraDraw>();
+
+		obj("titleText").AddComponent<Text>();
+	}
+
+	//================================ land cockpit
+	static void buildLandCockpit()
+	{
+		GameObject landGame = obj("landGame");
+		LandShip land = landGame.AddComponent<LandShip>();
+		Engine engine = landGame.AddComponent<Engine>();
+		ElectricalGroup electrical = landGame.AddComponent<ElectricalGroup>();
+		engine.gamePawn = GameObject.Find("mapPlayerPawn").transform;
+		electrical.lightObjs = new List<Light>();
+		for (int i = 0; i < 3; i++)
+			electrical.lightObjs.Add(light("cockpitLight" + (i + 1), landGame));
+
+		GameObject radar = obj("radarObj");
+		radar.AddComponent<RadarComp>().cardinalLetters = children(GameObject.Find("mapCardinals"));
+		FinderComp finder = obj("finderObj").AddComponent<FinderComp>();
+		finder.finderCamera = GameObject.Find("finderCamera").GetComponent<Camera>();
+
+		monitor("monitorMainObj", "mainBuffer", 1, false);
+		monitor("monitorSecondaryObj", "landMenuBuffer", 1, true);
+		monitor("monitorStatsObj", "statsBuffer", 1, false);
+		monitor("finderDisplayObj", "finderBuffer", 0, false);
+
+		// Power and peripherals. The computer lever's handler is the Computer's own switch.
+		land.batterySwitchObj = bigLever("batterySwitchObj", "landGame.ElectricalGroup.switchOn").gameObject;
+		lever("computerSwitchObj", "game.Computer.switchOn");
+		lever("radarSwitchObj", "radarObj.RadarComp.switchOn");
+		lever("monitorMainSwitchObj", "monitorMainObj.MonitorComp.switchOn");
+		lever("monitorSecondarySwitchObj", "monitorSecondaryObj.MonitorComp.switchOn");
+		lever("monitorStatsSwitchObj", "monitorStatsObj.MonitorComp.switchOn");
+		lever("finderSwitchObj", "finderObj.FinderComp.switchOn");
+		lever("tankSwitchObj", "landGame.Engine.switchTank");
+		lever("jammerSwitchObj", "landGame.LandShip.setJammerActive", true);
+		for (int i = 0; i < 3; i++)
+			lever("zeppelinSwitch" + (i + 1), "landGame.LandShip.switchToZeppelin" + i, true);
+
+		// Menu monitor buttons work in menu mode too (start and pause menus).
+		button("prevMenuButtonObj", "game.SystemMenu.prevMenuPressed", "", true);
+		button("nextMenuButtonObj", "game.SystemMenu.nextMenuPressed", "", true);
+		button("selectMenuButtonObj", "game.SystemMenu.selectMenuPressed", "", true);
+		button("engineButtonObj", "landGame.Engine.switchOnOff", "landGame.Engine.shouldEngineBeStarted");
+		button("jumpStartButtonObj", "landGame.ElectricalGroup.jumpStartBattery", "landGame.LandShip.jumpStartAvailable");
+		button("jammerButtonObj", "landGame.LandShip.jammerButtonPressed", "landGame.LandShip.jammerButtonShouldBlink");
+		button("weaponButtonObj", "landGame.LandShip.weaponButtonPushed", "landGame.LandShip.isWeaponButtonReadyToOpen");
+		button("periscopeButtonObj", "radarObj.RadarComp.cycleMapObjDesc", "radarObj.RadarComp.pickedNewPeriscopeSignal");
+		button("mapZoomButtonObj", "radarObj.RadarComp.cycleMapZoom");
+		button("statsNextButtonObj", "landGame.LandShip.nextStatsScreen");
+		button("statsPrevButtonObj", "landGame.LandShip.prevStatsScreen");
+		button("finderNextButtonObj", "finderObj.FinderComp.nextTarget");
+		button("finderPrevButtonObj", "finderObj.FinderComp.prevTarget");
+		// Sits under the eject lid, which opens when an eject is due (ShouldEjectTask).
+		button("ejectButtonObj", "landGame.LandShip.ejectButtonPressed");
+
+		tap("throttleTapObj", "landGame.Engine.setFuelThrottle");
+		tap("injectionTapObj", "landGame.Engine.setFuelErogationRate");
+		tap("cloakTapObj", "landGame.LandShip.setStealthPower");
+		slider("energyLever1Obj", "landGame.LandShip.setEngineEnergy");
+		slider("energyLever2Obj", "landGame.LandShip.setStealthEnergy");
+		slider("energyLever3Obj", "landGame.LandShip.setJammerEnergy");
+
+		MovementLeverComp forward = add<MovementLeverComp>("forwardLeverObj");
+		forward.action = "landGame.Engine.forwardLeverPressed";
+		forward.releaseAction = "landGame.Engine.forwardLeverReleased";
+		forward.limitOn = 30;
+		MovementLeverComp direction = add<MovementLeverComp>("directionLeverObj");
+		direction.action = "landGame.Engine.directionLeverPressed";
+		direction.releaseAction = "landGame.Engine.directionLeverReleased";
+		direction.limitOff = -30;
+		direction.limitOn = 30;
+		direction.rotAxis = 2;
+		direction.verticalDrag = false;
+		direction.usePotentiometer = true;
+
+		PullerComp puller = add<PullerComp>("heatReleasePuller");
+		puller.action = "landGame.Engine.releaseHeat";
+		puller.clickAction = "landGame.Engine.heatReleaseClicked";
+		puller.releaseAction = "landGame.Engine.releaseHeatDone";
+		puller.valueQuery = "landGame.Engine.getHeat";
+		puller.sound = "steamSound";
+		puller.clickSound = "knobSound";
+
+		// LandShip's own slots.
+		GameObject mainLight = obj("mainLightObj");
+		led(mainLight, "landGame.ElectricalGroup.getBatteryLevel", "landGame.ElectricalGroup.batteryLevelChanged");
+		land.mainLightObj = mainLight;
+		led(obj("crystalLevelObj"), "", "");
+		land.ejectLidObj = bigLever("ejectLidObj", "").gameObject;
+		land.energyPanelObj = bigLever("energyPanelObj", "landGame.LandShip.energyPanelFlipped").gameObject;
+		GameObject intercom = obj("intercomObj");
+		intercom.AddComponent<ButtonComp>().action = "landGame.LandShip.pressedRadioButton";
+		intercom.AddComponent<BreathingLightComp>();
+		ManometerComp radio = intercom.AddComponent<ManometerComp>();
+		radio.valueQuery = "landGame.LandShip.getRadioSignal";
+		radio.valueMax = 1;
+		land.intercomObj = intercom;
+		land.weaponCoverObj = obj("weaponCoverObj");
+		land.weaponCoverObj.AddComponent<Animation>();
+		land.waterDripParticles = new List<ParticleSystem>();
+		land.weaponCables = new List<GameObject>();
+		for (int i = 0; i < 2; i++)
+		{
+			land.waterDripParticles.Add(obj("waterDrip" + (i + 1)).AddComponent<ParticleSystem>());
+			land.weaponCables.Add(obj("weaponCable" + (i + 1)));
+			land.weaponCables[i].AddComponent<CableComp>();
+		}
+
+		// Knot matrix: 4 plugs over a 4x4 grid of sockets.
+		GameObject anchors = obj("weaponMatrixAnchors");
+		for (int i = 0; i < 16; i++)
+			obj("weaponMatrixAnchor" + i, anchors).transform.localPosition = new Vector3(i % 4 * 0.05f, -(i / 4) * 0.05f, 0);
+		land.weaponMatrixAnchorParent = anchors;
+		land.weaponMatrixPlugs = new List<WeaponCableHandleComp>();
+		for (int i = 0; i < 4; i++)
+		{
+			WeaponCableHandleComp plug = add<WeaponCableHandleComp>("weaponPlug" + (i + 1));
+			plug.matrixAnchorsParent = anchors;
+			plug.cableId = i;
+			plug.startPlug = i;
+			land.weaponMatrixPlugs.Add(plug);
+		}
+
+		obj("outsideDebris").AddComponent<MeshRenderer>();
+		PhysComp deco = obj("decorationObj").AddComponent<PhysComp>();
+		for (int i = 0; i < 3; i++)
+			deco.randomVisibility.Add(obj("decoration" + (i + 1), deco.gameObject));
+	}
+
+	//================================ zeppelin cockpit
+	static void buildZeppelin()
+	{
+		ZeppelinShip zepp = obj("zeppelinGame").AddComponent<ZeppelinShip>();
+		obj("zeppelinFX").AddComponent<Animation>();
+		for (int i = 1; i <= 4; i++)
+			obj("crystal" + i).AddComponent<MeshRenderer>();
+		obj("buttonMatrixParent");
+		obj("zeppBottomRight");
+
+		zepp.radarCamera = GameObject.Find("zeppelinRadarCamera").GetComponent<Camera>();
+		zepp.zeppelinCameraParent = GameObject.Find("zeppelinCameraParent");
+		zepp.electricParticleObj = obj("zeppelinElectricParticle");
+		zepp.electricParticleObj.AddComponent<ParticleSystem>();
+		zepp.electricParticleObj.AddComponent<ParticleSystemRenderer>();
+		// Encounter ship models, found by name while the encounter object is active.
+		zepp.encounterShipObj = obj("encounterShipObj");
+		zepp.encounterShipObj.AddComponent<AudioSource>();
+		obj("merchantShip", zepp.encounterShipObj).AddComponent<MeshRenderer>().enabled = false;
+		obj("piratesShip", zepp.encounterShipObj).AddComponent<MeshRenderer>().enabled = false;
+
+		// The zeppelin menu's own monitor; nothing in the code powers it, so it has a lever like the others.
+		monitor("zeppMenuMonitorObj", "zeppMenuBuffer", 0, false);
+		lever("zeppMenuMonitorSwitchObj", "zeppMenuMonitorObj.MonitorComp.switchOn");
+		zepp.engineLeverObj = tap("zeppEngineLeverObj", "zeppelinGame.ZeppelinShip.setEnginePower").gameObject;
+		zepp.shieldLeverObj = tap("zeppShieldLeverObj", "zeppelinGame.ZeppelinShip.setSolarShieldPower").gameObject;
+		zepp.altitudeLeverObj = tap("zeppAltitudeLeverObj", "zeppelinGame.ZeppelinShip.setAltitudePower").gameObject;
+		zepp.migrationLeverObj = bigLever("migrationLeverObj", "zeppelinGame.ZeppelinShip.migrationLeverPulled").gameObject;
+		zepp.hyperdriveChargerLever = bigLever("hyperdriveChargerLever", "zeppelinGame.ZeppelinShip.transferToHyperchargeDone",
+			"zeppelinGame.ZeppelinShip.startTransferToHypercharge").gameObject;
+
+		// Anchor lever: LedComp [0] anchor down, [1] anchor can be deployed.
+		GameObject anchor = bigLever("anchorLeverZeppObj", "zeppelinGame.ZeppelinShip.deployAnchor").gameObject;
+		led(anchor, "zeppelinGame.ZeppelinShip.isAnchorDeployed", "zeppelinGame.ZeppelinShip.anchorDeployLedChanged", false);
+		led(anchor, "zeppelinGame.ZeppelinShip.shouldDeployAnchor", "zeppelinGame.ZeppelinShip.shouldDeployAnchorLedChanged", false);
+
+		// IosStartMenu (dead on desktop, but it lives in the scene) works the menu buttons.
+		IosStartMenu ios = obj("iosStartMenu").AddComponent<IosStartMenu>();
+		ios.downButton = GameObject.Find("nextMenuButtonObj");
+		ios.selectButton = GameObject.Find("selectMenuButtonObj");
+		ios.mainLight = light("iosMainLight", ios.gameObject).gameObject;
+		ios.monitorLight1 = light("iosMonitorLight1", ios.gameObject).gameObject;
+		ios.monitorLight2 = light("iosMonitorLight2", ios.gameObject).gameObject;
+	}
+
+	//================================ final room
+	static void buildFinalRoom()
+	{
+		GameObject room = obj("finalRoom");
+		FinalRoom final = room.AddComponent<FinalRoom>();
+		room.AddComponent<Animation>();
+		final.zeppelinCameraParent = GameObject.Find("zeppelinCameraParent");
+		final.zeppelinFxObj = GameObject.Find("zeppelinFX");
+		final.finalPanelObj = bigLever("finalPanelObj", "finalRoom.FinalRoom.panelUnlockedDone", "finalRoom.FinalRoom.panelUnlocked").gameObject;
+		button("finalMigrationButtonObj", "finalRoom.FinalRoom.migrationButtonPushed", "finalRoom.FinalRoom.migrationButtonOn");
+		button("finalRadioButtonObj", "finalRoom.FinalRoom.pressedRadioButton", "finalRoom.FinalRoom.isRadioEnabled");
+		MorseComp morse = add<MorseComp>("morseKeyObj");
+		morse.action = "finalRoom.FinalRoom.morsePressed";
+
+		string[] sides = { "TopLeft", "BottomLeft", "TopRight", "BottomRight" };
+		final.sequenceSwitches = new List<GameObject>();
+		final.thrusterSwitches = new List<GameObject>();
+		final.thrusters = new List<GameObject>();
+		for (int i = 0; i < 4; i++)
+		{
+			final.sequenceSwitches.Add(lever("sequenceSwitch" + (i + 1), "finalRoom.FinalRoom.switchSequence" + (i + 1), true).gameObject);
+			final.thrusterSwitches.Add(lever("thrusterSwitch" + sides[i], "finalRoom.FinalRoom.switch" + sides[i] + "Pressed").gameObject);
+			final.thrusters.Add(tap("thruster" + sides[i], "finalRoom.FinalRoom.setThruster" + sides[i]).gameObject);
+		}
+		final.lightObjs = new List<GameObject>();
+		final.lights = new List<Light>();
+		final.thrusterLights = new List<Light>();
+		for (int i = 0; i < 2; i++)
+		{
+			final.lightObjs.Add(obj("finalLightObj" + (i + 1), room));
+			final.lightObjs[i].AddComponent<MeshRenderer>();
+			final.lightObjs[i].AddComponent<BreathingLightComp>();
+			final.lights.Add(light("finalLight" + (i + 1), room));
+			final.thrusterLights.Add(light("thrusterLight" + (i + 1), room));
+		}
+	}
+
+	//================================ prefabs (Resources.Load)
+	static void buildPrefabs()
+	{
+		GameObject wall = prefab("mapWallPrefab", wallLayer);
+		wall.AddComponent<BoxCollider>();
+		wall.AddComponent<MapWall>();
+		prefab("mapTestPointPrefab", 0);
+
+		ButtonComp matrixButton = prefab("zeppMatrixButtonPrefab", 0).AddComponent<ButtonComp>();
+		matrixButton.action = "zeppelinGame.ZeppelinShip.matrixButtonPressed";
+
+		// One per map object type, named as GameSimulator loads them (the sentinel in lower case).
+		mapObjPrefab<WreckMapObj>("WreckMapObj", "Untagged");
+		mapObjPrefab<TurretMapObj>("TurretMapObj", "enemy");
+		mapObjPrefab<LandSquidMapObj>("LandSquidMapObj", "wildlife");
+		mapObjPrefab<EnemyNauticrawlMapObj>("EnemyNauticrawlMapObj", "enemy");
+		mapObjPrefab<SentinelMapObj>("sentinelMapObj", "enemy");
+		mapObjPrefab<GuardianMapObj>("GuardianMapObj", "enemy");
+		mapObjPrefab<CrystalTowerMapObj>("CrystalTowerMapObj", "Untagged");
+		mapObjPrefab<ArsenalMapObj>("ArsenalMapObj", "Untagged");
+		mapObjPrefab<LighthouseMapObj>("LighthouseMapObj", "Untagged");
+		mapObjPrefab<GateMapObj>("GateMapObj", "Untagged");
+		mapObjPrefab<AltarTerminalMapObj>("AltarTerminalMapObj", "Untagged");
+		mapObjPrefab<AltarPillarMapObj>("AltarPillarMapObj", "Untagged").gameObject.AddComponent<AudioSource>();
+	}
+
+	static T mapObjPrefab<T>(string name, string tag) where T : MapObject
+	{
+		GameObject go = prefab(name, mapObjLayer);
+		go.tag = tag;
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<BoxCollider>();
+		return go.AddComponent<T>();
+	}
+
+	static GameObject prefab(string name, int layer)
+	{
+		GameObject go = obj(name, null, layer);
+		go.AddComponent<MeshRenderer>();
+		prefabs.Add(go);
+		prefabNames.Add(name);
+		return go;
+	}
+
+	//================================ building helpers
+	static GameObject obj(string name, GameObject parent = null, int layer = 0, string tag = null)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = layer;
+		if (tag != null)
+			go.tag = tag;
+		if (parent != null)
+			go.transform.parent = parent.transform;
+		return go;
+	}
+
+	static T add<T>(string name) where T : Component
+	{
+		return obj(name).AddComponent<T>();
+	}
+
+	static Light light(string name, GameObject parent)
+	{
+		return obj(name, parent).AddComponent<Light>();
+	}
+
+	static List<GameObject> children(GameObject parent)
+	{
+		List<GameObject> list = new List<GameObject>();
+		for (int i = 0; i < parent.transform.childCount; i++)
+			list.Add(parent.transform.GetChild(i).gameObject);
+		return list;
+	}
+
+	static ButtonComp button(string name, string action, string lightOnQuery = "", bool menuMode = false)
+	{
+		ButtonComp b = add<ButtonComp>(name);
+		b.action = action;
+		b.lightOnQuery = lightOnQuery;
+		b.menuMode = menuMode;
+		b.emissionColorOn = new Color(1, 0.6f, 0.2f, 1);
+		return b;
+	}
+
+	static SwitchComp lever(string name, string action, bool forceFeedback = false)
+	{
+		SwitchComp s = add<SwitchComp>(name);
+		s.action = action;
+		s.forceFeedback = forceFeedback;
+		return s;
+	}
+
+	// Dragging the mouse down by 60 pixels throws it on.
+	static BigSwitchComp bigLever(string name, string action, string startAction = "")
+	{
+		BigSwitchComp s = add<BigSwitchComp>(name);
+		s.action = action;
+		s.startAction = startAction;
+		s.limitOn = 60;
+		return s;
+	}
+
+	// Value 0..1 by horizontal drag (100 pixels = 1); the release logs through the Verbose twin.
+	static TapComp tap(string name, string action)
+	{
+		TapComp t = add<TapComp>(name);
+		t.action = action;
+		t.releaseAction = action + "Verbose";
+		t.sound = "knobSound";
+		return t;
+	}
+
+	// Energy-flow levers start full, an even share each.
+	static VolumeLeverComp slider(string name, string action)
+	{
+		VolumeLeverComp v = add<VolumeLeverComp>(name);
+		v.action = action;
+		v.releaseAction = action + "Verbose";
+		v.defaultValue = 1;
+		v.sound = "lever2Sound";
+		return v;
+	}
+
+	static LedComp led(GameObject go, string action, string signalPlug, bool checkElectricity = true)
+	{
+		LedComp l = go.AddComponent<LedComp>();
+		l.action = action;
+		l.signalPlug = signalPlug;
+		l.checkElectricity = checkElectricity;
+		l.colorIsMoreThan = new Color(0.2f, 1, 0.2f, 1);
+		l.colorIsLessThan = new Color(1, 0.1f, 0.1f, 1);
+		return l;
+	}
+
+	static MonitorComp monitor(string name, string buffer, float consumption, bool mouse)
+	{
+		MonitorComp m = add<MonitorComp>(name);
+		m.computerTextBufferName = buffer;
+		m.electricityConsumption = consumption;
+		m.mouseEnabled = mouse;
+		m.renderTexture = new RenderTexture(512, 512, 0);
+		m.gameObject.AddComponent<BoxCollider>();
+		return m;
+	}
+
+	/// <summary>
+	/// Serialized-field defaults: strings "", lists and arrays empty, and every plain object slot
+	/// still unset (a lever's moving part, a light, a particle system...) gets a child object of its
+	/// own named "owner.field". Slots typed as game scripts are wired above.
+	/// </summary>
+	static void fillDefaults(MonoBehaviour mb)
+	{
+		foreach (FieldInfo f in mb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(mb) != null)
+				continue;
+			Type t = f.FieldType;
+			object value = null;
+			if (t == typeof(string))
+				value = "";
+			else if (t.IsArray)
+				value = Array.CreateInstance(t.GetElementType(), 0);
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+				value = Activator.CreateInstance(t);
+			else if (t == typeof(RenderTexture))
+				value = new RenderTexture(64, 64, 0);
+			else if (typeof(Texture).IsAssignableFrom(t))
+				value = new Texture2D(1, 1);
+			else if (t == typeof(Material))
+				value = new Material((Shader)null);
+			else if (t == typeof(AudioClip))
+				value = Resources.Load<AudioClip>(f.Name);
+			else if (t == typeof(GameObject) || t == typeof(Transform) || (typeof(Component).IsAssignableFrom(t) && !typeof(MonoBehaviour).IsAssignableFrom(t)))
+			{
+				GameObject part = obj(mb.gameObject.name + "." + f.Name, mb.gameObject);
+				part.AddComponent<MeshRenderer>();
+				if (t == typeof(GameObject))
+					value = part;
+				else if (t == typeof(Transform))
+					value = part.transform;
+				else if (t.IsAssignableFrom(typeof(MeshRenderer)))
+					value = part.GetComponent<MeshRenderer>();
+				else
+					value = part.AddComponent(t);
+			}
+			if (value != null)
+				f.SetValue(mb, value);
+		}
+	}
+}
