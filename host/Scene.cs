@@ -37,6 +37,11 @@ public static class Scene
 		game.AddComponent<SystemMenu>();
 		for (int i = 0; i < 10; i++)
 			game.AddComponent<AudioSource>();
+		// The engine hum loops from the scene's start (play on awake), so playSound never takes its source.
+		AudioSource engineHum = game.GetComponents<AudioSource>()[1];
+		engineHum.clip = Resources.Load<AudioClip>("engineSound");
+		engineHum.loop = true;
+		engineHum.Play();
 
 		buildMap();
 		buildCameras();
@@ -159,7 +164,8 @@ public static class Scene
 
 		tap("throttleTapObj", "landGame.Engine.setFuelThrottle");
 		tap("injectionTapObj", "landGame.Engine.setFuelErogationRate");
-		tap("cloakTapObj", "landGame.LandShip.setStealthPower");
+		// The cloak field is read in percent (0-100).
+		tap("cloakTapObj", "landGame.LandShip.setStealthPower").max = 100;
 		slider("energyLever1Obj", "landGame.LandShip.setEngineEnergy");
 		slider("energyLever2Obj", "landGame.LandShip.setStealthEnergy");
 		slider("energyLever3Obj", "landGame.LandShip.setJammerEnergy");
@@ -210,8 +216,10 @@ public static class Scene
 			land.weaponCables[i].AddComponent<CableComp>();
 		}
 
-		// Knot matrix: 4 plugs over a 4x4 grid of sockets.
+		// Knot matrix: 4 plugs over a 4x4 grid of sockets, 1 unit in front of the land camera, so that a
+		// plug dragged 30 pixels from the screen centre right (down) lands one socket further.
 		GameObject anchors = obj("weaponMatrixAnchors");
+		anchors.transform.position = new Vector3(0, 0, 1);
 		for (int i = 0; i < 16; i++)
 			obj("weaponMatrixAnchor" + i, anchors).transform.localPosition = new Vector3(i % 4 * 0.05f, -(i / 4) * 0.05f, 0);
 		land.weaponMatrixAnchorParent = anchors;
@@ -229,6 +237,8 @@ public static class Scene
 		PhysComp deco = obj("decorationObj").AddComponent<PhysComp>();
 		for (int i = 0; i < 3; i++)
 			deco.randomVisibility.Add(obj("decoration" + (i + 1), deco.gameObject));
+		// Nothing looks the compass up: its wheel follows the pawn's heading on its own.
+		add<CompassComp>("compassObj");
 	}
 
 	//================================ zeppelin cockpit

@@ -980,7 +980,7 @@ public class Engine: MonoBehaviour{
 		}
 		
 		if (!switchedOn){
-			if(switchEngineOnTask == null){
+			if(switchEngineOnTask == null || switchEngineOnTask.isDone){
 				electricalGrp.setEngineState(true);
 					switchEngineOnTask = new SwithEngineOnTask();
 					switchEngineOnTask.engine = this;
