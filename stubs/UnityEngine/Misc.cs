@@ -9,7 +9,7 @@ namespace UnityEngine
 		public static float deltaTime => fixedDeltaTime;
 		public static float time { get; private set; }
 		// host: once per tick
-		public static void advance() { time += fixedDeltaTime; }
+		public static void advance() { time += fixedDeltaTime; Screen.endFrame(); }
 		// tests
 		public static void reset() { time = 0f; }
 	}
@@ -59,8 +59,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		static Resolution cur = new Resolution { width = 1280, height = 720, refreshRate = 60 };
-		static FullScreenMode mode = FullScreenMode.Windowed;
+		static Resolution cur = new Resolution { width = 1280, height = 720, refreshRate = 60 }, next = cur;
+		static FullScreenMode mode = FullScreenMode.Windowed, nextMode = FullScreenMode.Windowed;
 
 		public static int width => cur.width;
 		public static int height => cur.height;
@@ -71,14 +71,16 @@ namespace UnityEngine
 		public static bool fullScreen
 		{
 			get => mode != FullScreenMode.Windowed;
-			set => mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+			set => nextMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
 		}
-		public static FullScreenMode fullScreenMode { get => mode; set => mode = value; }
+		public static FullScreenMode fullScreenMode { get => mode; set => nextMode = value; }
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
 		{
-			cur = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : 60 };
+			next = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : 60 };
 			fullScreen = fullscreen;
 		}
+		// As in Unity, a requested change takes effect when the frame ends (Time.advance).
+		internal static void endFrame() { cur = next; mode = nextMode; }
 	}
 
 	public static class QualitySettings
