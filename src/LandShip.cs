@@ -3038,7 +3038,7 @@ public class LandShip : MonoBehaviour {
 			weaponLevel = 0;
 		}
 		bool isInternal = true;
-		takeDamage ("jammerPart", Random.Range (10F, 100F), isInternal);
+		takeDamage ("nethook", Random.Range (10F, 100F), isInternal); // parts go by name (ShipData)
 		electricalGrp.emitBatterySparks ();
 		computer.sendLogWarn ("unknown knot caused damage");
 	}
