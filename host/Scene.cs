@@ -67,7 +67,8 @@ public static class Scene
 
 		GameObject pawn = obj("mapPlayerPawn", null, pawnLayer, "player");
 		pawn.AddComponent<MeshRenderer>();
-		pawn.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 1f);
+		// Deep enough in z for the rays that turrets and movers cast one unit above the map plane.
+		pawn.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 3f);
 		pawn.AddComponent<MapObject>();
 
 		// The radar camera rides on the pawn (RadarComp puts it back at local (0,0,-10)).
@@ -354,7 +355,7 @@ public static class Scene
 		GameObject go = prefab(name, mapObjLayer);
 		go.tag = tag;
 		go.AddComponent<MeshRenderer>();
-		go.AddComponent<BoxCollider>();
+		go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 3f);
 		return go.AddComponent<T>();
 	}
 

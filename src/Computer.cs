@@ -479,6 +479,8 @@ public class Computer : MonoBehaviour
 	void FixedUpdate()
 	{
 		allocateBuffers();
+		if (enteredCode != null)
+			showStartupCode(2);
 		foreach (Buffer b in buffers)
 		{
 			if (b.queue.Count == 0 || b.petscii)
@@ -632,15 +634,20 @@ public class Computer : MonoBehaviour
 
 	//==============================
 	// Startup code: shown on the main monitor and entered digit by digit with the menu buttons
-	// (prev and next change the digit, select confirms it); the boot runs once it matches.
+	// (prev and next change the digit, select confirms it); the boot runs once it matches. The
+	// prompt takes the log's first rows (below the zeppelin status screen) and is redrawn each
+	// tick, so a screen cleared meanwhile (landing, saved flight) still shows it; the log goes on
+	// under it.
 	//==============================
-	void showStartupCode()
+	void showStartupCode(int rows = 3)
 	{
-		clearBuffer(mainBuffer);
+		Buffer b = buf(mainBuffer);
+		clearRows(b, startLogRow, startLogRow + rows);
 		skipTranslation(mainBuffer);
-		sendMessage(mainBuffer, 0, 0, "startup code: " + startupCode);
+		sendMessage(mainBuffer, 0, startLogRow, "startup code: " + startupCode);
 		skipTranslation(mainBuffer);
-		sendMessage(mainBuffer, 0, 1, "enter code: " + enteredCode + codeDigit);
+		sendMessage(mainBuffer, 0, startLogRow + 1, "enter code: " + enteredCode + codeDigit);
+		b.logRow = System.Math.Max(b.logRow, startLogRow + 3);
 	}
 
 	public bool waitingForStartupCode()
@@ -678,7 +685,7 @@ public class Computer : MonoBehaviour
 		enteredCode = "";
 		showStartupCode();
 		skipTranslation(mainBuffer);
-		sendMessage(mainBuffer, 0, 2, "wrong code");
+		sendMessage(mainBuffer, 0, startLogRow + 2, "wrong code");
 	}
 
 	//==============================

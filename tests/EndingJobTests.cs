@@ -1,0 +1,285 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Tutorial checks, enemies and alerts, eject and game over, the final room (jobs J36-J39).
+public class EndingJobTests
+{
+	const int main = Computer.mainBuffer;
+	const int menu = Computer.landMenuBuffer;
+
+	[Fact]
+	public void TutorialChecksRunAtEngineStartsAcrossBootsAndRuns()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		Assert.Equal(0, GameManager.gameData.helperCheck);
+		play.startEngine();
+		see(play, main, "system check 1/4: motion");
+		play.waitFor(() => GameManager.gameData.helperCheck == 1);
+
+		// Check 2 comes due with the next boot and runs at the next engine start: heat preset, motion locked.
+		reboot(play);
+		Assert.Equal(2, GameManager.gameData.helperCheck);
+		restartEngine(play);
+		see(play, main, "system check 2/4: cloak");
+		see(play, main, "release engine heat: pending");
+		Vector3 pawn = GameObject.Find("mapPlayerPawn").transform.position;
+		play.run("drag forwardLeverObj 0 -40\nwait 100");
+		Assert.Equal(pawn, GameObject.Find("mapPlayerPawn").transform.position);
+		play.run("drag heatReleasePuller 0 -100");
+		see(play, main, "release engine heat: ok");
+		play.run("drag cloakTapObj 60 0");
+		see(play, main, "optimized cloak");
+		play.waitFor(() => GameManager.gameData.helperCheck == 3);
+
+		reboot(play);
+		restartEngine(play);
+		see(play, main, "system check 3/4: radar");
+		play.waitFor(() => GameManager.gameData.helperCheck == 5);
+
+		// Pause "unlock eject", then eject: the next run's island 0 starts the turns tutorial.
+		play.run("key escape\nclick nextMenuButtonObj\nclick nextMenuButtonObj\nclick selectMenuButtonObj");
+		play.waitFor(() => Host.findObject("ejectLidObj").GetComponent<BigSwitchComp>().getRot() == -30f, 400);
+		play.run("click ejectButtonObj");
+		play.waitFor(() => play.monitor(menu).Contains(">launch new"), 600);
+		play.newRun();
+		Assert.Equal(6, GameManager.gameData.helperCheck);
+		Assert.Contains(GameSimulator.getInstance().getMapObjs(), m => m is LandSquidMapObj && m.getDisplayName() == "intruder");
+
+		// Check 4 waits for the radio: engine switch-off and motion are refused until it is opened.
+		play.powerOn();
+		play.boot();
+		play.startEngine();
+		see(play, main, "system check 4/4: radio");
+		see(play, menu, "Incoming radio broadcast");
+		pawn = GameObject.Find("mapPlayerPawn").transform.position;
+		play.run("click engineButtonObj\ndrag forwardLeverObj 0 -40\nwait 100");
+		Assert.True(Engine.getInstance().isSwitchedOn());
+		Assert.Equal(pawn, GameObject.Find("mapPlayerPawn").transform.position);
+		play.run("click intercomObj");
+		see(play, main, "system checks complete");
+		Assert.Equal(7, GameManager.gameData.helperCheck);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void GuardiansLockOnAttackAndRaiseTheHullAlert()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		play.startEngine();
+		// Full power ahead until a wall stops the pawn.
+		play.run("drag throttleTapObj 40 0");
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		Vector3 start = pawn.position, last;
+		for (int i = 0; i < 12; i++)
+		{
+			last = pawn.position;
+			play.run("drag forwardLeverObj 0 -40\nwait 200");
+			if ((pawn.position - last).magnitude < 0.2f)
+				break;
+		}
+		// Guardians placed on the open trail behind, through GameSimulator as StoryScript spawns map objects.
+		List<MapObject> guardians = new List<MapObject>();
+		foreach (float back in new[] { 1.5f, 2.5f })
+			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", pawn.position + (start - pawn.position).normalized * back));
+
+		File.AppendAllText("/tmp/ending/stat.txt", "trail " + (start - pawn.position).magnitude + "\n");
+		play.run("wait 2");
+		File.AppendAllText("/tmp/ending/stat.txt", "vis " + string.Join(",", guardians.ConvertAll(g => g.isVisibleInRadar())) + "\n");
+		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
+		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 4);
+		see(play, main, "guardian target locked", 5);
+		moveUntil(play, () => Ship.getInstance().getParts().Exists(p => p.integrity == 0), 4);
+		// A guardian's hit wrecks a whole part.
+		see(play, main, "hit: hull integrity", 30);
+		moveUntil(play, () => play.monitor(menu).Contains("Hull Integrity Critical"), 15);
+		Assert.True(LandShip.getInstance().getHullIntegrity() < 30);
+		play.run("click selectMenuButtonObj\nwait 5");
+		Assert.DoesNotContain("Hull Integrity Critical", play.monitor(menu));
+		File.AppendAllText("/tmp/ending/stat.txt", "ok frame " + play.host.getFrame() + "\n");
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void DeadBatteryEjectGameOverReportSaveAndNextWorker()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		play.startEngine();
+		play.run("drag forwardLeverObj 0 -40\nwait 200\nclick engineButtonObj");
+		Assert.True(GameManager.gameData.wasEngineEverTurnedOn);
+		int worker = GameManager.gameData.workerId;
+
+		// Engine off, the battery runs down: alert, then the eject lid opens.
+		see(play, main, "Battery Level Critical", 2000);
+		play.waitFor(() => GameManager.gameData.lastDeath == "battery", 1000);
+		BigSwitchComp lid = Host.findObject("ejectLidObj").GetComponent<BigSwitchComp>();
+		Assert.False(lid.isLocked());
+		play.waitFor(() => lid.getRot() == -30f, 500);
+		play.run("click ejectButtonObj");
+
+		// Back at the start menu with the report; the save holds the game over.
+		see(play, menu, ">launch new", 600);
+		see(play, main, "Incident report on worker-" + worker + ". Battery drained.");
+		Assert.DoesNotContain("never started", play.monitor(main));
+		GameData save = GameDataSerializer.load();
+		Assert.Equal(1, save.numGameOvers);
+		Assert.Equal(1, save.numGameOversPastEngineTurnOn);
+		Assert.Equal(worker, save.previousPlayerData.workerId);
+		Assert.Equal(worker + 1, save.workerId);
+		Assert.Equal("", save.lastDeath);
+		Assert.True(save.startingNewRun);
+
+		play.newRun();
+		play.run("wait 5");
+		Assert.Contains("worker " + (worker + 1) + ":", GameObject.Find("titleText").GetComponent<Text>().text);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void FinalRoomSwitchesMorseThrustersAndRadioEndTheGame()
+	{
+		// The save as the game holds it once the crystal's hypercharge is full, in flight.
+		Play play = savedFlight(data => data.hyperdriveCharge = 100f);
+		play.run("drag migrationLeverObj 0 -60");
+		see(play, main, "migration protocol unlocked");
+		Assert.True(FinalRoom.getInstance().shouldFinalPanelBeOpen());
+		play.run("drag finalPanelObj 0 60");
+		Assert.True(Host.findObject("finalMigrationButtonObj").GetComponent<ButtonComp>().isLightOn());
+		play.run("click finalMigrationButtonObj");
+		see(play, main, "migration protocol activated", 1000);
+
+		play.run("click sequenceSwitch2");
+		see(play, main, "wrong activation order");
+		play.run("click sequenceSwitch1\nwait 120\nclick sequenceSwitch2\nwait 120\nclick sequenceSwitch3\nwait 120\nclick sequenceSwitch4");
+		see(play, main, "broadcast trail message to other migrants");
+		play.run(string.Concat(Enumerable.Repeat("click morseKeyObj\n", 22)));
+		see(play, main, "balance fusion drives");
+		play.run("key escape");
+		Assert.False(GameManager.getInstance().isGamePaused());
+
+		// One lever alone unbalances its side: every control goes back to off.
+		string switches = "click thrusterSwitchTopLeft\nclick thrusterSwitchBottomLeft\nclick thrusterSwitchTopRight\nclick thrusterSwitchBottomRight";
+		play.run(switches + "\ndrag thrusterTopLeft 100 0");
+		see(play, main, "thrusters out of balance");
+		see(play, main, "launch sequence reset");
+		play.run(switches);
+		for (int i = 0; i < 5; i++)
+			play.run("drag thrusterTopLeft 20 0\ndrag thrusterBottomLeft 20 0\ndrag thrusterTopRight 20 0\ndrag thrusterBottomRight 20 0");
+		see(play, main, "full thrust reached");
+		see(play, main, "god-speed fusion: achieved", 600);
+		see(play, main, "incoming broadcast", 3000);
+		play.run("click finalRadioButtonObj");
+		see(play, main, "you are not supposed to be here");
+
+		// The end: the start entry is locked and the last bulletin shows, also after a reload.
+		play.waitFor(() => GameManager.gameData.wasGameEnded, 200);
+		see(play, menu, ">entry is locked");
+		see(play, main, "The fugitive reached the lighthouse.");
+		Assert.True(GameDataSerializer.load().wasGameEnded);
+		play.run("click selectMenuButtonObj\nwait 20");
+		Assert.True(GameManager.getInstance().isMenuMode());
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	// Waits for the text on the monitor (logs print a line a tick; long lines wrap).
+	static void see(Play play, int buffer, string text, int max = 400)
+	{
+		play.waitFor(() => play.monitor(buffer).Replace("\n", " ").Contains(text), max);
+	}
+
+	// Computer lever off, then on with the startup code.
+	static void reboot(Play play)
+	{
+		play.run("click computerSwitchObj");
+		play.boot();
+	}
+
+	static void restartEngine(Play play)
+	{
+		play.run("click engineButtonObj\nclick engineButtonObj");
+		play.waitFor(() => Engine.getInstance().isSwitchedOn(), 600);
+	}
+
+	// Forward moves, one at a time, until the condition holds.
+	static void moveUntil(Play play, Func<bool> condition, int maxMoves)
+	{
+		for (int move = 0; move < maxMoves; move++)
+		{
+			play.run("drag forwardLeverObj 0 -40");
+			for (int i = 0; i < 250; i++)
+			{
+				if (condition())
+					return;
+				play.host.tick();
+			}
+		}
+		Assert.Fail("not after " + maxMoves + " moves:\n" + play.monitor(main) + "\n" + play.monitor(menu));
+	}
+
+	// A saved flight over the sky map: the run starts in the air and the startup code is entered.
+	static Play savedFlight(Action<GameData> save)
+	{
+		Play play = new Play();
+		play.run("wait 200");
+		GameManager.gameData.zeppelinMode = true;
+		GameManager.gameData.islandsCoord = new List<Vector3Data> {
+			new Vector3(-0.5f, -1, -90), new Vector3(0.5f, -1, -90), new Vector3(-0.5f, 0.2f, -90),
+			new Vector3(0.5f, 0.2f, -90), new Vector3(0, 1.2f, -90) };
+		save(GameManager.gameData);
+		play.newRun();
+		play.waitFor(() => play.monitor(main).Contains("startup code:"));
+		string code = Regex.Match(play.monitor(main), @"startup code: (\d+)").Groups[1].Value;
+		foreach (char digit in code)
+			play.run(string.Concat(Enumerable.Repeat("click nextMenuButtonObj\n", digit - '0')) + "click selectMenuButtonObj");
+		play.waitFor(() => play.monitor(Computer.zeppMenuBuffer).Contains("zeppelin menu"));
+		return play;
+	}
+}
+public class EndingDiag
+{
+	[Fact]
+	public void Diag37()
+	{
+		File.WriteAllText("/tmp/ending/diag.txt", "");
+		int crit = -1;
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		play.startEngine();
+		play.run("drag throttleTapObj -35 0");
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		List<MapObject> guardians = new List<MapObject>();
+		foreach (float dist in new[] { 2f, 3f, 4f })
+			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", GameSimulator.getInstance().getSpawnPointAtDist(pawn.position, dist)));
+		var stateF = typeof(MapObject).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		var tickF = typeof(MapObject).GetField("tick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		string last = "";
+		for (int move = 0; move < 12; move++)
+		{
+			play.run("drag forwardLeverObj 0 -40");
+			for (int i = 0; i < 250; i++)
+			{
+				string st = string.Join(" | ", guardians.ConvertAll(g => string.Format("s{0} v{1} t{2} d{3:F1}", stateF.GetValue(g), g.isVisibleInRadar() ? 1 : 0, g.isTrackingPlayer() ? 1 : 0, (g.transform.position - pawn.position).magnitude)));
+				st += " hull " + LandShip.getInstance().getHullIntegrity().ToString("F0") + " bat " + GameManager.gameData.shipData.batteryLevel + " next " + ElectricalGroup.getInstance().getNextBatteryConsumption() + " heat " + Engine.getInstance().getHeat().ToString("F0");
+				if (st != last)
+					File.AppendAllText("/tmp/ending/diag.txt", "m" + move + " f" + play.host.getFrame() + " tick" + tickF.GetValue(guardians[0]) + ": " + st + "\n");
+				last = st;
+				play.host.tick();
+				if (crit < 0 && play.monitor(Computer.landMenuBuffer).Contains("Hull Integrity Critical")) crit = move;
+			}
+		}
+		File.AppendAllText("/tmp/ending/sum.txt", "crit at move " + crit + "\n");
+		File.AppendAllText("/tmp/ending/diag.txt", play.monitor(Computer.mainBuffer) + play.monitor(Computer.statsBuffer));
+	}
+}
