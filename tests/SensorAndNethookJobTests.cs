@@ -1,0 +1,237 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Land: sensors and navigation, nethook and access points (jobs J19-J25).
+public class SensorAndNethookJobTests
+{
+	// A booted cockpit on a new island (tutorial motion check over).
+	static Play bootedRun()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		play.run("wait 600");
+		return play;
+	}
+
+	static MapObject find(Func<MapObject, bool> match)
+	{
+		return GameSimulator.getInstance().getMapObjs().First(match);
+	}
+
+	// Map objects lie at random: the pawn is put in the open 1 to 1.5 from one, in its sight and
+	// nearer to it than to any other, where a long walk would bring it.
+	static Transform walkTo(MapObject mapObj)
+	{
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		Vector3 at = mapObj.transform.position;
+		List<Collider> walls = GameObject.sceneObjects.Where(o => o.layer == 10 && o.activeInHierarchy).Select(o => o.GetComponent<Collider>()).ToList();
+		for (int i = 0; i < 48; i++)
+		{
+			Vector3 from = at + Quaternion.AngleAxis(i * 15f, Vector3.forward) * Vector3.up * (i < 24 ? 1.5f : 1f);
+			float dist(MapObject m) => new Vector3(m.transform.position.x - from.x, m.transform.position.y - from.y, 0).magnitude;
+			RaycastHit hit;
+			if (Physics.Raycast(new Ray(from, at - from), out hit, 5f, (1 << 9) | (1 << 10)) && hit.collider.gameObject == mapObj.gameObject
+				&& !walls.Any(w => w.bounds.Contains(from)) && GameSimulator.getInstance().getMapObjs().All(m => m == mapObj || dist(m) > dist(mapObj)))
+			{
+				pawn.position = new Vector3(from.x, from.y, pawn.position.z);
+				return pawn;
+			}
+		}
+		throw new Exception("no open ground in sight of " + mapObj.name);
+	}
+
+	// Nethook lever on until the target is in the hook's range, then the nethook button.
+	static void hook(Play play, MapObject target)
+	{
+		walkTo(target);
+		// A moving contact shows only in the light zone, which a walk reveals and the pawn put
+		// down does not: the radar lever off and on redraws it.
+		if (target.isMovingObject())
+			play.run("click radarSwitchObj\nclick radarSwitchObj");
+		play.run("click jammerSwitchObj");
+		try { play.waitFor(() => LandShip.getInstance().getJammedMapObject() == target, 600); } catch (Exception) { File.WriteAllText("/tmp/sn_" + target.mapObjName, target.name + " " + target.transform.position + " jammed " + LandShip.getInstance().getJammedMapObject()?.name + " level " + LandShip.getInstance().getJammerLevel() + "\n" + play.run("show")); throw; }
+		play.run("click jammerButtonObj");
+	}
+
+	// The menu monitor's entry that reads label, reached with the next/prev buttons, then selected.
+	static void choose(Play play, string label)
+	{
+		string move = "click nextMenuButtonObj", last = null;
+		for (int i = 0; i < 40; i++)
+		{
+			string selected = play.monitor(Computer.landMenuBuffer).Split('\n').FirstOrDefault(l => l.StartsWith(">")) ?? "";
+			if (selected.Substring(Math.Min(1, selected.Length)).Trim() == label)
+			{
+				play.run("click selectMenuButtonObj");
+				return;
+			}
+			if (selected == last)
+				move = "click prevMenuButtonObj";
+			last = selected;
+			play.run(move);
+		}
+		Assert.Fail("no entry " + label + " in:\n" + play.monitor(Computer.landMenuBuffer));
+	}
+
+	static void waitForMenu(Play play, string line)
+	{
+		try { play.waitFor(() => text(play, Computer.landMenuBuffer).Contains(line), 600); } catch (Exception) { File.WriteAllText("/tmp/sn_menu", line + "\n" + play.run("show")); throw; }
+	}
+
+	// A monitor's text with its wrapped lines joined.
+	static string text(Play play, int bufferId)
+	{
+		return string.Join(" ", play.monitor(bufferId).Split('\n').Select(l => l.Trim()));
+	}
+
+	static string radar(Play play)
+	{
+		return play.run("show").Split('\n').First(l => l.StartsWith("=== radar"));
+	}
+
+	[Fact]
+	public void RadarScanShowsContactsAndMapZoom()
+	{
+		Play play = bootedRun();
+		// A wreck not seen yet comes into sight and is marked spotted; walls hit are discovered.
+		MapObject wreck = find(m => m.name.StartsWith("wreck-") && !m.isDiscovered());
+		Assert.DoesNotContain(wreck.name, radar(play));
+		walkTo(wreck);
+		play.run("wait 2");
+		Assert.Contains(wreck.name, radar(play));
+		Assert.True(wreck.isDiscovered());
+		Assert.Contains(GameObject.sceneObjects, o => o.GetComponent<MapWall>() != null && o.GetComponent<MapWall>().discovered);
+
+		// Map button, tab key, mouse wheel: zoomed map, world map, back to the radar.
+		Camera map = GameObject.Find("mapCamera").GetComponent<Camera>();
+		play.run("click mapZoomButtonObj");
+		Assert.Equal(12f, map.orthographicSize);
+		play.run("key tab\nwait 1");
+		Assert.Equal(GameSimulator.getInstance().getWorldSize() * 0.7f, map.orthographicSize);
+		Input.scrollWheel = 0.1f;
+		play.run("wait 1");
+		Input.scrollWheel = 0f;
+		Assert.Equal(8f, map.orthographicSize);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void PeriscopeDescribesContactsNearestFirst()
+	{
+		Play play = bootedRun();
+		walkTo(find(m => m.name.StartsWith("wreck-") && !m.isDiscovered()));
+		play.run("wait 5");
+		List<MapObject> inSight = RadarComp.getInstance().getVisibleMapObjects().OrderBy(m => m.distance).ToList();
+		Assert.NotEmpty(inSight);
+		// Button, then key: each press describes the next contact by distance, nearest first.
+		for (int i = 0; i < inSight.Count; i++)
+		{
+			play.run(i == 0 ? "click periscopeButtonObj" : "key space");
+			play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("//////"));
+			string scan = text(play, Computer.mainBuffer);
+			Assert.StartsWith("// periscope scan: " + inSight[i].getDescription(), scan);
+			if (inSight[i].canReceiveAttacks())
+				Assert.Contains("integrity: " + (int)inSight[i].getIntegrity() + "%", scan);
+			Assert.Contains(inSight[i].mapObjName, GameManager.gameData.periscopeCatalogue);
+			Assert.False(GameObject.Find("periscopeButtonObj").GetComponent<ButtonComp>().isLightOn());
+		}
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void FinderNamesTheTargetAndPointsTheArrowAtIt()
+	{
+		Play play = bootedRun();
+		FinderCameraDraw arrow = GameObject.Find("finderCamera").GetComponent<FinderCameraDraw>();
+		float value(string field) => (float)typeof(FinderCameraDraw).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(arrow);
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		Computer computer = Computer.getInstance();
+		Assert.True(computer.getNumTargets() >= 2);
+		string first = play.monitor(Computer.finderBuffer).Trim();
+		Assert.Equal(computer.getTargetName(0), first);
+
+		// Target 3 units straight ahead (heading north), then 3 units to the left.
+		Vector3 target = computer.getTargetLocation(0);
+		pawn.position = target - new Vector3(0, 3, 0);
+		play.run("wait 2");
+		Assert.Equal(3f, value("distance"), 2);
+		Assert.Equal(0f, value("angle"), 0);
+		pawn.position = target + new Vector3(3, 0, 0);
+		play.run("wait 2");
+		Assert.Equal(90f, value("angle"), 0);
+		Assert.True(value("side") > 0);
+
+		play.run("click finderNextButtonObj");
+		Assert.Equal(computer.getTargetName(1), play.monitor(Computer.finderBuffer).Trim());
+		Assert.Equal((computer.getTargetLocation(1) - pawn.position).magnitude, value("distance"), 1);
+		play.run("click finderPrevButtonObj");
+		Assert.Equal(first, play.monitor(Computer.finderBuffer).Trim());
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void NethookChargesHooksAndUnhooks()
+	{
+		Play play = bootedRun();
+		play.startEngine();
+		LandShip ship = LandShip.getInstance();
+		MapObject worker = find(m => m.getDisplayName().StartsWith("worker"));
+		walkTo(worker);
+		play.run("click jammerButtonObj");
+		Assert.Contains("nethook not charged", play.monitor(Computer.mainBuffer));
+
+		// Charged and beamed: "connecting", then the object's own menu; the lever drops back.
+		hook(play, worker);
+		Assert.Contains("nethook beamed", play.monitor(Computer.mainBuffer));
+		Assert.Contains("connecting", play.monitor(Computer.landMenuBuffer));
+		waitForMenu(play, "unhook (exit)");
+		Assert.StartsWith(worker.getDisplayName(), play.monitor(Computer.landMenuBuffer).Trim());
+		Assert.False(ship.isJammerOn());
+		Assert.Contains("WreckMapObj", GameManager.gameData.nethookCatalogue);
+		// Unhooking the fugitive worker's wreck moves the story on.
+		choose(play, "unhook (exit)");
+		Assert.False(ship.isJammerHooked());
+		Assert.Contains("target unhooked", play.monitor(Computer.mainBuffer));
+		Assert.Equal(1, GameManager.gameData.storyAdvance);
+
+		// A turret reads no coat of arms: refused.
+		hook(play, find(m => m is TurretMapObj));
+		waitForMenu(play, "connection refused");
+		choose(play, "cancel");
+		Assert.False(ship.isJammerHooked());
+		Assert.DoesNotContain("TurretMapObj", GameManager.gameData.nethookCatalogue);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void GateOpensAndStaysOpenAfterReload()
+	{
+		Play play = bootedRun();
+		play.startEngine();
+		GateMapObj gate = (GateMapObj)find(m => m is GateMapObj);
+		GameObject entrance = GameSimulator.getInstance().getProcMap().getGateEntranceWall(gate.getGateId(), gate.transform.position);
+		Assert.True(entrance.activeSelf);
+		hook(play, gate);
+		waitForMenu(play, "unhook (exit)");
+		choose(play, "open gate");
+		Assert.True(GameManager.gameData.wasGateEverOpened);
+		waitForMenu(play, "unhook (exit)");
+		Assert.Contains("gate is open", play.monitor(Computer.landMenuBuffer));
+		Assert.False(entrance.activeSelf);
+		Assert.Contains("access granted, gate open", text(play, Computer.mainBuffer));
+
+		// Saved and loaded again: the rebuilt gate opens its passage.
+		choose(play, "unhook (exit)");
+		play.run("key escape\nwait 5");
+		choose(play, "save and return to menu");
+		play.run("wait 50");
+		choose(play, "load previous game");
+		play.waitFor(() => !GameManager.getInstance().isMenuMode() && GameManager.getInstance().isMouseClickEnabled());
+		gate = (GateMapObj)find(m => m is GateMapObj);
+		Assert.False(GameSimulator.getInstance().getProcMap().getGateEntranceWall(gate.getGateId(), gate.transform.position).activeSelf);
+		Assert.Equal("", play.errors.ToString());
+	}
+}

@@ -1,0 +1,82 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// GameSimulator: world turns, island generation restart, the sky map (issues 5, 2).
+public class SimulatorTests
+{
+	// A saved flight launched from the start menu: the zeppelin cockpit is entered from the save.
+	internal static Play flight(System.Action<GameData> save)
+	{
+		Play play = new Play();
+		play.run("wait 200");
+		GameManager.gameData.zeppelinMode = true;
+		save(GameManager.gameData);
+		play.newRun();
+		return play;
+	}
+
+	static int turnsLeft()
+	{
+		return (int)typeof(GameSimulator).GetField("turnCounter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameSimulator.getInstance());
+	}
+
+	[Fact]
+	public void WorldTurnEndsWhenEveryObjectHasTakenItsTurnAndPlayerTurnOverReachesThem()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		GameSimulator sim = GameSimulator.getInstance();
+		List<MapObject> turning = sim.getMapObjs().FindAll(m => m.turnsEnabled());
+		LandSquidMapObj squid = (LandSquidMapObj)turning.Find(m => m is LandSquidMapObj);
+		// Turns as Engine starts them after a move: every object with turns takes one, and the world
+		// turn ends once each has told the simulator. A squid a step from the pawn sees it at the end
+		// of its turn, unless it has walked into the pawn and out of the radar's sight: then again.
+		for (int i = 0; !squid.isTrackingPlayer(); i++)
+		{
+			Assert.True(i < 6, "the squid never saw the pawn");
+			squid.transform.position = sim.getPawnPos() + new Vector3(1f, 0, 0);
+			play.waitFor(() => squid.isVisibleInRadar());
+			sim.startMapObjsTurn();
+			Assert.Equal(turning.Count, turnsLeft());
+			play.run("wait 1");
+			Assert.All(turning, m => Assert.True(m.isTurnInProgress()));
+			play.run("wait 100");
+			Assert.Equal(0, turnsLeft());
+			Assert.All(turning, m => Assert.False(m.isTurnInProgress()));
+		}
+		// The player's turn over makes the tracking squid attack.
+		Assert.Contains("aggressive activity", play.monitor(Computer.mainBuffer));
+		sim.playerTurnOver();
+		Assert.Equal(MapObject.stateAttacking, squid.getState());
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void FailedGatePlacementStartsTheIslandOverAndItStillFinishes()
+	{
+		Play play = new Play();
+		play.newRun();
+		GameSimulator sim = GameSimulator.getInstance();
+		sim.resetIsland();
+		// The gate step reached on a map with no cells: addGate throws.
+		ProcMap broken = sim.getProcMap();
+		broken.genSteps = 2;
+		IslandGenTask task = new IslandGenTask();
+		task.gameSim = sim;
+		task.islandSize = 1f;
+		task.numGates = 1;
+		GameManager.getInstance().addTask(task);
+		play.waitFor(() => task.isDone, 100);
+		ProcMap map = sim.getProcMap();
+		Assert.NotSame(broken, map);
+		Assert.True(map.isDoneGenerating());
+		Assert.Equal(1, map.numGates);
+		Assert.NotEmpty(map.getData().gatedSpawnPoints);
+		Assert.NotNull(map.getGateEntranceWall(0, map.getGateSpawnPoint(0)));
+		Assert.Same(map.getData(), GameManager.gameData.islandsData.Find(d => d.islandId == 0).procMapData);
+		Assert.Equal("", play.errors.ToString());
+	}
+}
