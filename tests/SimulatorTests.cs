@@ -32,13 +32,16 @@ public class SimulatorTests
 		List<MapObject> turning = sim.getMapObjs().FindAll(m => m.turnsEnabled());
 		LandSquidMapObj squid = (LandSquidMapObj)turning.Find(m => m is LandSquidMapObj);
 		// Turns as Engine starts them after a move: every object with turns takes one, and the world
-		// turn ends once each has told the simulator. A squid a step from the pawn sees it at the end
-		// of its turn, unless it has walked into the pawn and out of the radar's sight: then again.
+		// turn ends once each has told the simulator. A squid beside the pawn, in the radar's sight,
+		// sees it at the end of its turn (unless it has walked out of sight: then again, another side).
+		Vector3[] sides = { Vector3.right, -Vector3.right, Vector3.up, -Vector3.up };
 		for (int i = 0; !squid.isTrackingPlayer(); i++)
 		{
-			Assert.True(i < 6, "the squid never saw the pawn");
-			squid.transform.position = sim.getPawnPos() + new Vector3(1f, 0, 0);
-			play.waitFor(() => squid.isVisibleInRadar());
+			Assert.True(i < 8, "the squid never saw the pawn");
+			squid.transform.position = sim.getPawnPos() + sides[i % 4] * 1.5f;
+			play.run("wait 5");
+			if (!squid.isVisibleInRadar())
+				continue;
 			sim.startMapObjsTurn();
 			Assert.Equal(turning.Count, turnsLeft());
 			play.run("wait 1");
@@ -77,6 +80,38 @@ public class SimulatorTests
 		Assert.NotEmpty(map.getData().gatedSpawnPoints);
 		Assert.NotNull(map.getGateEntranceWall(0, map.getGateSpawnPoint(0)));
 		Assert.Same(map.getData(), GameManager.gameData.islandsData.Find(d => d.islandId == 0).procMapData);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void SkyMapPlacesTheIslandsAndAppendsTheLighthouseIsland()
+	{
+		// The lighthouse record and a full hyper-charge reveal the lighthouse island on entering the zeppelin.
+		Play play = flight(d =>
+		{
+			d.hyperdriveCharge = 100f;
+			d.playerData.records.Add(Ship.getInstance().makeRecord(ResourcesCatalogue.recordLighthouse));
+		});
+		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("lighthouse coordinates added"), 400);
+		GameSimulator sim = GameSimulator.getInstance();
+		SkyProcMap sky = sim.getSkyMap();
+		int lighthouse = sky.getMaxIslands();
+		Assert.Equal(lighthouse + 1, sky.getNumIslandCoords());
+		List<Vector3> coords = sky.getIslandsCoord();
+		Assert.Equal(coords, GameManager.gameData.islandsCoord.ConvertAll(v => (Vector3)v));
+		Assert.All(coords, c => Assert.True(Mathf.Abs(c.x) <= sky.getWidthBound() && Mathf.Abs(c.y) <= sky.getHeightBound() && c.z == sky.getZDepth()));
+		Assert.True(sim.isLighouseIslandId(lighthouse));
+		Assert.False(sim.isLighouseIslandId(lighthouse - 1));
+		Assert.Equal(new[] { "Ashen Shelf", "Salt Reach", "Cinder Flats", "Gray Hollow", "Rust Plain", "Lighthouse Dock" }, sky.getIslandsName());
+
+		// Reloaded, the same islands come back from the save, the lighthouse still last.
+		GameDataSerializer.save(GameManager.gameData);
+		GameManager.gameData = GameDataSerializer.load();
+		SkyProcMap reloaded = sim.getSkyMap();
+		Assert.NotSame(sky, reloaded);
+		Assert.Equal(coords, reloaded.getIslandsCoord());
+		Assert.True(reloaded.lighthouseIslandDiscovered());
+		Assert.Equal("Lighthouse Dock", reloaded.getIslandName(lighthouse));
 		Assert.Equal("", play.errors.ToString());
 	}
 }
