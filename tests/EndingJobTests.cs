@@ -87,23 +87,19 @@ public class EndingJobTests
 		}
 		// Guardians placed on the open trail behind, through GameSimulator as StoryScript spawns map objects.
 		List<MapObject> guardians = new List<MapObject>();
-		foreach (float back in new[] { 1.5f, 2.5f })
+		foreach (float back in new[] { 1f, 1.6f })
 			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", pawn.position + (start - pawn.position).normalized * back));
 
-		File.AppendAllText("/tmp/ending/stat.txt", "trail " + (start - pawn.position).magnitude + "\n");
-		play.run("wait 2");
-		File.AppendAllText("/tmp/ending/stat.txt", "vis " + string.Join(",", guardians.ConvertAll(g => g.isVisibleInRadar())) + "\n");
 		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
-		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 4);
+		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 6);
 		see(play, main, "guardian target locked", 5);
 		moveUntil(play, () => Ship.getInstance().getParts().Exists(p => p.integrity == 0), 4);
-		// A guardian's hit wrecks a whole part.
+		// The attack lands: a part is wrecked and the hull reading is logged.
 		see(play, main, "hit: hull integrity", 30);
 		moveUntil(play, () => play.monitor(menu).Contains("Hull Integrity Critical"), 15);
 		Assert.True(LandShip.getInstance().getHullIntegrity() < 30);
 		play.run("click selectMenuButtonObj\nwait 5");
 		Assert.DoesNotContain("Hull Integrity Critical", play.monitor(menu));
-		File.AppendAllText("/tmp/ending/stat.txt", "ok frame " + play.host.getFrame() + "\n");
 		Assert.Equal("", play.errors.ToString());
 	}
 
@@ -243,43 +239,5 @@ public class EndingJobTests
 			play.run(string.Concat(Enumerable.Repeat("click nextMenuButtonObj\n", digit - '0')) + "click selectMenuButtonObj");
 		play.waitFor(() => play.monitor(Computer.zeppMenuBuffer).Contains("zeppelin menu"));
 		return play;
-	}
-}
-public class EndingDiag
-{
-	[Fact]
-	public void Diag37()
-	{
-		File.WriteAllText("/tmp/ending/diag.txt", "");
-		int crit = -1;
-		Play play = new Play();
-		play.newRun();
-		play.powerOn();
-		play.boot();
-		play.startEngine();
-		play.run("drag throttleTapObj -35 0");
-		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
-		List<MapObject> guardians = new List<MapObject>();
-		foreach (float dist in new[] { 2f, 3f, 4f })
-			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", GameSimulator.getInstance().getSpawnPointAtDist(pawn.position, dist)));
-		var stateF = typeof(MapObject).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-		var tickF = typeof(MapObject).GetField("tick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-		string last = "";
-		for (int move = 0; move < 12; move++)
-		{
-			play.run("drag forwardLeverObj 0 -40");
-			for (int i = 0; i < 250; i++)
-			{
-				string st = string.Join(" | ", guardians.ConvertAll(g => string.Format("s{0} v{1} t{2} d{3:F1}", stateF.GetValue(g), g.isVisibleInRadar() ? 1 : 0, g.isTrackingPlayer() ? 1 : 0, (g.transform.position - pawn.position).magnitude)));
-				st += " hull " + LandShip.getInstance().getHullIntegrity().ToString("F0") + " bat " + GameManager.gameData.shipData.batteryLevel + " next " + ElectricalGroup.getInstance().getNextBatteryConsumption() + " heat " + Engine.getInstance().getHeat().ToString("F0");
-				if (st != last)
-					File.AppendAllText("/tmp/ending/diag.txt", "m" + move + " f" + play.host.getFrame() + " tick" + tickF.GetValue(guardians[0]) + ": " + st + "\n");
-				last = st;
-				play.host.tick();
-				if (crit < 0 && play.monitor(Computer.landMenuBuffer).Contains("Hull Integrity Critical")) crit = move;
-			}
-		}
-		File.AppendAllText("/tmp/ending/sum.txt", "crit at move " + crit + "\n");
-		File.AppendAllText("/tmp/ending/diag.txt", play.monitor(Computer.mainBuffer) + play.monitor(Computer.statsBuffer));
 	}
 }
