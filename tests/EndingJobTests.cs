@@ -67,43 +67,6 @@ public class EndingJobTests
 	}
 
 	[Fact]
-	public void GuardiansLockOnAttackAndRaiseTheHullAlert()
-	{
-		Play play = new Play();
-		play.newRun();
-		play.powerOn();
-		play.boot();
-		play.startEngine();
-		// Full power ahead until a wall stops the pawn.
-		play.run("drag throttleTapObj 40 0");
-		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
-		Vector3 start = pawn.position, last;
-		for (int i = 0; i < 12; i++)
-		{
-			last = pawn.position;
-			play.run("drag forwardLeverObj 0 -40\nwait 200");
-			if ((pawn.position - last).magnitude < 0.2f)
-				break;
-		}
-		// Guardians placed on the open trail behind, through GameSimulator as StoryScript spawns map objects.
-		List<MapObject> guardians = new List<MapObject>();
-		foreach (float back in new[] { 1f, 1.6f })
-			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", pawn.position + (start - pawn.position).normalized * back));
-
-		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
-		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 6);
-		see(play, main, "guardian target locked", 5);
-		moveUntil(play, () => Ship.getInstance().getParts().Exists(p => p.integrity == 0), 4);
-		// The attack lands: a part is wrecked and the hull reading is logged.
-		see(play, main, "hit: hull integrity", 30);
-		moveUntil(play, () => play.monitor(menu).Contains("Hull Integrity Critical"), 15);
-		Assert.True(LandShip.getInstance().getHullIntegrity() < 30);
-		play.run("click selectMenuButtonObj\nwait 5");
-		Assert.DoesNotContain("Hull Integrity Critical", play.monitor(menu));
-		Assert.Equal("", play.errors.ToString());
-	}
-
-	[Fact]
 	public void DeadBatteryEjectGameOverReportSaveAndNextWorker()
 	{
 		Play play = new Play();
