@@ -62,7 +62,9 @@ public static class Scene
 	//================================ radar map
 	static void buildMap()
 	{
-		obj("mapWalls");
+		// Three deep in z: the walls inside (laid in two orientations) then stop the rays that turrets
+		// and movers cast one unit above the map plane.
+		obj("mapWalls").transform.localScale = new Vector3(1f, 1f, 3f);
 		obj("grid").AddComponent<MeshRenderer>();
 
 		GameObject pawn = obj("mapPlayerPawn", null, pawnLayer, "player");

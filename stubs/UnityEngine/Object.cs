@@ -257,7 +257,9 @@ namespace UnityEngine
 			set => localRot = rawParent == null ? value : Quaternion.Inverse(rawParent.rotation) * value;
 		}
 
-		public Vector3 lossyScale => rawParent == null ? localScl : Vector3.Scale(rawParent.lossyScale, localScl);
+		// Length of each local axis in world space (exact while the parent chain adds no shear).
+		public Vector3 lossyScale => rawParent == null ? localScl : new Vector3(axis(new Vector3(localScl.x, 0f, 0f)), axis(new Vector3(0f, localScl.y, 0f)), axis(new Vector3(0f, 0f, localScl.z)));
+		float axis(Vector3 v) => (rawParent.TransformPoint(localRot * v) - rawParent.TransformPoint(Vector3.zero)).magnitude * Math.Sign(v.x + v.y + v.z);
 
 		public Vector3 up => rotation * new Vector3(0f, 1f, 0f);
 		public Vector3 forward => rotation * new Vector3(0f, 0f, 1f);
