@@ -121,6 +121,22 @@ public class InventoryJobTests
 		choose(play, "back");
 		use(play, "fuel refill");
 		Assert.Contains("is not low on fuel.", text(play, Computer.landMenuBuffer));
+		choose(play, "back");
+
+		// Low as a save holds them, both refills work and are used up.
+		ShipData data = GameManager.gameData.shipData;
+		data.batteryLevel = 20;
+		data.fuelTank1 = data.fuelTank2 = 10;
+		int items = storage.Count;
+		use(play, "battery");
+		play.waitFor(() => menu(play).Contains("battery recharged"));
+		Assert.True(data.batteryLevel > 80); // 100, less a turn's use
+		play.waitFor(() => menu(play).Contains("main menu"));
+		use(play, "fuel refill");
+		play.waitFor(() => menu(play).Contains("tank refilled"));
+		Assert.Equal(110, data.fuelTank1 + data.fuelTank2);
+		play.waitFor(() => menu(play).Contains("main menu"));
+		Assert.Equal(items - 2, storage.Count);
 		Assert.Equal("", play.errors.ToString());
 	}
 

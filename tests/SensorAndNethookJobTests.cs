@@ -27,20 +27,29 @@ public class SensorAndNethookJobTests
 	{
 		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
 		Vector3 at = mapObj.transform.position;
-		List<Collider> walls = GameObject.sceneObjects.Where(o => o.layer == 10 && o.activeInHierarchy).Select(o => o.GetComponent<Collider>()).ToList();
+		List<GameObject> walls = GameObject.sceneObjects.Where(o => o.layer == 10 && o.activeInHierarchy).ToList();
 		for (int i = 0; i < 48; i++)
 		{
 			Vector3 from = at + Quaternion.AngleAxis(i * 15f, Vector3.forward) * Vector3.up * (i < 24 ? 1.5f : 1f);
 			float dist(MapObject m) => new Vector3(m.transform.position.x - from.x, m.transform.position.y - from.y, 0).magnitude;
 			RaycastHit hit;
 			if (Physics.Raycast(new Ray(from, at - from), out hit, 5f, (1 << 9) | (1 << 10)) && hit.collider.gameObject == mapObj.gameObject
-				&& !walls.Any(w => w.bounds.Contains(from)) && GameSimulator.getInstance().getMapObjs().All(m => m == mapObj || dist(m) > dist(mapObj)))
+				&& !walls.Any(w => inWall(w, from)) && GameSimulator.getInstance().getMapObjs().All(m => m == mapObj || dist(m) > dist(mapObj)))
 			{
 				pawn.position = new Vector3(from.x, from.y, pawn.position.z);
 				return pawn;
 			}
 		}
 		throw new Exception("no open ground in sight of " + mapObj.name);
+	}
+
+	// Within a wall's box, or less than the pawn's half size from it.
+	static bool inWall(GameObject wall, Vector3 p)
+	{
+		p.z = wall.transform.position.z;
+		Vector3 local = Quaternion.Inverse(wall.transform.rotation) * (p - wall.transform.position);
+		Vector3 half = Vector3.Scale(wall.GetComponent<BoxCollider>().size, wall.transform.lossyScale) * 0.5f;
+		return Mathf.Abs(local.x) < Mathf.Abs(half.x) + 0.3f && Mathf.Abs(local.y) < Mathf.Abs(half.y) + 0.3f && Mathf.Abs(local.z) < Mathf.Abs(half.z) + 0.3f;
 	}
 
 	// Nethook lever on until the target is in the hook's range, then the nethook button.
@@ -52,33 +61,35 @@ public class SensorAndNethookJobTests
 		if (target.isMovingObject())
 			play.run("click radarSwitchObj\nclick radarSwitchObj");
 		play.run("click jammerSwitchObj");
-		try { play.waitFor(() => LandShip.getInstance().getJammedMapObject() == target, 600); } catch (Exception) { File.WriteAllText("/tmp/sn_" + target.mapObjName, target.name + " " + target.transform.position + " jammed " + LandShip.getInstance().getJammedMapObject()?.name + " level " + LandShip.getInstance().getJammerLevel() + "\n" + play.run("show")); throw; }
+		play.waitFor(() => LandShip.getInstance().getJammedMapObject() == target, 600);
 		play.run("click jammerButtonObj");
 	}
 
 	// The menu monitor's entry that reads label, reached with the next/prev buttons, then selected.
 	static void choose(Play play, string label)
 	{
-		string move = "click nextMenuButtonObj", last = null;
+		string move = "click nextMenuButtonObj";
+		int last = -1;
 		for (int i = 0; i < 40; i++)
 		{
-			string selected = play.monitor(Computer.landMenuBuffer).Split('\n').FirstOrDefault(l => l.StartsWith(">")) ?? "";
-			if (selected.Substring(Math.Min(1, selected.Length)).Trim() == label)
+			string[] lines = play.monitor(Computer.landMenuBuffer).Split('\n');
+			int row = Array.FindIndex(lines, l => l.StartsWith(">"));
+			if (row >= 0 && lines[row].Substring(1).Trim() == label)
 			{
 				play.run("click selectMenuButtonObj");
 				return;
 			}
-			if (selected == last)
+			if (row >= 0 && row == last)
 				move = "click prevMenuButtonObj";
-			last = selected;
-			play.run(move);
+			last = row;
+			play.run(row < 0 ? "wait 5" : move);
 		}
 		Assert.Fail("no entry " + label + " in:\n" + play.monitor(Computer.landMenuBuffer));
 	}
 
 	static void waitForMenu(Play play, string line)
 	{
-		try { play.waitFor(() => text(play, Computer.landMenuBuffer).Contains(line), 600); } catch (Exception) { File.WriteAllText("/tmp/sn_menu", line + "\n" + play.run("show")); throw; }
+		play.waitFor(() => text(play, Computer.landMenuBuffer).Contains(line), 600);
 	}
 
 	// A monitor's text with its wrapped lines joined.
@@ -207,6 +218,34 @@ public class SensorAndNethookJobTests
 	}
 
 	[Fact]
+	public void HookedWreckDownloadsGivesItsStorageAndLog()
+	{
+		Play play = bootedRun();
+		play.startEngine();
+		MapObject wreck = find(m => m.name.StartsWith("wreck-") && !m.getDisplayName().StartsWith("worker"));
+		int carried = Ship.getInstance().getResources().Count;
+		hook(play, wreck);
+		// The first ordinary wreck gives tech note 1, downloaded on connection.
+		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("added new field-notes"));
+		Assert.Contains(GameManager.gameData.playerData.fieldNotes, n => n.header == "tech note 1");
+
+		choose(play, "storage");
+		choose(play, "acquire all");
+		waitForMenu(play, "resources empty");
+		Assert.Equal(0, wreck.getNumResources());
+		Assert.True(Ship.getInstance().getResources().Count > carried);
+
+		choose(play, "back");
+		// The first wreck log: its "[magmatic seas]" mark becomes a field note.
+		choose(play, "display log");
+		waitForMenu(play, "Hull melted in the");
+		int type = GameManager.gameData.mapObjTypeIds.IndexOf("WreckMapObj");
+		Assert.Equal(1, GameManager.gameData.consumedLogs[type]);
+		play.waitFor(() => GameManager.gameData.playerData.fieldNotes.Exists(n => n.header == "magmatic seas"), 100);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
 	public void GateOpensAndStaysOpenAfterReload()
 	{
 		Play play = bootedRun();
@@ -232,6 +271,102 @@ public class SensorAndNethookJobTests
 		play.waitFor(() => !GameManager.getInstance().isMenuMode() && GameManager.getInstance().isMouseClickEnabled());
 		gate = (GateMapObj)find(m => m is GateMapObj);
 		Assert.False(GameSimulator.getInstance().getProcMap().getGateEntranceWall(gate.getGateId(), gate.transform.position).activeSelf);
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
+	public void SpecialAccessPointsScanSummonSentinelsAndUnlock()
+	{
+		// A save carried to the second island (the altar's) with a heraldry scrambler and a battery
+		// auto-charge mounted, spare batteries for the hooks' drain, the arsenal and altar records.
+		Play play = new Play();
+		play.run("wait 200");
+		GameData data = GameManager.gameData;
+		data.islandsData.Add(new IslandData());
+		data.currentIslandId = 1;
+		foreach (Resource r in new[] { ResourcesCatalogue.newHeraldry1Resource(), ResourcesCatalogue.newBatteryAutoChargeResource() })
+		{
+			r.equipped = true;
+			data.playerData.resources.Add(r);
+		}
+		data.playerData.resources.Add(ResourcesCatalogue.newBatteryResource());
+		data.playerData.resources.Add(ResourcesCatalogue.newBatteryResource());
+		data.playerData.records.Add(Ship.getInstance().makeRecord(ResourcesCatalogue.recordArsenal));
+		data.playerData.records.Add(Ship.getInstance().makeRecord(ResourcesCatalogue.recordAltar));
+		play.run("click selectMenuButtonObj");
+		play.waitFor(() => !GameManager.getInstance().isMenuMode() && GameManager.getInstance().isMouseClickEnabled());
+		play.powerOn();
+		play.boot();
+		play.run("wait 600");
+		play.startEngine();
+		Ship ship = Ship.getInstance();
+		int knots = data.playerData.weaponCodes.Count;
+
+		// Arsenal: a monitored connection downloads its knot and completes the record; browsing
+		// wears the scan bar down to a breach that summons sentinels.
+		hook(play, find(m => m is ArsenalMapObj));
+		waitForMenu(play, "connection untrusted");
+		choose(play, "ok");
+		waitForMenu(play, "access arsenal");
+		Assert.True(ship.getRecordById(ResourcesCatalogue.recordArsenal).completed);
+		Assert.Contains("scanning", play.monitor(Computer.landMenuBuffer));
+		choose(play, "access arsenal");
+		waitForMenu(play, "Single hitch");
+		play.waitFor(() => data.playerData.weaponCodes.Count == knots + 1, 300);
+		for (int i = 0; i < 60 && !text(play, Computer.landMenuBuffer).Contains("security breach!"); i++)
+			play.run(i % 2 == 0 ? "click nextMenuButtonObj" : "click prevMenuButtonObj");
+		Assert.Contains("security breach!", text(play, Computer.landMenuBuffer));
+		choose(play, "back");
+		choose(play, "unhook (exit)");
+		// The sentinels come in at the radar's edge where it is open: the pawn goes to the road
+		// point with the most open directions.
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		pawn.position = GameSimulator.getInstance().getProcMap().getData().roadSpawnPoints.Select(v => new Vector3(v.x, v.y, pawn.position.z))
+			.OrderByDescending(p => Enumerable.Range(0, 36).Count(i => !Physics.Raycast(new Ray(p, Quaternion.AngleAxis(i * 10f, Vector3.forward) * Vector3.up), out RaycastHit h, 5f))).First();
+		play.waitFor(() => GameSimulator.getInstance().getMapObjs().Exists(m => m is SentinelMapObj), 500);
+
+		// Sentinel: system check, deactivate; its storage opens.
+		SentinelMapObj sentinel = (SentinelMapObj)find(m => m is SentinelMapObj);
+		hook(play, sentinel);
+		waitForMenu(play, "connection untrusted");
+		choose(play, "ok");
+		waitForMenu(play, "system check");
+		choose(play, "system check");
+		choose(play, "deactivate");
+		play.waitFor(() => sentinel.getIntegrity() == 0f, 300);
+		choose(play, "system check");
+		waitForMenu(play, "error!");
+		choose(play, "back");
+		choose(play, "storage");
+		waitForMenu(play, "acquire all");
+		choose(play, "back");
+		choose(play, "unhook (exit)");
+
+		// Pillar: three sub-locks unlocked free its log, which notes the royal arsenal.
+		hook(play, find(m => m is AltarPillarMapObj));
+		waitForMenu(play, "inspect sub-systems");
+		choose(play, "inspect sub-systems");
+		for (int i = 0; i < 3; i++)
+		{
+			choose(play, "sys locked");
+			choose(play, "unlock");
+		}
+		choose(play, "log unlocked");
+		waitForMenu(play, "Knots moved to the");
+		play.waitFor(() => data.playerData.fieldNotes.Exists(n => n.header == "royal arsenal"), 100);
+		choose(play, "back");
+		choose(play, "unhook (exit)");
+
+		// Every pillar destroyed (as the knot-matrix's shots do, J26) opens the altar cell; the
+		// altar terminal then locates the lighthouse, recorded on unhook.
+		AltarPillarMapObj.pillars.ForEach(p => p.takeDamage(100f));
+		play.waitFor(() => ship.getRecordById(ResourcesCatalogue.recordAltar).completed, 400);
+		MapObject altar = find(m => m is AltarTerminalMapObj);
+		hook(play, altar);
+		waitForMenu(play, "scanning for lighthouse");
+		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("lighthouse located"), 800);
+		choose(play, "unhook (exit)");
+		Assert.True(ship.getRecordById(ResourcesCatalogue.recordLighthouse).completed);
 		Assert.Equal("", play.errors.ToString());
 	}
 }

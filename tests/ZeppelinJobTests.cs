@@ -116,6 +116,12 @@ public class ZeppelinJobTests
 		Assert.Contains(GameManager.gameData.playerData.resources, r => r.name == "map");
 		Assert.Contains(GameManager.gameData.playerData.fieldNotes, n => n.header == "the lighthouse" && n.filled);
 		Assert.Equal("0.1.2.3.4", GameManager.gameData.playerData.zeppelinSignals[0].codeStr);
+		// "signals" lists it; selecting it lights its pattern (dimly) on the button matrix.
+		choose(play, Computer.zeppMenuBuffer, "signals", "Spare Parts Oasis");
+		see(play, Computer.zeppMenuBuffer, "0.1.2.3.4");
+		List<ButtonComp> matrix = ZeppelinShip.getInstance().getMatrixButtons();
+		Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Enumerable.Range(0, matrix.Count).Where(i =>
+			matrix[i].button.GetComponent<Renderer>().material.GetColor("_EmissionColor") == matrix[i].emissionColorOn * 0.4f));
 		Assert.Equal("", play.errors.ToString());
 	}
 
