@@ -67,6 +67,47 @@ public class EndingJobTests
 	}
 
 	[Fact]
+	public void GuardiansLockOnAttackAndRaiseTheHullAlert()
+	{
+		Play play = new Play();
+		play.newRun();
+		play.powerOn();
+		play.boot();
+		play.startEngine();
+		// Full power ahead until a wall stops the pawn: each further move then ends a turn in place.
+		play.run("drag throttleTapObj 40 0");
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		Vector3 last;
+		do
+		{
+			last = pawn.position;
+			play.run("drag forwardLeverObj 0 -40\nwait 200");
+		} while ((pawn.position - last).magnitude > 0.2f);
+		// Guardians on the open ground around the pawn (the freest of eight headings), through GameSimulator
+		// as StoryScript spawns map objects.
+		Vector3 open = Enumerable.Range(0, 8).Select(i => Quaternion.AngleAxis(i * 45f, Vector3.forward) * Vector3.up)
+			.OrderBy(d => Physics.Raycast(new Ray(pawn.position, d), out RaycastHit hit, 3f, (1 << Scene.wallLayer) | (1 << Scene.mapObjLayer)) ? hit.distance : 3f).Last();
+		List<MapObject> guardians = new List<MapObject>();
+		foreach (float away in new[] { 1.3f, 2f })
+			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", pawn.position + open * away));
+
+		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
+		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 6);
+		see(play, main, "guardian target locked", 5);
+		// Its attack (then it scouts again) wrecks a part and the hull reading is logged (an alert may clear the
+		// log's "guardian attacked"); bumps and attacks bring the hull down to the alert.
+		MapObject hunter = guardians.Find(g => g.isTrackingPlayer());
+		moveUntil(play, () => !hunter.isTrackingPlayer(), 4);
+		Assert.Contains(Ship.getInstance().getParts(), p => p.integrity == 0);
+		see(play, main, "hit: hull integrity", 30);
+		moveUntil(play, () => play.monitor(menu).Contains("Hull Integrity Critical"), 15);
+		Assert.True(LandShip.getInstance().getHullIntegrity() < 30);
+		play.run("click selectMenuButtonObj\nwait 5");
+		Assert.DoesNotContain("Hull Integrity Critical", play.monitor(menu));
+		Assert.Equal("", play.errors.ToString());
+	}
+
+	[Fact]
 	public void DeadBatteryEjectGameOverReportSaveAndNextWorker()
 	{
 		Play play = new Play();
