@@ -5,13 +5,6 @@ using Xunit;
 // Land cockpit: power, boot, drive (jobs J9-J18).
 public class CockpitJobTests
 {
-	// Each digit set with the "next" menu button and confirmed with "select".
-	static void enterCode(Play play, string code)
-	{
-		foreach (char digit in code)
-			play.run(string.Concat(Enumerable.Repeat("click nextMenuButtonObj\n", digit - '0')) + "click selectMenuButtonObj");
-	}
-
 	// Next on the menu monitor until the entry is selected (">label"), then select.
 	static void choose(Play play, string label)
 	{
@@ -44,11 +37,11 @@ public class CockpitJobTests
 		play.run("click computerSwitchObj");
 		string code = Regex.Match(play.monitor(Computer.mainBuffer), @"startup code: (\d+)").Groups[1].Value;
 		Assert.Equal(3, code.Length);
-		enterCode(play, ((int.Parse(code) + 1) % 1000).ToString("000"));
+		play.enterCode(((int.Parse(code) + 1) % 1000).ToString("000"));
 		Assert.Contains("wrong code", play.monitor(Computer.mainBuffer));
 		Assert.False(Computer.getInstance().isBooted());
 
-		enterCode(play, code);
+		play.enterCode(code);
 		play.waitFor(() => Computer.getInstance().isBooted());
 		Assert.Equal(1, emitted);
 		play.run("wait 600");

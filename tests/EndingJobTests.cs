@@ -18,27 +18,27 @@ public class EndingJobTests
 		play.boot();
 		Assert.Equal(0, GameManager.gameData.helperCheck);
 		play.startEngine();
-		see(play, main, "system check 1/4: motion");
+		play.see(main, "system check 1/4: motion");
 		play.waitFor(() => GameManager.gameData.helperCheck == 1);
 
 		// Check 2 comes due with the next boot and runs at the next engine start: heat preset, motion locked.
 		reboot(play);
 		Assert.Equal(2, GameManager.gameData.helperCheck);
 		restartEngine(play);
-		see(play, main, "system check 2/4: cloak");
-		see(play, main, "release engine heat: pending");
+		play.see(main, "system check 2/4: cloak");
+		play.see(main, "release engine heat: pending");
 		Vector3 pawn = GameObject.Find("mapPlayerPawn").transform.position;
 		play.run("drag forwardLeverObj 0 -40\nwait 100");
 		Assert.Equal(pawn, GameObject.Find("mapPlayerPawn").transform.position);
 		play.run("drag heatReleasePuller 0 -100");
-		see(play, main, "release engine heat: ok");
+		play.see(main, "release engine heat: ok");
 		play.run("drag cloakTapObj 60 0");
-		see(play, main, "optimized cloak");
+		play.see(main, "optimized cloak");
 		play.waitFor(() => GameManager.gameData.helperCheck == 3);
 
 		reboot(play);
 		restartEngine(play);
-		see(play, main, "system check 3/4: radar");
+		play.see(main, "system check 3/4: radar");
 		play.waitFor(() => GameManager.gameData.helperCheck == 5);
 
 		// Pause "unlock eject", then eject: the next run's island 0 starts the turns tutorial.
@@ -54,14 +54,14 @@ public class EndingJobTests
 		play.powerOn();
 		play.boot();
 		play.startEngine();
-		see(play, main, "system check 4/4: radio");
-		see(play, menu, "Incoming radio broadcast");
+		play.see(main, "system check 4/4: radio");
+		play.see(menu, "Incoming radio broadcast");
 		pawn = GameObject.Find("mapPlayerPawn").transform.position;
 		play.run("click engineButtonObj\ndrag forwardLeverObj 0 -40\nwait 100");
 		Assert.True(Engine.getInstance().isSwitchedOn());
 		Assert.Equal(pawn, GameObject.Find("mapPlayerPawn").transform.position);
 		play.run("click intercomObj");
-		see(play, main, "system checks complete");
+		play.see(main, "system checks complete");
 		Assert.Equal(7, GameManager.gameData.helperCheck);
 		Assert.Equal("", play.errors.ToString());
 	}
@@ -93,13 +93,13 @@ public class EndingJobTests
 
 		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
 		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 6);
-		see(play, main, "guardian target locked", 5);
+		play.see(main, "guardian target locked", 5);
 		// Its attack (then it scouts again) wrecks a part and the hull reading is logged (an alert may clear the
 		// log's "guardian attacked"); bumps and attacks bring the hull down to the alert.
 		MapObject hunter = guardians.Find(g => g.isTrackingPlayer());
 		moveUntil(play, () => !hunter.isTrackingPlayer(), 4);
 		Assert.Contains(Ship.getInstance().getParts(), p => p.integrity == 0);
-		see(play, main, "hit: hull integrity", 30);
+		play.see(main, "hit: hull integrity", 30);
 		moveUntil(play, () => play.monitor(menu).Contains("Hull Integrity Critical"), 15);
 		Assert.True(LandShip.getInstance().getHullIntegrity() < 30);
 		play.run("click selectMenuButtonObj\nwait 5");
@@ -120,7 +120,7 @@ public class EndingJobTests
 		int worker = GameManager.gameData.workerId;
 
 		// Engine off, the battery runs down: alert, then the eject lid opens.
-		see(play, main, "Battery Level Critical", 2000);
+		play.see(main, "Battery Level Critical", 2000);
 		play.waitFor(() => GameManager.gameData.lastDeath == "battery", 1000);
 		BigSwitchComp lid = Host.findObject("ejectLidObj").GetComponent<BigSwitchComp>();
 		Assert.False(lid.isLocked());
@@ -128,8 +128,8 @@ public class EndingJobTests
 		play.run("click ejectButtonObj");
 
 		// Back at the start menu with the report; the save holds the game over.
-		see(play, menu, ">launch new", 600);
-		see(play, main, "Incident report on worker-" + worker + ". Battery drained.");
+		play.see(menu, ">launch new", 600);
+		play.see(main, "Incident report on worker-" + worker + ". Battery drained.");
 		Assert.DoesNotContain("never started", play.monitor(main));
 		GameData save = GameDataSerializer.load();
 		Assert.Equal(1, save.numGameOvers);
@@ -151,50 +151,44 @@ public class EndingJobTests
 		// The save as the game holds it once the crystal's hypercharge is full, in flight.
 		Play play = savedFlight(data => data.hyperdriveCharge = 100f);
 		play.run("drag migrationLeverObj 0 -60");
-		see(play, main, "migration protocol unlocked");
+		play.see(main, "migration protocol unlocked");
 		Assert.True(FinalRoom.getInstance().shouldFinalPanelBeOpen());
 		play.run("drag finalPanelObj 0 60");
 		Assert.True(Host.findObject("finalMigrationButtonObj").GetComponent<ButtonComp>().isLightOn());
 		play.run("click finalMigrationButtonObj");
-		see(play, main, "migration protocol activated", 1000);
+		play.see(main, "migration protocol activated", 1000);
 
 		play.run("click sequenceSwitch2");
-		see(play, main, "wrong activation order");
+		play.see(main, "wrong activation order");
 		play.run("click sequenceSwitch1\nwait 120\nclick sequenceSwitch2\nwait 120\nclick sequenceSwitch3\nwait 120\nclick sequenceSwitch4");
-		see(play, main, "broadcast trail message to other migrants");
+		play.see(main, "broadcast trail message to other migrants");
 		play.run(string.Concat(Enumerable.Repeat("click morseKeyObj\n", 22)));
-		see(play, main, "balance fusion drives");
+		play.see(main, "balance fusion drives");
 		play.run("key escape");
 		Assert.False(GameManager.getInstance().isGamePaused());
 
 		// One lever alone unbalances its side: every control goes back to off.
 		string switches = "click thrusterSwitchTopLeft\nclick thrusterSwitchBottomLeft\nclick thrusterSwitchTopRight\nclick thrusterSwitchBottomRight";
 		play.run(switches + "\ndrag thrusterTopLeft 100 0");
-		see(play, main, "thrusters out of balance");
-		see(play, main, "launch sequence reset");
+		play.see(main, "thrusters out of balance");
+		play.see(main, "launch sequence reset");
 		play.run(switches);
 		for (int i = 0; i < 5; i++)
 			play.run("drag thrusterTopLeft 20 0\ndrag thrusterBottomLeft 20 0\ndrag thrusterTopRight 20 0\ndrag thrusterBottomRight 20 0");
-		see(play, main, "full thrust reached");
-		see(play, main, "god-speed fusion: achieved", 600);
-		see(play, main, "incoming broadcast", 3000);
+		play.see(main, "full thrust reached");
+		play.see(main, "god-speed fusion: achieved", 600);
+		play.see(main, "incoming broadcast", 3000);
 		play.run("click finalRadioButtonObj");
-		see(play, main, "you are not supposed to be here");
+		play.see(main, "you are not supposed to be here");
 
 		// The end: the start entry is locked and the last bulletin shows, also after a reload.
 		play.waitFor(() => GameManager.gameData.wasGameEnded, 200);
-		see(play, menu, ">entry is locked");
-		see(play, main, "The fugitive reached the lighthouse.");
+		play.see(menu, ">entry is locked");
+		play.see(main, "The fugitive reached the lighthouse.");
 		Assert.True(GameDataSerializer.load().wasGameEnded);
 		play.run("click selectMenuButtonObj\nwait 20");
 		Assert.True(GameManager.getInstance().isMenuMode());
 		Assert.Equal("", play.errors.ToString());
-	}
-
-	// Waits for the text on the monitor (logs print a line a tick; long lines wrap).
-	static void see(Play play, int buffer, string text, int max = 400)
-	{
-		play.waitFor(() => play.monitor(buffer).Replace("\n", " ").Contains(text), max);
 	}
 
 	// Computer lever off, then on with the startup code.

@@ -53,14 +53,32 @@ public class Play
 		run("drag batterySwitchObj 0 -60\nwait 50\nclick monitorMainSwitchObj\nclick monitorSecondarySwitchObj\nclick monitorStatsSwitchObj\nclick radarSwitchObj\nclick finderSwitchObj");
 	}
 
-	// Computer lever, the startup code read off the main monitor and entered, then the boot.
+	// Computer lever, then the startup code.
 	public void boot()
 	{
 		run("click computerSwitchObj");
-		string code = Regex.Match(monitor(Computer.mainBuffer), @"startup code: (\d+)").Groups[1].Value;
+		enterStartupCode();
+	}
+
+	// The startup code read off the main monitor and entered with the menu buttons; then the boot.
+	public void enterStartupCode()
+	{
+		see(Computer.mainBuffer, "startup code:");
+		enterCode(Regex.Match(monitor(Computer.mainBuffer), @"startup code: (\d+)").Groups[1].Value);
+		waitFor(() => Computer.getInstance().isBooted());
+	}
+
+	// Each digit: next that many times, then select.
+	public void enterCode(string code)
+	{
 		foreach (char digit in code)
 			run(string.Concat(Enumerable.Repeat("click nextMenuButtonObj\n", digit - '0')) + "click selectMenuButtonObj");
-		waitFor(() => Computer.getInstance().isBooted());
+	}
+
+	// Waits for the text to show on the monitor (logs print a little at a time; long lines wrap).
+	public void see(int buffer, string text, int max = 400)
+	{
+		waitFor(() => monitor(buffer).Replace("\n", " ").Contains(text), max);
 	}
 
 	public void startEngine()

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -18,18 +17,18 @@ public class ZeppelinJobTests
 		choose(play, Computer.landMenuBuffer, "storage", "crystal", "use");
 		play.waitFor(() => play.monitor(Computer.landMenuBuffer).Contains("main menu"));
 		play.run("click zeppelinSwitch2");
-		see(play, Computer.mainBuffer, "wrong zeppelin activation sequence");
+		play.see(Computer.mainBuffer, "wrong zeppelin activation sequence");
 		play.run("click zeppelinSwitch1");
-		see(play, Computer.mainBuffer, "crystal reaching temperature");
+		play.see(Computer.mainBuffer, "crystal reaching temperature");
 		play.run("wait 350\nclick zeppelinSwitch1");
-		see(play, Computer.mainBuffer, "zeppelin module deployed");
+		play.see(Computer.mainBuffer, "zeppelin module deployed");
 		play.run("wait 400\nclick zeppelinSwitch2");
-		see(play, Computer.mainBuffer, "reaching sail altitude");
+		play.see(Computer.mainBuffer, "reaching sail altitude");
 		play.waitFor(() => play.monitor(Computer.landMenuBuffer).Contains("sail altitude:100%"));
 		play.run("wait 50\nclick zeppelinSwitch3");
-		see(play, Computer.mainBuffer, "switching to zeppelin sky sail");
+		play.see(Computer.mainBuffer, "switching to zeppelin sky sail");
 		play.waitFor(() => GameManager.gameData.zeppelinMode);
-		see(play, Computer.zeppMenuBuffer, "zeppelin menu");
+		play.see(Computer.zeppMenuBuffer, "zeppelin menu");
 		Assert.Equal("", play.errors.ToString());
 	}
 
@@ -45,21 +44,21 @@ public class ZeppelinJobTests
 		});
 		Vector3 start = GameManager.gameData.zeppelinData.zeppelinPos;
 		play.run("drag zeppShieldLeverObj 100 0");
-		see(play, Computer.mainBuffer, "radiation shield: 100%");
-		see(play, Computer.mainBuffer, "no solar radiation");
+		play.see(Computer.mainBuffer, "radiation shield: 100%");
+		play.see(Computer.mainBuffer, "no solar radiation");
 		play.run("drag anchorLeverZeppObj 0 60");
-		see(play, Computer.mainBuffer, "anchor retrieved");
+		play.see(Computer.mainBuffer, "anchor retrieved");
 		// Shield and thrust share the crystal's power; thrust moves the ship and sinks it.
 		play.run("drag zeppEngineLeverObj 100 0\nwait 300");
-		see(play, Computer.mainBuffer, "thrust: 50%");
+		play.see(Computer.mainBuffer, "thrust: 50%");
 		Assert.NotEqual(start, (Vector3)GameManager.gameData.zeppelinData.zeppelinPos);
-		see(play, Computer.mainBuffer, "altitude: 9");
+		play.see(Computer.mainBuffer, "altitude: 9");
 		play.run("drag zeppAltitudeLeverObj 100 0\nwait 300");
-		see(play, Computer.mainBuffer, "altitude: 100ft");
+		play.see(Computer.mainBuffer, "altitude: 100ft");
 		play.run("drag anchorLeverZeppObj 0 -60");
-		see(play, Computer.mainBuffer, "anchor deployed");
+		play.see(Computer.mainBuffer, "anchor deployed");
 		play.run("drag zeppEngineLeverObj 100 0");
-		see(play, Computer.mainBuffer, "thrusters locked while anchored");
+		play.see(Computer.mainBuffer, "thrusters locked while anchored");
 		Assert.Equal("", play.errors.ToString());
 	}
 
@@ -70,20 +69,20 @@ public class ZeppelinJobTests
 		Play play = savedFlight(data => data.playerData.resources.Add(ResourcesCatalogue.newMapResource()));
 		string island = StoryScript.getInstance().readText("islandNames", 1);
 		choose(play, Computer.zeppMenuBuffer, "map coordinates", island, "ok");
-		see(play, Computer.mainBuffer, "island course set");
+		play.see(Computer.mainBuffer, "island course set");
 		// Thrust balanced by altitude thrust, so the ship neither sinks nor strains the crystal.
 		play.run("drag anchorLeverZeppObj 0 60\ndrag zeppEngineLeverObj 90 0\ndrag zeppAltitudeLeverObj 45 0");
-		see(play, Computer.mainBuffer, "time to target:");
+		play.see(Computer.mainBuffer, "time to target:");
 		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("time to target: 00m:00s"), 5000);
 		play.run("drag zeppEngineLeverObj -100 0\ndrag anchorLeverZeppObj 0 -60");
-		see(play, Computer.mainBuffer, "anchor deployed");
+		play.see(Computer.mainBuffer, "anchor deployed");
 		choose(play, Computer.zeppMenuBuffer, "start landing", "ok");
 		play.waitFor(() => !GameManager.gameData.zeppelinMode);
-		see(play, Computer.mainBuffer, "landing site name: " + island);
+		play.see(Computer.mainBuffer, "landing site name: " + island);
 		Assert.Equal(1, GameManager.gameData.currentIslandId);
 		// The computer was switched off and on by the landing: it boots again on the new island.
-		enterCode(play);
-		see(play, Computer.landMenuBuffer, "main menu");
+		play.enterStartupCode();
+		play.see(Computer.landMenuBuffer, "main menu");
 		Assert.Equal("", play.errors.ToString());
 	}
 
@@ -94,31 +93,31 @@ public class ZeppelinJobTests
 		Play play = savedFlight(data => data.playerData.salt = 20);
 		for (int i = 1; i <= 5; i++)
 			play.run("click zeppMatrixButtonPrefab#" + i);
-		see(play, Computer.zeppMenuBuffer, "0.1.2.3.4");
+		play.see(Computer.zeppMenuBuffer, "0.1.2.3.4");
 		choose(play, Computer.zeppMenuBuffer, "ok");
-		see(play, Computer.mainBuffer, "unknown signal emitted");
-		see(play, Computer.mainBuffer, "unknown entity entered radar space");
+		play.see(Computer.mainBuffer, "unknown signal emitted");
+		play.see(Computer.mainBuffer, "unknown entity entered radar space");
 		// The merchant comes near, shows who it is and hooks up.
 		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("nauticlass: merchant"), 20000);
 		play.waitFor(() => play.monitor(Computer.zeppMenuBuffer).Contains("communication"), 1000);
-		see(play, Computer.mainBuffer, "Name: Spare Parts Oasis");
+		play.see(Computer.mainBuffer, "Name: Spare Parts Oasis");
 		// Trade: fuel for 3 Lbs of salt.
 		choose(play, Computer.zeppMenuBuffer, "buy", "fuel refill", "buy");
 		play.waitFor(() => play.monitor(Computer.zeppMenuBuffer).Contains("stored salt:17Lbs"), 1000);
 		Assert.Contains(GameManager.gameData.playerData.resources, r => r.name == "fuel refill");
 		// Talk: asked about the lighthouse, the merchant uploads its map, given on leaving.
 		choose(play, Computer.zeppMenuBuffer, "back", "ask", "the lighthouse");
-		see(play, Computer.mainBuffer, "I upload it to you.");
-		see(play, Computer.zeppMenuBuffer, "enquiries");
+		play.see(Computer.mainBuffer, "I upload it to you.");
+		play.see(Computer.zeppMenuBuffer, "enquiries");
 		choose(play, Computer.zeppMenuBuffer, "back", "leave");
-		see(play, Computer.zeppMenuBuffer, "zeppelin menu");
-		see(play, Computer.mainBuffer, "added map coordinates");
+		play.see(Computer.zeppMenuBuffer, "zeppelin menu");
+		play.see(Computer.mainBuffer, "added map coordinates");
 		Assert.Contains(GameManager.gameData.playerData.resources, r => r.name == "map");
 		Assert.Contains(GameManager.gameData.playerData.fieldNotes, n => n.header == "the lighthouse" && n.filled);
 		Assert.Equal("0.1.2.3.4", GameManager.gameData.playerData.zeppelinSignals[0].codeStr);
 		// "signals" lists it; selecting it lights its pattern (dimly) on the button matrix.
 		choose(play, Computer.zeppMenuBuffer, "signals", "Spare Parts Oasis");
-		see(play, Computer.zeppMenuBuffer, "0.1.2.3.4");
+		play.see(Computer.zeppMenuBuffer, "0.1.2.3.4");
 		List<ButtonComp> matrix = ZeppelinShip.getInstance().getMatrixButtons();
 		Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Enumerable.Range(0, matrix.Count).Where(i =>
 			matrix[i].button.GetComponent<Renderer>().material.GetColor("_EmissionColor") == matrix[i].emissionColorOn * 0.4f));
@@ -137,19 +136,19 @@ public class ZeppelinJobTests
 			data.playerData.records.Add(Ship.getInstance().makeRecord(ResourcesCatalogue.recordLighthouse));
 		});
 		play.run("drag migrationLeverObj 0 -60");
-		see(play, Computer.mainBuffer, "Hypercharge crystal");
-		see(play, Computer.mainBuffer, "salt available: 100 Lbs");
+		play.see(Computer.mainBuffer, "Hypercharge crystal");
+		play.see(Computer.mainBuffer, "salt available: 100 Lbs");
 		// Held down, the charger spends a pound of salt a tick for 0.1%; from 95% it tops up.
 		play.run("drag hyperdriveChargerLever 0 -60");
-		see(play, Computer.mainBuffer, "current hypercharge: 100%");
-		see(play, Computer.mainBuffer, "migration protocol unlocked");
+		play.see(Computer.mainBuffer, "current hypercharge: 100%");
+		play.see(Computer.mainBuffer, "migration protocol unlocked");
 		Assert.InRange(GameManager.gameData.playerData.salt, 90, 99);
 		Assert.True(FinalRoom.getInstance().shouldFinalPanelBeOpen());
 		// The full charge shows the lighthouse island on the sky map at the next flight.
 		play.run("key escape");
 		choose(play, Computer.landMenuBuffer, "save and return to menu", "load previous game");
-		enterCode(play);
-		see(play, Computer.mainBuffer, "lighthouse coordinates added");
+		play.enterStartupCode();
+		play.see(Computer.mainBuffer, "lighthouse coordinates added");
 		Assert.Equal(6, GameManager.gameData.islandsCoord.Count);
 		Assert.Equal("", play.errors.ToString());
 	}
@@ -164,31 +163,15 @@ public class ZeppelinJobTests
 		GameManager.gameData.islandsCoord = islands;
 		save(GameManager.gameData);
 		play.newRun();
-		enterCode(play);
+		play.enterStartupCode();
 		play.waitFor(() => play.monitor(Computer.zeppMenuBuffer).Contains("zeppelin menu"));
 		return play;
-	}
-
-	// The startup code read off the main monitor and entered with the menu buttons; then the boot.
-	static void enterCode(Play play)
-	{
-		play.waitFor(() => play.monitor(Computer.mainBuffer).Contains("startup code:"));
-		string code = Regex.Match(play.monitor(Computer.mainBuffer), @"startup code: (\d+)").Groups[1].Value;
-		foreach (char digit in code)
-			play.run(string.Concat(Enumerable.Repeat("click nextMenuButtonObj\n", digit - '0')) + "click selectMenuButtonObj");
-		play.waitFor(() => Computer.getInstance().isBooted());
 	}
 
 	// The save's sky map: five islands, a unit apart as the map generator places them.
 	static List<Vector3Data> islands => new List<Vector3Data> {
 		new Vector3(-0.5f, -1, -90), new Vector3(0.5f, -1, -90), new Vector3(-0.5f, 0.2f, -90),
 		new Vector3(0.5f, 0.2f, -90), new Vector3(0, 1.2f, -90) };
-
-	// Waits for the text to show on the monitor (logs print a little at a time; long lines wrap).
-	static void see(Play play, int buffer, string text)
-	{
-		play.waitFor(() => play.monitor(buffer).Replace("\n", " ").Contains(text), 400);
-	}
 
 	// Walks a menu down to each entry in turn (read off the monitor) and selects it.
 	static void choose(Play play, int buffer, params string[] labels)
