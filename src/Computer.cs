@@ -576,8 +576,8 @@ public class Computer : MonoBehaviour
 	/// <summary>
 	/// Action of the computer lever ("game.Computer.switchOn"). Switching on clears the main
 	/// screen and asks for the startup code, then runs the boot; an on while already on starts
-	/// again. Off cancels the boot, blanks the screen and drops a tutorial check that waits for
-	/// the player.
+	/// again. Off cancels the boot, blanks the main and menu screens and drops a tutorial check
+	/// that waits for the player.
 	/// </summary>
 	public void switchOn(bool val)
 	{
@@ -590,6 +590,7 @@ public class Computer : MonoBehaviour
 		setBooted(false);
 		if (!val)
 		{
+			clearBuffer(landMenuBuffer);
 			// A check waiting for the player is dropped; it starts again with the next engine start.
 			if (!checkEndsWithLog)
 				checkId = 0;

@@ -304,6 +304,7 @@ public class GameManager : MonoBehaviour
 		{
 			AudioListener.volume = gameSettings.audioVolume;
 			QualitySettings.SetQualityLevel(gameSettings.quality);
+			Screen.fullScreen = gameSettings.fullScreen;
 			if (gameSettings.screenWidth > 0)
 				Screen.SetResolution(gameSettings.screenWidth, gameSettings.screenHeight, gameSettings.fullScreen);
 			computer.setLangId(gameSettings.currentLangId);

@@ -54,6 +54,7 @@ public class CockpitJobTests
 		Assert.False(Computer.getInstance().isBooted());
 		Assert.Equal(2, emitted);
 		Assert.DoesNotContain("boot complete", play.monitor(Computer.mainBuffer));
+		Assert.Equal("", play.monitor(Computer.landMenuBuffer).Trim());
 		Assert.Equal("", play.errors.ToString());
 	}
 

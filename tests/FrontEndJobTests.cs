@@ -249,7 +249,17 @@ public class FrontEndJobTests
 		Play play = new Play();
 		play.run("wait 200");
 		choose(play, "screen resolution");
-		Assert.StartsWith("  screen\n>back\n•switch to full screen\n  resolutions\n•1280X720 60Hz <<<\n•1920X1080 60Hz\n", menu(play) + "\n");
+		// The stored mode, full screen by default, applies at launch.
+		Assert.StartsWith("  screen\n>back\n•switch to windowed\n  resolutions\n•1280X720 60Hz <<<\n•1920X1080 60Hz\n", menu(play) + "\n");
+		choose(play, "switch to windowed");
+		Assert.False(Screen.fullScreen);
+		// With no resolution chosen, quit and a new launch bring the chosen mode back.
+		choose(play, "back");
+		choose(play, "quit");
+		Screen.fullScreen = true;
+		relaunch(play);
+		Assert.False(Screen.fullScreen);
+		choose(play, "screen resolution");
 		choose(play, "switch to full screen");
 		Assert.True(Screen.fullScreen);
 		choose(play, "1920X1080");
