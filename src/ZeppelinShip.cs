@@ -1723,7 +1723,7 @@ public class ZeppelinShip : MonoBehaviour {
         // afterwards.
         anchorPos = new Vector3(playerPos.x, playerPos.y, playerPos.z);
         radarDraw.setMotionStatus(ZeppelinRadarCameraDraw.motionStatusAnchored);
-        outSignal.emit("anchorDeployedLedChanged");
+        outSignal.emit("anchorDeployLedChanged");
         windDrifting = false;
         outSignal.emit("windActiveLedChanged");
         if (state) {
