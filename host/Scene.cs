@@ -96,6 +96,8 @@ public static class Scene
 		GameObject landCamera = obj("landCamera", landParent, 0, "MainCamera");
 		landCamera.AddComponent<Camera>();
 		landCamera.AddComponent<Bloom>();
+		landCamera.AddComponent<OLDTVScreen>();
+		landCamera.AddComponent<MonitorFxAnim>();
 
 		GameObject zeppParent = obj("zeppelinCameraParent");
 		zeppParent.AddComponent<Animation>();
@@ -124,6 +126,11 @@ public static class Scene
 		electrical.lightObjs = new List<Light>();
 		for (int i = 0; i < 3; i++)
 			electrical.lightObjs.Add(light("cockpitLight" + (i + 1), landGame));
+		electrical.batteryCellColor = Color.green;
+		electrical.batteryCellWarnColor = Color.yellow;
+		electrical.batteryCellCriticalColor = Color.red;
+		land.warningLightColor = Color.red;
+		land.batteryWarningLightColor = Color.yellow;
 
 		GameObject radar = obj("radarObj");
 		radar.AddComponent<RadarComp>().cardinalLetters = children(GameObject.Find("mapCardinals"));
@@ -203,10 +210,12 @@ public static class Scene
 		land.energyPanelObj = bigLever("energyPanelObj", "landGame.LandShip.energyPanelFlipped").gameObject;
 		GameObject intercom = obj("intercomObj");
 		intercom.AddComponent<ButtonComp>().action = "landGame.LandShip.pressedRadioButton";
-		intercom.AddComponent<BreathingLightComp>();
+		intercom.AddComponent<BreathingLightComp>().colorOn = Color.green;
 		ManometerComp radio = intercom.AddComponent<ManometerComp>();
 		radio.valueQuery = "landGame.LandShip.getRadioSignal";
 		radio.valueMax = 1;
+		radio.indicatorMinDeg = -90;
+		radio.indicatorMaxDeg = 90;
 		land.intercomObj = intercom;
 		land.weaponCoverObj = obj("weaponCoverObj");
 		land.weaponCoverObj.AddComponent<Animation>();
@@ -279,6 +288,8 @@ public static class Scene
 		GameObject anchor = bigLever("anchorLeverZeppObj", "zeppelinGame.ZeppelinShip.deployAnchor").gameObject;
 		led(anchor, "zeppelinGame.ZeppelinShip.isAnchorDeployed", "zeppelinGame.ZeppelinShip.anchorDeployLedChanged", false);
 		led(anchor, "zeppelinGame.ZeppelinShip.shouldDeployAnchor", "zeppelinGame.ZeppelinShip.shouldDeployAnchorLedChanged", false);
+		zepp.weatherRadiationColor = Color.yellow;
+		zepp.weatherStormColor = Color.red;
 
 		// IosStartMenu (dead on desktop, but it lives in the scene) works the menu buttons.
 		IosStartMenu ios = obj("iosStartMenu").AddComponent<IosStartMenu>();
@@ -336,6 +347,7 @@ public static class Scene
 
 		ButtonComp matrixButton = prefab("zeppMatrixButtonPrefab", 0).AddComponent<ButtonComp>();
 		matrixButton.action = "zeppelinGame.ZeppelinShip.matrixButtonPressed";
+		matrixButton.emissionColorOn = new Color(1, 0.6f, 0.2f, 1);
 
 		// One per map object type, named as GameSimulator loads them (the sentinel in lower case).
 		mapObjPrefab<WreckMapObj>("WreckMapObj", "Untagged");
