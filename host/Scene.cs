@@ -251,6 +251,39 @@ public static class Scene
 			deco.randomVisibility.Add(obj("decoration" + (i + 1), deco.gameObject));
 		// Nothing looks the compass up: its wheel follows the pawn's heading on its own.
 		add<CompassComp>("compassObj");
+
+		// Lamps on the signals the scripts emit for them, and gauges.
+		lamp("heatLedObj", "landGame.Engine.getHeat", "landGame.Engine.heatLedChanged", Color.red).valueCheck = 70;
+		for (int i = 1; i <= 2; i++)
+		{
+			lamp("fuelLedRed" + i + "Obj", "landGame.Engine.isFuelTank" + i + "Over", "landGame.Engine.fuelLedRed" + i, Color.red);
+			lamp("fuelLedYellow" + i + "Obj", "landGame.Engine.isFuelTank" + i + "Low", "landGame.Engine.fuelLedYellow" + i, Color.yellow);
+			lamp("fuelLedGreen" + i + "Obj", "landGame.Engine.isTank" + i + "Active", "landGame.Engine.fuelLedGreen" + i, Color.green);
+		}
+		lamp("readyToMoveLedObj", "landGame.Engine.isReadyToMove", "landGame.Engine.isReadyToMove", Color.green);
+		lamp("engineStartLedObj", "landGame.Engine.tryingEngineStart", "landGame.Engine.tryingEngineStart", Color.yellow);
+		lamp("batteryLowLedObj", "landGame.ElectricalGroup.isBatteryLowWarning", "landGame.ElectricalGroup.batteryLowLedChanged", Color.red);
+		lamp("batteryChargingLedObj", "landGame.ElectricalGroup.isBatteryCharging", "landGame.ElectricalGroup.batteryChargingLedChanged", Color.green);
+		// A faulty part blinks; engine, cloak and nethook go out once energy redirected to them hides the fault.
+		foreach (string part in new[] { "Computer", "Power", "Radar" })
+			lamp(part.ToLower() + "FaultyLedObj", "landGame.LandShip.is" + part + "Faulty", "landGame.LandShip.faultyComponentLedChanged", Color.red).blinkMoreThan = true;
+		foreach (string part in new[] { "Engine", "Stealth", "Jammer" })
+			lamp(part.ToLower() + "FaultyLedObj", "landGame.LandShip.is" + part + "Faulty", "landGame.LandShip." + part.ToLower() + "FaultyRedirected", Color.red).blinkMoreThan = true;
+		lamp("radioLedObj", "landGame.LandShip.isRadioEnabled", "landGame.LandShip.radioSignalLedChanged", Color.green);
+		lamp("weaponActiveLedObj", "landGame.LandShip.isWeaponActive", "landGame.LandShip.isWeaponActive", Color.yellow);
+		lamp("weaponReadyLedObj", "landGame.LandShip.isWeaponReadyToFire", "landGame.LandShip.isWeaponReadyToFire", Color.red);
+		lamp("jammerWeaponLedObj", "landGame.LandShip.isJammerWeaponActive", "landGame.LandShip.isJammerWeaponActive", Color.green);
+		gauge("batteryGaugeObj", "landGame.ElectricalGroup.getBatteryLevel", 100);
+		gauge("fuelGauge1Obj", "landGame.Engine.getFuelLevel", 100);
+		gauge("fuelGauge2Obj", "landGame.Engine.getFuelLevel2", 100);
+		gauge("heatGaugeObj", "landGame.Engine.getHeat", 100);
+		gauge("cloakGaugeObj", "landGame.LandShip.getStealthPower", 100);
+		// The charge that the injection builds (getFuelErogationRate takes an argument: no query can call it).
+		gauge("rpmGaugeObj", "landGame.Engine.getRPM", 2);
+		// Energy flows run 0-1.5.
+		ledGauge("engineEnergyLedsObj", "landGame.LandShip.getEngineEnergy", "landGame.LandShip.egergyFlowChanged", 1.5f);
+		ledGauge("stealthEnergyLedsObj", "landGame.LandShip.getStealthEnergy", "landGame.LandShip.egergyFlowChanged", 1.5f);
+		ledGauge("jammerEnergyLedsObj", "landGame.LandShip.getJammerEnergy", "landGame.LandShip.egergyFlowChanged", 1.5f);
 	}
 
 	//================================ zeppelin cockpit
@@ -290,6 +323,19 @@ public static class Scene
 		led(anchor, "zeppelinGame.ZeppelinShip.shouldDeployAnchor", "zeppelinGame.ZeppelinShip.shouldDeployAnchorLedChanged", false);
 		zepp.weatherRadiationColor = Color.yellow;
 		zepp.weatherStormColor = Color.red;
+
+		// Lamps and gauges; like the anchor's, they don't follow the land battery. The weather lamp is
+		// lit while the shield is short for the weather.
+		LedComp weather = lamp("weatherLedObj", "zeppelinGame.ZeppelinShip.hasEnoughSolarShield", "zeppelinGame.ZeppelinShip.weatherLedChanged", Color.black, false);
+		weather.colorIsLessThan = Color.red;
+		weather.blinkLessThan = true;
+		lamp("windLedObj", "zeppelinGame.ZeppelinShip.isWindDrifting", "zeppelinGame.ZeppelinShip.windActiveLedChanged", Color.yellow, false);
+		lamp("crystalIntegrityLedObj", "zeppelinGame.ZeppelinShip.isCrystalIntegrityDraining", "zeppelinGame.ZeppelinShip.crystalIntegrityLedChanged", Color.red, false).blinkMoreThan = true;
+		lamp("altitudeLowLedObj", "zeppelinGame.ZeppelinShip.isAltitudeLow", "zeppelinGame.ZeppelinShip.isAltitudeLow", Color.red, false);
+		ledGauge("zeppShieldLedsObj", "zeppelinGame.ZeppelinShip.getSolarShieldPower", "zeppelinGame.ZeppelinShip.zeppelinPowerChanged", 1);
+		ledGauge("zeppEngineLedsObj", "zeppelinGame.ZeppelinShip.getEnginePower", "zeppelinGame.ZeppelinShip.zeppelinPowerChanged", 1);
+		ledGauge("zeppAltitudeLedsObj", "zeppelinGame.ZeppelinShip.getAltitudePower", "zeppelinGame.ZeppelinShip.zeppelinPowerChanged", 1);
+		gauge("crystalIntegrityGaugeObj", "zeppelinGame.ZeppelinShip.getCrystalIntegrity", 100);
 
 		// IosStartMenu (dead on desktop, but it lives in the scene) works the menu buttons.
 		IosStartMenu ios = obj("iosStartMenu").AddComponent<IosStartMenu>();
@@ -335,6 +381,13 @@ public static class Scene
 			final.lights.Add(light("finalLight" + (i + 1), room));
 			final.thrusterLights.Add(light("thrusterLight" + (i + 1), room));
 		}
+		for (int i = 0; i < 4; i++)
+		{
+			lamp("sequenceLed" + (i + 1) + "Obj", "finalRoom.FinalRoom.isSequenceSwitch" + (i + 1) + "On", "finalRoom.FinalRoom.isSequenceSwitch" + (i + 1) + "On", Color.green, false);
+			ledGauge("thrusterLeds" + sides[i] + "Obj", "finalRoom.FinalRoom.getThrust" + sides[i] + "Power", "finalRoom.FinalRoom.thrustersPowerChanged", 1);
+		}
+		lamp("stage2LedObj", "finalRoom.FinalRoom.isStage2", "finalRoom.FinalRoom.isStage2", Color.green, false);
+		lamp("finalPanelLedObj", "finalRoom.FinalRoom.shouldFinalPanelBeOpen", "finalRoom.FinalRoom.shouldFinalPanelBeOpen", Color.green, false);
 	}
 
 	//================================ prefabs (Resources.Load)
@@ -468,8 +521,38 @@ public static class Scene
 		l.signalPlug = signalPlug;
 		l.checkElectricity = checkElectricity;
 		l.colorIsMoreThan = new Color(0.2f, 1, 0.2f, 1);
-		l.colorIsLessThan = new Color(1, 0.1f, 0.1f, 1);
+		l.colorIsLessThan = Color.black;
 		return l;
+	}
+
+	// A lamp of its own, lit in its colour above valueCheck (a bool reads 100 or 0).
+	static LedComp lamp(string name, string action, string signalPlug, Color color, bool checkElectricity = true)
+	{
+		LedComp l = led(obj(name), action, signalPlug, checkElectricity);
+		l.colorIsMoreThan = color;
+		return l;
+	}
+
+	// A bar that follows the value, over its full height in a second.
+	static LevelIndicatorComp gauge(string name, string valueQuery, float valueMax)
+	{
+		LevelIndicatorComp g = add<LevelIndicatorComp>(name);
+		g.valueQuery = valueQuery;
+		g.valueMax = valueMax;
+		g.tighteness = valueMax;
+		return g;
+	}
+
+	// A row of five LEDs over 0-impedence, redrawn on checkSignal.
+	static LedsLevelIndicatorComp ledGauge(string name, string valueQuery, string checkSignal, float impedence)
+	{
+		LedsLevelIndicatorComp g = add<LedsLevelIndicatorComp>(name);
+		g.valueQuery = valueQuery;
+		g.checkSignal = checkSignal;
+		g.impedence = impedence;
+		g.leds = new int[] { 0, 1, 2, 3, 4 };
+		g.emissionColorOn = new Color(0.2f, 1, 0.2f, 1);
+		return g;
 	}
 
 	static MonitorComp monitor(string name, string buffer, float consumption, bool mouse)
