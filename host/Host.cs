@@ -265,5 +265,30 @@ public class Host
 		output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== radar{0} === pawn ({1:F2}, {2:F2}) heading {3:F0}, in sight: {4}",
 			RadarComp.getInstance().isSwitchedOn() ? "" : " (off)", pawn.position.x, pawn.position.y, pawn.localEulerAngles.z,
 			inSight.Count == 0 ? "none" : string.Join(", ", inSight)));
+		// The lamps and gauges: each lit LED by its object's name (a second one on the object with its
+		// index), then each gauge above zero; they are read by the lamps' light, so a dark cockpit shows none.
+		List<string> lit = new List<string>(), gauges = new List<string>();
+		foreach (GameObject go in GameObject.sceneObjects)
+		{
+			LedComp[] leds = go.GetComponents<LedComp>();
+			for (int i = 0; i < leds.Length; i++)
+				if (leds[i].enabled || isLit(leds[i].ledObject, leds[i].materialId))
+					lit.Add(go.name + (i > 0 ? "[" + i + "]" : ""));
+			LevelIndicatorComp bar = go.GetComponent<LevelIndicatorComp>();
+			if (bar != null && bar.bar.localScale.y > 0)
+				gauges.Add(go.name + " " + (bar.bar.localScale.y * bar.valueMax).ToString("0.#", CultureInfo.InvariantCulture));
+			LedsLevelIndicatorComp row = go.GetComponent<LedsLevelIndicatorComp>();
+			int on = row == null ? 0 : Array.FindAll(row.leds, i => isLit(row.indicator, i)).Length;
+			if (on > 0)
+				gauges.Add(go.name + " " + on + "/" + row.leds.Length);
+		}
+		output.WriteLine("=== cockpit === " + (lit.Count == 0 ? "dark" :
+			"lit: " + string.Join(", ", lit) + "; gauges: " + (gauges.Count == 0 ? "none" : string.Join(", ", gauges))));
+	}
+
+	static bool isLit(GameObject go, int materialId)
+	{
+		Color c = go.GetComponent<Renderer>().materials[materialId].GetColor("_EmissionColor");
+		return c.r + c.g + c.b > 0;
 	}
 }

@@ -30,6 +30,7 @@ public class CockpitJobTests
 		play.newRun();
 		int emitted = 0;
 		new Signal().connect("game.Computer.isBooted", () => emitted++);
+		Assert.Empty(play.lit());
 		play.powerOn();
 		Assert.True(ElectricalGroup.getInstance().isSwitchedOn());
 		Assert.True(GameObject.Find("cockpitLight1").GetComponent<Light>().enabled);
@@ -49,6 +50,10 @@ public class CockpitJobTests
 		Assert.Contains("error: no heraldry found", main);
 		Assert.Contains("boot complete", main);
 		Assert.Contains(">storage", play.monitor(Computer.landMenuBuffer));
+		// The monitors draw on the battery while the engine is off.
+		float battery = play.gauge("batteryGaugeObj");
+		play.run("wait 200");
+		Assert.True(play.gauge("batteryGaugeObj") < battery);
 
 		play.run("click computerSwitchObj");
 		Assert.False(Computer.getInstance().isBooted());
@@ -156,8 +161,14 @@ public class CockpitJobTests
 		play.startEngine();
 		play.run("drag forwardLeverObj 0 -40\nwait 200");
 		Assert.True(Engine.getInstance().getHeat() > 0);
+		// Full throttle and injection: a few more steps heat the engine past 70, which lights the heat LED.
+		play.run("drag throttleTapObj 40 0\ndrag injectionTapObj 40 0");
+		for (int i = 0; i < 8 && !play.lit().Contains("heatLedObj"); i++)
+			play.run("drag forwardLeverObj 0 -40\nwait 300");
+		Assert.Contains("heatLedObj", play.lit());
 		play.run("drag heatReleasePuller 0 -60\nwait 20");
 		Assert.Equal(0, Engine.getInstance().getHeat());
+		Assert.DoesNotContain("heatLedObj", play.lit());
 		Assert.Contains("engine heat released", play.monitor(Computer.mainBuffer));
 		Assert.Equal("", play.errors.ToString());
 	}
@@ -167,12 +178,13 @@ public class CockpitJobTests
 	{
 		Play play = booted();
 		Engine engine = Engine.getInstance();
+		GameManager.gameData.shipData.fuelTank2 = 0;
 		play.run("click tankSwitchObj\nwait 10");
 		Assert.Equal(2, engine.getActiveTankId());
 		Assert.Contains("switching to fuel tank 2", play.monitor(Computer.mainBuffer));
+		Assert.Contains("fuelLedRed2Obj", play.lit());
 
-		// A low tank 2 and a fuel refill in storage: "use" fills the active tank.
-		GameManager.gameData.shipData.fuelTank2 = 20;
+		// An empty tank 2 and a fuel refill in storage: "use" fills the active tank.
 		GameManager.gameData.playerData.resources.Add(ResourcesCatalogue.newFuelResource());
 		choose(play, "storage");
 		choose(play, "fuel refill");
@@ -181,6 +193,8 @@ public class CockpitJobTests
 		Assert.Equal(100, GameManager.gameData.shipData.fuelTank2);
 		Assert.Null(Ship.getInstance().findResourceByName("fuel refill"));
 		Assert.Contains("tank 2 refilled", play.monitor(Computer.mainBuffer));
+		Assert.Contains("fuelLedGreen2Obj", play.lit());
+		Assert.DoesNotContain("fuelLedRed2Obj", play.lit());
 		Assert.Equal("", play.errors.ToString());
 	}
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -79,6 +80,20 @@ public class Play
 	public void see(int buffer, string text, int max = 400)
 	{
 		waitFor(() => monitor(buffer).Replace("\n", " ").Contains(text), max);
+	}
+
+	// The lit LEDs on show's cockpit line.
+	public string[] lit()
+	{
+		Match m = Regex.Match(run("show"), @"=== cockpit === lit: (.*);");
+		return m.Success ? m.Groups[1].Value.Split(", ") : new string[0];
+	}
+
+	// A gauge's reading on show's cockpit line; 0 when it is not listed.
+	public float gauge(string name)
+	{
+		Match m = Regex.Match(run("show"), @"[:,] " + name + @" ([\d.]+)");
+		return m.Success ? float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : 0;
 	}
 
 	public void startEngine()

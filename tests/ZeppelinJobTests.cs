@@ -48,6 +48,7 @@ public class ZeppelinJobTests
 		play.see(Computer.mainBuffer, "no solar radiation");
 		play.run("drag anchorLeverZeppObj 0 60");
 		play.see(Computer.mainBuffer, "anchor retrieved");
+		Assert.DoesNotContain("anchorLeverZeppObj", play.lit());
 		// Shield and thrust share the crystal's power; thrust moves the ship and sinks it.
 		play.run("drag zeppEngineLeverObj 100 0\nwait 300");
 		play.see(Computer.mainBuffer, "thrust: 50%");
@@ -57,6 +58,7 @@ public class ZeppelinJobTests
 		play.see(Computer.mainBuffer, "altitude: 100ft");
 		play.run("drag anchorLeverZeppObj 0 -60");
 		play.see(Computer.mainBuffer, "anchor deployed");
+		Assert.Contains("anchorLeverZeppObj", play.lit());
 		play.run("drag zeppEngineLeverObj 100 0");
 		play.see(Computer.mainBuffer, "thrusters locked while anchored");
 		Assert.Equal("", play.errors.ToString());
