@@ -21,6 +21,7 @@ public class Host
 	HashSet<Component> started = new HashSet<Component>();
 	HashSet<string> reported = new HashSet<string>();
 	List<string> keys = new List<string>();
+	List<(GameObject, string)> mouseMessages = new List<(GameObject, string)>();
 	int frame;
 
 	public static readonly (string name, Func<int> id)[] buffers = {
@@ -61,6 +62,12 @@ public class Host
 					if (mb.enabled && started.Add(mb))
 						send(mb, "Start");
 		broadcast("FixedUpdate");
+		// Mouse messages come between FixedUpdate and Update, as in Unity.
+		List<(GameObject, string)> queued = mouseMessages;
+		mouseMessages = new List<(GameObject, string)>();
+		foreach ((GameObject go, string message) in queued)
+			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+				send(mb, message);
 		broadcast("Update");
 		broadcast("OnRenderObject");
 		Time.advance();
@@ -223,11 +230,10 @@ public class Host
 		tick();
 	}
 
-	// Mouse messages reach disabled scripts too, as in Unity.
+	// Sent in the next frame; mouse messages reach disabled scripts too, as in Unity.
 	void mouse(GameObject go, string message)
 	{
-		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-			send(mb, message);
+		mouseMessages.Add((go, message));
 	}
 
 	/// <summary>

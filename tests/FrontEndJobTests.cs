@@ -252,12 +252,10 @@ public class FrontEndJobTests
 		Assert.StartsWith("  screen\n>back\n•switch to full screen\n  resolutions\n•1280X720 60Hz <<<\n•1920X1080 60Hz\n", menu(play) + "\n");
 		choose(play, "switch to full screen");
 		Assert.True(Screen.fullScreen);
+		Assert.Contains(">switch to windowed", menu(play));
 		choose(play, "1920X1080");
 		Assert.Equal(1920, Screen.width);
-		// The engine switches when the frame ends; the next redraw shows it.
-		play.run("click prevMenuButtonObj");
-		Assert.Contains("•switch to windowed", menu(play));
-		Assert.Contains("•1920X1080 60Hz <<<", menu(play));
+		Assert.Contains(">1920X1080 60Hz <<<", menu(play));
 		choose(play, "back");
 		choose(play, "quality");
 		Assert.Contains("•High <<<", menu(play));
