@@ -196,8 +196,16 @@ public class Host
 			tick();
 	}
 
+	// A covered button is hit only while its cover is open (nearer its off limit), else the click
+	// lands on the cover.
 	public void click(GameObject go)
 	{
+		if (Scene.covers.TryGetValue(go.name, out string coverName))
+		{
+			BigSwitchComp cover = findObject(coverName).GetComponent<BigSwitchComp>();
+			if (Mathf.Abs(cover.getRot() - cover.limitOn) < Mathf.Abs(cover.getRot() - cover.limitOff))
+				go = cover.gameObject;
+		}
 		mouse(go, "OnMouseEnter");
 		tick();
 		mouse(go, "OnMouseDown");

@@ -19,6 +19,10 @@ public static class Scene
 	public const int wallLayer = 10;
 	public const int pawnLayer = 11;
 
+	// Buttons under a cover (its BigSwitchComp): a click reaches them only while the cover is open.
+	public static readonly Dictionary<string, string> covers = new Dictionary<string, string> {
+		{ "ejectButtonObj", "ejectLidObj" }, { "finalMigrationButtonObj", "finalPanelObj" } };
+
 	static List<GameObject> prefabs = new List<GameObject>();
 	static List<string> prefabNames = new List<string>();
 
@@ -199,7 +203,11 @@ public static class Scene
 		led(mainLight, "landGame.ElectricalGroup.getBatteryLevel", "landGame.ElectricalGroup.batteryLevelChanged");
 		land.mainLightObj = mainLight;
 		led(obj("crystalLevelObj"), "", "");
-		land.ejectLidObj = bigLever("ejectLidObj", "").gameObject;
+		// Shut at its on limit (where LandShip closes it again), open at -30 (ShouldEjectTask).
+		BigSwitchComp lid = bigLever("ejectLidObj", "");
+		lid.limitOff = -30;
+		lid.limitOn = 0;
+		land.ejectLidObj = lid.gameObject;
 		land.energyPanelObj = bigLever("energyPanelObj", "landGame.LandShip.energyPanelFlipped").gameObject;
 		GameObject intercom = obj("intercomObj");
 		intercom.AddComponent<ButtonComp>().action = "landGame.LandShip.pressedRadioButton";
@@ -297,7 +305,10 @@ public static class Scene
 		room.AddComponent<Animation>();
 		final.zeppelinCameraParent = GameObject.Find("zeppelinCameraParent");
 		final.zeppelinFxObj = GameObject.Find("zeppelinFX");
-		final.finalPanelObj = bigLever("finalPanelObj", "finalRoom.FinalRoom.panelUnlockedDone", "finalRoom.FinalRoom.panelUnlocked").gameObject;
+		// Shut at 90, its on limit, where FinalRoom puts it and closes it again; dragged up, it opens.
+		BigSwitchComp panel = bigLever("finalPanelObj", "finalRoom.FinalRoom.panelUnlockedDone", "finalRoom.FinalRoom.panelUnlocked");
+		panel.limitOn = 90;
+		final.finalPanelObj = panel.gameObject;
 		button("finalMigrationButtonObj", "finalRoom.FinalRoom.migrationButtonPushed", "finalRoom.FinalRoom.migrationButtonOn");
 		button("finalRadioButtonObj", "finalRoom.FinalRoom.pressedRadioButton", "finalRoom.FinalRoom.isRadioEnabled");
 		MorseComp morse = add<MorseComp>("morseKeyObj");

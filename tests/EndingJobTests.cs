@@ -124,6 +124,9 @@ public class EndingJobTests
 		play.waitFor(() => GameManager.gameData.lastDeath == "battery", 1000);
 		BigSwitchComp lid = Host.findObject("ejectLidObj").GetComponent<BigSwitchComp>();
 		Assert.False(lid.isLocked());
+		// A click lands on the lid while it is shut; once it is open, on the button.
+		play.run("click ejectButtonObj");
+		Assert.Null(GameManager.getInstance().findTaskByType<EjectingTask>());
 		play.waitFor(() => lid.getRot() == -30f, 500);
 		play.run("click ejectButtonObj");
 
@@ -153,6 +156,8 @@ public class EndingJobTests
 		play.run("drag migrationLeverObj 0 -60");
 		play.see(main, "migration protocol unlocked");
 		Assert.True(FinalRoom.getInstance().shouldFinalPanelBeOpen());
+		play.run("click finalMigrationButtonObj");
+		Assert.True(ZeppelinShip.getInstance().enabled);
 		play.run("drag finalPanelObj 0 60");
 		Assert.True(Host.findObject("finalMigrationButtonObj").GetComponent<ButtonComp>().isLightOn());
 		play.run("click finalMigrationButtonObj");
