@@ -22,6 +22,8 @@ public class Host
 	HashSet<string> reported = new HashSet<string>();
 	List<string> keys = new List<string>();
 	List<(GameObject, string)> mouseMessages = new List<(GameObject, string)>();
+	// The monitor the pointer is kept on (point), or null.
+	GameObject pointed;
 	int frame;
 
 	public static readonly (string name, Func<int> id)[] buffers = {
@@ -179,6 +181,18 @@ public class Host
 				else
 					drag(go, dx, dy);
 				return true;
+			case "point":
+				int row = 0;
+				if (args.Length < 3 || !int.TryParse(args[2], out row))
+					break;
+				GameObject monitor = findObject(args[1]);
+				if (monitor == null || monitor.GetComponent<MonitorComp>() == null || Camera.current == null)
+				{
+					output.WriteLine("no monitor in view: " + args[1]);
+					return true;
+				}
+				point(monitor, row);
+				return true;
 		}
 		output.WriteLine("unknown command: " + command.Trim());
 		return true;
@@ -196,8 +210,8 @@ public class Host
 			tick();
 	}
 
-	// A covered button is hit only while its cover is open (nearer its off limit), else the click
-	// lands on the cover.
+	// On the monitor the pointer is kept on, only down and up; a covered button is hit only while
+	// its cover is open (nearer its off limit), else the click lands on the cover.
 	public void click(GameObject go)
 	{
 		if (Scene.covers.TryGetValue(go.name, out string coverName))
@@ -206,19 +220,28 @@ public class Host
 			if (Mathf.Abs(cover.getRot() - cover.limitOn) < Mathf.Abs(cover.getRot() - cover.limitOff))
 				go = cover.gameObject;
 		}
-		mouse(go, "OnMouseEnter");
-		tick();
+		bool kept = go == pointed;
+		if (!kept)
+		{
+			leave();
+			mouse(go, "OnMouseEnter");
+			tick();
+		}
 		mouse(go, "OnMouseDown");
 		wait(2);
 		mouse(go, "OnMouseUp");
 		tick();
-		mouse(go, "OnMouseExit");
-		tick();
+		if (!kept)
+		{
+			mouse(go, "OnMouseExit");
+			tick();
+		}
 	}
 
 	// Press at the screen centre, move by (dx, dy) pixels over a few frames, release.
 	public void drag(GameObject go, float dx, float dy)
 	{
+		leave();
 		Vector3 start = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 		Input.mousePosition = start;
 		mouse(go, "OnMouseEnter");
@@ -236,6 +259,36 @@ public class Host
 		mouse(go, "OnMouseExit");
 		Input.mousePosition = start;
 		tick();
+	}
+
+	/// <summary>
+	/// Puts the pointer on the middle of row N of a monitor, as the cockpit camera sees its collider,
+	/// and keeps it there: the monitor picks that row and the menu redraws it within three frames.
+	/// </summary>
+	public void point(GameObject monitor, int row)
+	{
+		int width = 0, height = 0;
+		Computer.getInstance().getBufferRenderSize(Computer.getBufferId(monitor.GetComponent<MonitorComp>().computerTextBufferName), ref width, ref height);
+		Bounds b = monitor.GetComponent<BoxCollider>().bounds;
+		Vector3 at = Camera.current.WorldToScreenPoint(b.center + new Vector3(0, b.extents.y * (1f - 2f * (row + 0.5f) / height), 0));
+		if (monitor != pointed)
+		{
+			leave();
+			mouse(monitor, "OnMouseEnter");
+			pointed = monitor;
+		}
+		Input.mousePosition = new Vector3(at.x, at.y, 0);
+		wait(3);
+	}
+
+	// The pointer leaves the monitor it was kept on and rests at the screen centre again.
+	void leave()
+	{
+		if (pointed == null)
+			return;
+		mouse(pointed, "OnMouseExit");
+		pointed = null;
+		Input.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 	}
 
 	// Sent in the next frame; mouse messages reach disabled scripts too, as in Unity.

@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// Console entry: builds and wakes the scene, then runs one command per line from standard input
-/// (click OBJECT, drag OBJECT DX DY, key KEY, wait N, show, quit), echoing each.
+/// (click OBJECT, drag OBJECT DX DY, point MONITOR ROW, key KEY, wait N, show, quit), echoing each.
 /// </summary>
 public static class Program
 {

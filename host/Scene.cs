@@ -135,7 +135,11 @@ public static class Scene
 		finder.finderCamera = GameObject.Find("finderCamera").GetComponent<Camera>();
 
 		monitor("monitorMainObj", "mainBuffer", 1, false);
-		monitor("monitorSecondaryObj", "landMenuBuffer", 1, true);
+		// The menu monitor picks the row under the pointer: in the land camera's view, above the screen
+		// centre where the pointer rests, and in front of the map's slab (z within 1.5).
+		GameObject menuMonitor = monitor("monitorSecondaryObj", "landMenuBuffer", 1, true).gameObject;
+		menuMonitor.transform.position = new Vector3(0, 0.7f, 2);
+		menuMonitor.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.6f, 0.1f);
 		monitor("monitorStatsObj", "statsBuffer", 1, false);
 		monitor("finderDisplayObj", "finderBuffer", 0, false);
 

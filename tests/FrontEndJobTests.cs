@@ -68,8 +68,10 @@ public class FrontEndJobTests
 		for (int i = 0; i < 10; i++)
 			play.run("click nextMenuButtonObj");
 		Assert.EndsWith(">language ^", menu(play).TrimEnd());
-		// A click on the menu monitor selects as the select button does.
-		play.run("click prevMenuButtonObj\nclick monitorSecondaryObj");
+		// The pointer on a row of the menu monitor highlights it; a click there selects it.
+		play.run("point monitorSecondaryObj 9");
+		Assert.Contains("\n>volume\n", menu(play));
+		play.run("click monitorSecondaryObj\npoint monitorSecondaryObj 1");
 		Assert.StartsWith("  volume\n>back\n•+\n•-", menu(play));
 		play.run("click monitorSecondaryObj");
 		Assert.StartsWith("  operations\n>launch new", menu(play));
@@ -91,6 +93,9 @@ public class FrontEndJobTests
 		Assert.Equal(20, rows.Length);
 		Assert.Equal("•item0", rows[4]);
 		Assert.Contains("▼", rows[19]);
+		// A click on its bottom row scrolls.
+		play.run("point monitorSecondaryObj 19\nclick monitorSecondaryObj");
+		Assert.StartsWith("            ▲", menu(play));
 		Func<string> selected = () => menu(play).Split('\n').FirstOrDefault(l => l.StartsWith(">")) ?? "";
 		Action scrollDown = () =>
 		{

@@ -124,7 +124,8 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera current => null;
+		// The camera that renders the cockpit: the main (land) camera while it renders.
+		public static Camera current => main;
 
 		// Pinhole mapping, 60 degree vertical field of view, screen centre on the view axis; z = depth along forward.
 		const float tanHalfFov = 0.57735027f;
