@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Plays the engine's part: runs the scene's messages frame by frame as Unity does and turns
@@ -332,5 +333,21 @@ public class Host
 		output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== radar{0} === pawn ({1:F2}, {2:F2}) heading {3:F0}, in sight: {4}",
 			RadarComp.getInstance().isSwitchedOn() ? "" : " (off)", pawn.position.x, pawn.position.y, pawn.localEulerAngles.z,
 			inSight.Count == 0 ? "none" : string.Join(", ", inSight)));
+		// The finder arrow, while drawn with a fix: the distance and the angle it points at (left positive, as the heading).
+		FinderCameraDraw arrow = GameObject.Find("finderCamera").GetComponent<FinderCameraDraw>();
+		float distance = drawn(arrow, "distance"), angle = drawn(arrow, "angle");
+		if (arrow.enabled && distance < 999f)
+			output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== finder arrow === distance {0:F2}, angle {1:F0}",
+				distance, drawn(arrow, "side") >= 0f ? angle : -angle));
+		// The chapter card, while its text shows.
+		Text title = GameObject.Find("titleText").GetComponent<Text>();
+		if (title.text != "" && title.color.a > 0f)
+			output.WriteLine("=== chapter card ===\n" + title.text);
+	}
+
+	// The arrow's private value as FinderComp last set it.
+	static float drawn(FinderCameraDraw arrow, string field)
+	{
+		return (float)typeof(FinderCameraDraw).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(arrow);
 	}
 }

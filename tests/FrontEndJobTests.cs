@@ -148,9 +148,11 @@ public class FrontEndJobTests
 		play.waitFor(() => title.color.a == 1f, 100);
 		Assert.StartsWith("Records of fugitive worker " + data.workerId + ":\n", title.text);
 		Assert.True(title.text.Length > 40);
+		Assert.Contains("=== chapter card ===\n" + title.text + "\n", play.run("show"));
 		play.run("wait 150");
 		Assert.Equal(1f, title.color.a);
 		play.waitFor(() => title.color.a == 0f, 200);
+		Assert.DoesNotContain("=== chapter card", play.run("show"));
 		Assert.False(Computer.getInstance().isBufferEnabled(Computer.mainBuffer));
 		Assert.Equal("", play.errors.ToString());
 	}

@@ -1,4 +1,5 @@
-using System.Reflection;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -156,8 +157,9 @@ public class SensorAndNethookJobTests
 	public void FinderNamesTheTargetAndPointsTheArrowAtIt()
 	{
 		Play play = bootedRun();
-		FinderCameraDraw arrow = GameObject.Find("finderCamera").GetComponent<FinderCameraDraw>();
-		float value(string field) => (float)typeof(FinderCameraDraw).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(arrow);
+		// The arrow as show prints it: distance, and the angle it points at (left positive).
+		float[] arrow() => Regex.Match(play.run("show"), @"=== finder arrow === distance (\S+), angle (\S+)\n").Groups.Values.Skip(1)
+			.Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
 		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
 		Computer computer = Computer.getInstance();
 		Assert.True(computer.getNumTargets() >= 2);
@@ -168,16 +170,14 @@ public class SensorAndNethookJobTests
 		Vector3 target = computer.getTargetLocation(0);
 		pawn.position = target - new Vector3(0, 3, 0);
 		play.run("wait 2");
-		Assert.Equal(3f, value("distance"), 2);
-		Assert.Equal(0f, value("angle"), 0);
+		Assert.Equal(new[] { 3f, 0f }, arrow());
 		pawn.position = target + new Vector3(3, 0, 0);
 		play.run("wait 2");
-		Assert.Equal(90f, value("angle"), 0);
-		Assert.True(value("side") > 0);
+		Assert.Equal(new[] { 3f, 90f }, arrow());
 
 		play.run("click finderNextButtonObj");
 		Assert.Equal(computer.getTargetName(1), play.monitor(Computer.finderBuffer).Trim());
-		Assert.Equal((computer.getTargetLocation(1) - pawn.position).magnitude, value("distance"), 1);
+		Assert.Equal((computer.getTargetLocation(1) - pawn.position).magnitude, arrow()[0], 1);
 		play.run("click finderPrevButtonObj");
 		Assert.Equal(first, play.monitor(Computer.finderBuffer).Trim());
 		Assert.Equal("", play.errors.ToString());
