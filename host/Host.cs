@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Plays the engine's part: runs the scene's messages frame by frame as Unity does and turns
@@ -21,6 +22,9 @@ public class Host
 	HashSet<Component> started = new HashSet<Component>();
 	HashSet<string> reported = new HashSet<string>();
 	List<string> keys = new List<string>();
+	List<(GameObject, string)> mouseMessages = new List<(GameObject, string)>();
+	// The monitor the pointer is kept on (point), or null.
+	GameObject pointed;
 	int frame;
 
 	public static readonly (string name, Func<int> id)[] buffers = {
@@ -61,6 +65,12 @@ public class Host
 					if (mb.enabled && started.Add(mb))
 						send(mb, "Start");
 		broadcast("FixedUpdate");
+		// Mouse messages come between FixedUpdate and Update, as in Unity.
+		List<(GameObject, string)> queued = mouseMessages;
+		mouseMessages = new List<(GameObject, string)>();
+		foreach ((GameObject go, string message) in queued)
+			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+				send(mb, message);
 		broadcast("Update");
 		broadcast("OnRenderObject");
 		Time.advance();
@@ -172,6 +182,18 @@ public class Host
 				else
 					drag(go, dx, dy);
 				return true;
+			case "point":
+				int row = 0;
+				if (args.Length < 3 || !int.TryParse(args[2], out row))
+					break;
+				GameObject monitor = findObject(args[1]);
+				if (monitor == null || monitor.GetComponent<MonitorComp>() == null || Camera.current == null)
+				{
+					output.WriteLine("no monitor in view: " + args[1]);
+					return true;
+				}
+				point(monitor, row);
+				return true;
 		}
 		output.WriteLine("unknown command: " + command.Trim());
 		return true;
@@ -189,21 +211,38 @@ public class Host
 			tick();
 	}
 
+	// On the monitor the pointer is kept on, only down and up; a covered button is hit only while
+	// its cover is open (nearer its off limit), else the click lands on the cover.
 	public void click(GameObject go)
 	{
-		mouse(go, "OnMouseEnter");
-		tick();
+		if (Scene.covers.TryGetValue(go.name, out string coverName))
+		{
+			BigSwitchComp cover = findObject(coverName).GetComponent<BigSwitchComp>();
+			if (Mathf.Abs(cover.getRot() - cover.limitOn) < Mathf.Abs(cover.getRot() - cover.limitOff))
+				go = cover.gameObject;
+		}
+		bool kept = go == pointed;
+		if (!kept)
+		{
+			leave();
+			mouse(go, "OnMouseEnter");
+			tick();
+		}
 		mouse(go, "OnMouseDown");
 		wait(2);
 		mouse(go, "OnMouseUp");
 		tick();
-		mouse(go, "OnMouseExit");
-		tick();
+		if (!kept)
+		{
+			mouse(go, "OnMouseExit");
+			tick();
+		}
 	}
 
 	// Press at the screen centre, move by (dx, dy) pixels over a few frames, release.
 	public void drag(GameObject go, float dx, float dy)
 	{
+		leave();
 		Vector3 start = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 		Input.mousePosition = start;
 		mouse(go, "OnMouseEnter");
@@ -223,11 +262,40 @@ public class Host
 		tick();
 	}
 
-	// Mouse messages reach disabled scripts too, as in Unity.
+	/// <summary>
+	/// Puts the pointer on the middle of row N of a monitor, as the cockpit camera sees its collider,
+	/// and keeps it there: the monitor picks that row and the menu redraws it within three frames.
+	/// </summary>
+	public void point(GameObject monitor, int row)
+	{
+		int width = 0, height = 0;
+		Computer.getInstance().getBufferRenderSize(Computer.getBufferId(monitor.GetComponent<MonitorComp>().computerTextBufferName), ref width, ref height);
+		Bounds b = monitor.GetComponent<BoxCollider>().bounds;
+		Vector3 at = Camera.current.WorldToScreenPoint(b.center + new Vector3(0, b.extents.y * (1f - 2f * (row + 0.5f) / height), 0));
+		if (monitor != pointed)
+		{
+			leave();
+			mouse(monitor, "OnMouseEnter");
+			pointed = monitor;
+		}
+		Input.mousePosition = new Vector3(at.x, at.y, 0);
+		wait(3);
+	}
+
+	// The pointer leaves the monitor it was kept on and rests at the screen centre again.
+	void leave()
+	{
+		if (pointed == null)
+			return;
+		mouse(pointed, "OnMouseExit");
+		pointed = null;
+		Input.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+	}
+
+	// Sent in the next frame; mouse messages reach disabled scripts too, as in Unity.
 	void mouse(GameObject go, string message)
 	{
-		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-			send(mb, message);
+		mouseMessages.Add((go, message));
 	}
 
 	/// <summary>
@@ -265,6 +333,16 @@ public class Host
 		output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== radar{0} === pawn ({1:F2}, {2:F2}) heading {3:F0}, in sight: {4}",
 			RadarComp.getInstance().isSwitchedOn() ? "" : " (off)", pawn.position.x, pawn.position.y, pawn.localEulerAngles.z,
 			inSight.Count == 0 ? "none" : string.Join(", ", inSight)));
+		// The finder arrow, while drawn with a fix: the distance and the angle it points at (left positive, as the heading).
+		FinderCameraDraw arrow = GameObject.Find("finderCamera").GetComponent<FinderCameraDraw>();
+		float distance = drawn(arrow, "distance"), angle = drawn(arrow, "angle");
+		if (arrow.enabled && distance < 999f)
+			output.WriteLine(string.Format(CultureInfo.InvariantCulture, "=== finder arrow === distance {0:F2}, angle {1:F0}",
+				distance, drawn(arrow, "side") >= 0f ? angle : -angle));
+		// The chapter card, while its text shows.
+		Text title = GameObject.Find("titleText").GetComponent<Text>();
+		if (title.text != "" && title.color.a > 0f)
+			output.WriteLine("=== chapter card ===\n" + title.text);
 		// The lamps and gauges: each lit LED by its object's name (a second one on the object with its
 		// index), then each gauge above zero; they are read by the lamps' light, so a dark cockpit shows none.
 		List<string> lit = new List<string>(), gauges = new List<string>();
@@ -290,5 +368,11 @@ public class Host
 	{
 		Color c = go.GetComponent<Renderer>().materials[materialId].GetColor("_EmissionColor");
 		return c.r + c.g + c.b > 0;
+	}
+
+	// The arrow's private value as FinderComp last set it.
+	static float drawn(FinderCameraDraw arrow, string field)
+	{
+		return (float)typeof(FinderCameraDraw).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(arrow);
 	}
 }

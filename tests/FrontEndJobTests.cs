@@ -68,8 +68,10 @@ public class FrontEndJobTests
 		for (int i = 0; i < 10; i++)
 			play.run("click nextMenuButtonObj");
 		Assert.EndsWith(">language ^", menu(play).TrimEnd());
-		// A click on the menu monitor selects as the select button does.
-		play.run("click prevMenuButtonObj\nclick monitorSecondaryObj");
+		// The pointer on a row of the menu monitor highlights it; a click there selects it.
+		play.run("point monitorSecondaryObj 9");
+		Assert.Contains("\n>volume\n", menu(play));
+		play.run("click monitorSecondaryObj\npoint monitorSecondaryObj 1");
 		Assert.StartsWith("  volume\n>back\n•+\n•-", menu(play));
 		play.run("click monitorSecondaryObj");
 		Assert.StartsWith("  operations\n>launch new", menu(play));
@@ -91,6 +93,9 @@ public class FrontEndJobTests
 		Assert.Equal(20, rows.Length);
 		Assert.Equal("•item0", rows[4]);
 		Assert.Contains("▼", rows[19]);
+		// A click on its bottom row scrolls.
+		play.run("point monitorSecondaryObj 19\nclick monitorSecondaryObj");
+		Assert.StartsWith("            ▲", menu(play));
 		Func<string> selected = () => menu(play).Split('\n').FirstOrDefault(l => l.StartsWith(">")) ?? "";
 		Action scrollDown = () =>
 		{
@@ -143,9 +148,11 @@ public class FrontEndJobTests
 		play.waitFor(() => title.color.a == 1f, 100);
 		Assert.StartsWith("Records of fugitive worker " + data.workerId + ":\n", title.text);
 		Assert.True(title.text.Length > 40);
+		Assert.Contains("=== chapter card ===\n" + title.text + "\n", play.run("show"));
 		play.run("wait 150");
 		Assert.Equal(1f, title.color.a);
 		play.waitFor(() => title.color.a == 0f, 200);
+		Assert.DoesNotContain("=== chapter card", play.run("show"));
 		Assert.False(Computer.getInstance().isBufferEnabled(Computer.mainBuffer));
 		Assert.Equal("", play.errors.ToString());
 	}
@@ -262,12 +269,10 @@ public class FrontEndJobTests
 		choose(play, "screen resolution");
 		choose(play, "switch to full screen");
 		Assert.True(Screen.fullScreen);
+		Assert.Contains(">switch to windowed", menu(play));
 		choose(play, "1920X1080");
 		Assert.Equal(1920, Screen.width);
-		// The engine switches when the frame ends; the next redraw shows it.
-		play.run("click prevMenuButtonObj");
-		Assert.Contains("•switch to windowed", menu(play));
-		Assert.Contains("•1920X1080 60Hz <<<", menu(play));
+		Assert.Contains(">1920X1080 60Hz <<<", menu(play));
 		choose(play, "back");
 		choose(play, "quality");
 		Assert.Contains("•High <<<", menu(play));
