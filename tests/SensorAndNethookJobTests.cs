@@ -177,7 +177,7 @@ public class SensorAndNethookJobTests
 
 		play.run("click finderNextButtonObj");
 		Assert.Equal(computer.getTargetName(1), play.monitor(Computer.finderBuffer).Trim());
-		Assert.Equal((computer.getTargetLocation(1) - pawn.position).magnitude, arrow()[0], 1);
+		Assert.Equal((computer.getTargetLocation(1) - pawn.position).magnitude, arrow()[0], 0.01f);
 		play.run("click finderPrevButtonObj");
 		Assert.Equal(first, play.monitor(Computer.finderBuffer).Trim());
 		Assert.Equal("", play.errors.ToString());
