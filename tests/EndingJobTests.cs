@@ -83,13 +83,15 @@ public class EndingJobTests
 			last = pawn.position;
 			play.run("drag forwardLeverObj 0 -40\nwait 200");
 		} while ((pawn.position - last).magnitude > 0.2f);
-		// Guardians on the open ground around the pawn (the freest of eight headings), through GameSimulator
-		// as StoryScript spawns map objects.
-		Vector3 open = Enumerable.Range(0, 8).Select(i => Quaternion.AngleAxis(i * 45f, Vector3.forward) * Vector3.up)
-			.OrderBy(d => Physics.Raycast(new Ray(pawn.position, d), out RaycastHit hit, 3f, (1 << Scene.wallLayer) | (1 << Scene.mapObjLayer)) ? hit.distance : 3f).Last();
+		// Guardians on the open ground around the pawn (the two freest of eight headings), through GameSimulator
+		// as StoryScript spawns map objects. At 2.8 a turn's walk (2 units) can't take one within the radar's
+		// reach of the still pawn (rays starting inside its box miss it), where it would stop unseen for good.
 		List<MapObject> guardians = new List<MapObject>();
-		foreach (float away in new[] { 1.3f, 2f })
-			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian", pawn.position + open * away));
+		foreach (Vector3 ground in Enumerable.Range(0, 8).Select(i => Quaternion.AngleAxis(i * 45f, Vector3.forward) * Vector3.up)
+			.Select(d => d * (Physics.Raycast(new Ray(pawn.position, d), out RaycastHit hit, 4f, (1 << Scene.wallLayer) | (1 << Scene.mapObjLayer)) ? hit.distance : 4f))
+			.OrderBy(v => v.magnitude).TakeLast(2))
+			guardians.Add(GameSimulator.getInstance().spawnMapObject("GuardianMapObj", "guardian",
+				pawn.position + ground.normalized * Math.Min(2.8f, ground.magnitude - 0.6f)));
 
 		// Each move ends a turn: a guardian locks on in one turn and attacks in the next.
 		moveUntil(play, () => guardians.Exists(g => g.isTrackingPlayer()), 6);
