@@ -132,8 +132,9 @@ public class Ship : MonoBehaviour {
             if(unique)
                 return code;
         }
-        // After 100 failed tries this returns an empty array.
-        return new int[0];
+        // After 100 failed tries this returns the last code tried, which may share a position
+        // with a stored code.
+        return code;
     }
 
     /// <summary>

@@ -263,6 +263,12 @@ public class InventoryJobTests
 		play.run("click jammerButtonObj\nwait 10");
 		Assert.Contains("unknown knot caused damage", play.monitor(Computer.mainBuffer));
 		Assert.True(GameManager.gameData.shipData.jammerPart.integrity < 100);
+
+		// More knots than the matrix can keep apart at every position still get a code to plug.
+		for (int id = 8; id < 26; id++)
+			land.addWeaponCode(new WeaponCode { id = id, type = WeaponCode.SimpleShootType });
+		Assert.Equal(20, land.getWeaponCodes().Count);
+		Assert.All(land.getWeaponCodes(), c => Assert.Equal(8, c.codeStr.Length));
 		Assert.Equal("", play.errors.ToString());
 	}
 
