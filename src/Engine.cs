@@ -934,6 +934,8 @@ public class Engine: MonoBehaviour{
 		moving = false;
 		colliding = false;
 		moveVec = new Vector3(0, 0, 0);
+		estimatedMoveDist = 0;
+		readyToMove = false;
 		switchedOn = false;
 		electricalGrp.setEngineState(false);
 		startupAnim = 0;

@@ -99,9 +99,13 @@ public class CockpitJobTests
 		play.waitFor(() => engine.isSwitchedOn());
 		play.run("wait 300");
 		Assert.Contains("engine started", play.monitor(Computer.mainBuffer));
+		play.run("drag throttleTapObj 60 0\ndrag injectionTapObj 60 0\nwait 100");
+		Assert.True(engine.isReadyToMove());
 		play.run("click engineButtonObj\nwait 20");
 		Assert.False(engine.isSwitchedOn());
 		Assert.Contains("engine is off", play.monitor(Computer.mainBuffer));
+		// Switching off drops the charged move.
+		Assert.False(engine.isReadyToMove());
 
 		// With the engine off the battery runs dead; the jump-start gives it 10 and the engine starts again.
 		play.waitFor(() => GameManager.gameData.shipData.batteryLevel == 0);
@@ -111,6 +115,10 @@ public class CockpitJobTests
 		Assert.Equal(10, GameManager.gameData.shipData.batteryLevel);
 		play.run("click engineButtonObj");
 		play.waitFor(() => engine.isSwitchedOn());
+		// The restarted engine charges its move afresh.
+		play.run("wait 2");
+		Assert.False(engine.isReadyToMove());
+		play.waitFor(() => engine.isReadyToMove(), 300);
 		Assert.Equal("", play.errors.ToString());
 	}
 
