@@ -1736,8 +1736,10 @@ public class ZeppelinShip : MonoBehaviour {
             computer.sendLogInternal("anchor retrieved");
             // After the anchor is raised, the next wind change is pushed 500 to 800 ticks ahead,
             // giving a calm stretch before the wind re-rolls.
-            if (windSpeed > 0)
-                windTickCheck = windChangeTick + Random.Range(500, 800);
+            if (windSpeed > 0) {
+                windChangeTick = 0;
+                windTickCheck = Random.Range(500, 800);
+            }
         }
     }
     public bool isAnchorDeployed() {

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +62,18 @@ public class ZeppelinJobTests
 		Assert.Contains("anchorLeverZeppObj", play.lit());
 		play.run("drag zeppEngineLeverObj 100 0");
 		play.see(Computer.mainBuffer, "thrusters locked while anchored");
+
+		// Once the zeppelin has landed twice the wind blows. The anchor raised late in a wind spell
+		// still lets the wind change after the calm stretch.
+		ZeppelinShip zeppelin = ZeppelinShip.getInstance();
+		GameManager.gameData.numZeppelinSessions = 2;
+		FieldInfo tick = typeof(ZeppelinShip).GetField("windChangeTick", BindingFlags.NonPublic | BindingFlags.Instance);
+		FieldInfo check = typeof(ZeppelinShip).GetField("windTickCheck", BindingFlags.NonPublic | BindingFlags.Instance);
+		play.waitFor(() => zeppelin.getWindSpeed() > 0 && (int)tick.GetValue(zeppelin) >= 400 && (int)check.GetValue(zeppelin) > (int)tick.GetValue(zeppelin) + 50, 10000);
+		float windDir = zeppelin.getWindDir();
+		play.run("drag anchorLeverZeppObj 0 60");
+		Assert.False(zeppelin.isAnchorDeployed());
+		play.waitFor(() => zeppelin.getWindDir() != windDir, 1000);
 		Assert.Equal("", play.errors.ToString());
 	}
 
