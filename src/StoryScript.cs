@@ -526,7 +526,7 @@ public class StoryScript
 		//hint of previous worker: spawn a helper wreck (helperCheck is > 5 only after dying many times without even turning engine on)
 		if (GameManager.gameData.numGameOversPastEngineTurnOn > 5
 			&& GameManager.gameData.numZeppelinSessions == 0
-			&& GameManager.gameData.helperCheck > 6)
+			&& GameManager.gameData.helperCheck > 5)
 		{
 			spawnHelperWreck(gateInternal);
 		}

@@ -144,9 +144,14 @@ public class EndingJobTests
 		Assert.Equal("", save.lastDeath);
 		Assert.True(save.startingNewRun);
 
+		// A worker lost six times since the engine first ran, and still short of the radio check:
+		// the next run hides a helper wreck inside the gate.
+		GameManager.gameData.numGameOversPastEngineTurnOn = 6;
+		GameManager.gameData.helperCheck = 6;
 		play.newRun();
 		play.run("wait 5");
 		Assert.Contains("worker " + (worker + 1) + ":", GameObject.Find("titleText").GetComponent<Text>().text);
+		Assert.Contains(GameSimulator.getInstance().getMapObjs(), m => m is WreckMapObj && m.getResources().Exists(r => r.name == "battery auto-charge"));
 		Assert.Equal("", play.errors.ToString());
 	}
 
