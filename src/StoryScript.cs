@@ -615,7 +615,7 @@ public class StoryScript
 		// quotes and newlines are unescaped.
 		string cleanString = text.Substring(1, text.Length - 2);
 		cleanString = cleanString.Replace("\\\"", "\"");
-		cleanString = cleanString.Replace("\\r\\n", "\n").Replace("\\r", "\n");
+		cleanString = cleanString.Replace("\\r\\n", "\n").Replace("\\r", "\n").Replace("\\n", "\n");
 		// "ul" is what is left after stripping the first and last characters from a literal null,
 		// so it is mapped to an empty string.
 		if (cleanString == "ul")
