@@ -1409,7 +1409,7 @@ public class FinalRoom : MonoBehaviour
             return true;
         }
         
-        if (startupSequence > 0)
+        if (startupSequence > 0 || controlsLocked)
         {
             return true;
         }
