@@ -1098,7 +1098,7 @@ public class FinalRoom : MonoBehaviour
     }
 
     /// <summary>
-    /// Switching a drive on takes the lever's current value as power straight away, without the 0.4
+    /// Switching a drive on takes the lever's current value as power straight away, with the 0.4
     /// scale that setThruster applies. Switching it off zeroes the power.
     /// </summary>
     void setThrusterSwitch(int id, bool state)
@@ -1125,7 +1125,7 @@ public class FinalRoom : MonoBehaviour
         if (state)
         {
             computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "unlocked fusion drive") + " " + id);
-            thrustersPower[id] = thrusters[id].GetComponent<TapComp>().getValue();
+            thrustersPower[id] = thrusters[id].GetComponent<TapComp>().getValue() * 0.4f;
         }
         else
         {
