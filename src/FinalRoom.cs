@@ -791,9 +791,9 @@ public class FinalRoom : MonoBehaviour
     /// </summary>
     public void debug_enterRoom()
     {
-        enteredRoom = true;
-        
         reset();
+
+        enteredRoom = true;
 
         ZeppelinShip zeppelinShip = ZeppelinShip.getInstance();
         zeppelinShip.enabled = false;
