@@ -3236,7 +3236,7 @@ public class LandShip : MonoBehaviour {
 	/// the energy flow view when it is unlocked.
 	/// </summary>
 	public void energyPanelFlipped(bool state) {
-		energyPanelActive = !state;
+		energyPanelActive = state;
 		if (energyPanelObj.GetComponent<BigSwitchComp> ().isLocked ()) {
 			computer.sendLogInternal ("energy flow panel locked");
 			return;
