@@ -1874,11 +1874,12 @@ public class ZeppelinShip : MonoBehaviour {
         computer.setStartLogRow(logStartRow);
         updateMainMenu();
         sysMenu.displayZeppelinMenu();
-        // Messages queued during the connection are written to the log once it ends; the list is
-        // not cleared here.
+        // Messages queued during the connection are written to the log once it ends, then the list
+        // is cleared.
         for (int i = 0; i < pendingMessages.Count; i++) {
             computer.sendLogInternal(pendingMessages[i]);
         }
+        pendingMessages.Clear();
     }
     public void addPendingMessage(string message) {
         pendingMessages.Add(message);
