@@ -1808,12 +1808,12 @@ public class ZeppelinShip : MonoBehaviour {
         GameManager.gameData.zeppelinData.travelStartPos = playerPos;
         int islandId = skyMap.findIslandIdFromName(islandName);
         GameManager.gameData.zeppelinData.islandCourseSet = islandName;
+        skyMap.setNextIslandId(islandId);
         if (isCloseEnoughToTargetIsland()) {
             reachedDestination = true;
         } else {
             reachedDestination = false;
         }
-        skyMap.setNextIslandId(islandId);
         computeTravel();
         anchorDeploySwitch.setLocked(false);
         anchorLed.blinkMoreThan = true;
