@@ -741,7 +741,7 @@ public class ZeppelinShip : MonoBehaviour {
         if (weatherValue <= 30) {
             // The shield needed grows linearly toward the extreme: a weather value of 0 needs 0.5
             // shield and 100 needs full shield.
-            float reqShieldAmount = GameUtils.remap(weatherValue, 0, 30, 0f, 0.5f);
+            float reqShieldAmount = GameUtils.remap(weatherValue, 0, 30, 0.5f, 0f);
             if (solarShieldPower < reqShieldAmount) {
                 ship.playSound("warnSound", 0.1f, false, 1.5f);
             }
