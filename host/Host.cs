@@ -72,7 +72,9 @@ public class Host
 			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
 				send(mb, message);
 		broadcast("Update");
+		Camera.current = Camera.main;
 		broadcast("OnRenderObject");
+		Camera.current = null;
 		Time.advance();
 		frame++;
 	}
@@ -187,7 +189,7 @@ public class Host
 				if (args.Length < 3 || !int.TryParse(args[2], out row))
 					break;
 				GameObject monitor = findObject(args[1]);
-				if (monitor == null || monitor.GetComponent<MonitorComp>() == null || Camera.current == null)
+				if (monitor == null || monitor.GetComponent<MonitorComp>() == null || Camera.main == null)
 				{
 					output.WriteLine("no monitor in view: " + args[1]);
 					return true;
@@ -271,7 +273,7 @@ public class Host
 		int width = 0, height = 0;
 		Computer.getInstance().getBufferRenderSize(Computer.getBufferId(monitor.GetComponent<MonitorComp>().computerTextBufferName), ref width, ref height);
 		Bounds b = monitor.GetComponent<BoxCollider>().bounds;
-		Vector3 at = Camera.current.WorldToScreenPoint(b.center + new Vector3(0, b.extents.y * (1f - 2f * (row + 0.5f) / height), 0));
+		Vector3 at = Camera.main.WorldToScreenPoint(b.center + new Vector3(0, b.extents.y * (1f - 2f * (row + 0.5f) / height), 0));
 		if (monitor != pointed)
 		{
 			leave();

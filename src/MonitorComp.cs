@@ -144,8 +144,9 @@ public class MonitorComp : BaseComp{
 	}
 
 	private void updateMousePick(){
-		// Camera.current can be null outside rendering, so picking is skipped then.
-		Camera cam = Camera.current;
+		// Camera.current is null outside rendering, so the main camera, which renders the cockpit,
+		// is used; picking is skipped without one.
+		Camera cam = Camera.main;
 		if(cam == null){
 			return;
 		}

@@ -124,8 +124,9 @@ namespace UnityEngine
 			}
 		}
 
-		// The camera that renders the cockpit: the main (land) camera while it renders.
-		public static Camera current => main;
+		// The camera rendering now: set by the host around the render callbacks (OnRenderObject), null
+		// outside them, as in Unity.
+		public static Camera current { get; set; }
 
 		// Pinhole mapping, 60 degree vertical field of view, screen centre on the view axis; z = depth along forward.
 		const float tanHalfFov = 0.57735027f;
