@@ -70,6 +70,7 @@ public class MonitorComp : BaseComp{
 		SystemMenu menu = SystemMenu.getInstance();
 		// -1 clears the menu's mouse highlight when the pointer leaves.
 		menu.setMouseRow(-1);
+		currentRowId = -1;
 	}
 
 	public override void compMouseDown(){
