@@ -134,6 +134,8 @@ public class PullerComp : BaseComp
             // Moving the mouse up lowers the value; each pixel counts mouseScrollMult, for example
             // 50 pixels at 0.01 is 0.5.
             value = mousePressValue - (transition * mouseScrollMult);
+            if (value < 0)
+                value = 0f;
         }
 
         // The pull sound plays once per press, on the first drag with a positive value; mouse-up

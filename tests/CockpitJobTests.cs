@@ -167,6 +167,10 @@ public class CockpitJobTests
 		for (int i = 0; i < 8 && !play.lit().Contains("heatLedObj"); i++)
 			play.run("drag forwardLeverObj 0 -40\nwait 300");
 		Assert.Contains("heatLedObj", play.lit());
+		// Pressed at rest and let go a little higher: a click, which keeps the heat.
+		play.run("drag heatReleasePuller 0 5\nwait 20");
+		Assert.True(Engine.getInstance().getHeat() > 0);
+		Assert.DoesNotContain("engine heat released", play.monitor(Computer.mainBuffer));
 		play.run("drag heatReleasePuller 0 -60\nwait 20");
 		Assert.Equal(0, Engine.getInstance().getHeat());
 		Assert.DoesNotContain("heatLedObj", play.lit());
