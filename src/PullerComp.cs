@@ -111,15 +111,14 @@ public class PullerComp : BaseComp
 
         if (newVal != value)
         {
-            // The handle is placed using the value before this update, so the drawn position
-            // trails the stored value by one call.
-            float xshift = Mathf.Lerp(minShift, maxShift, value);
-            puller.localPosition = new Vector3(puller.localPosition.x, xshift, puller.localPosition.z);
-
             // While held, the spring-back does not change the value, so the player's grip wins
             // over the spring.
             if (!mouseDown)
                 value = newVal;
+
+            // The handle is placed at the value this update leaves.
+            float xshift = Mathf.Lerp(minShift, maxShift, value);
+            puller.localPosition = new Vector3(puller.localPosition.x, xshift, puller.localPosition.z);
 
             if (method != null)
                 method.Invoke(comp, null);

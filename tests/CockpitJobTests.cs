@@ -173,6 +173,8 @@ public class CockpitJobTests
 		Assert.DoesNotContain("engine heat released", play.monitor(Computer.mainBuffer));
 		play.run("drag heatReleasePuller 0 -60\nwait 20");
 		Assert.Equal(0, Engine.getInstance().getHeat());
+		// The handle has sprung back to rest, and is drawn there.
+		Assert.Equal(0f, GameObject.Find("heatReleasePuller.puller").transform.localPosition.y);
 		Assert.DoesNotContain("heatLedObj", play.lit());
 		Assert.Contains("engine heat released", play.monitor(Computer.mainBuffer));
 		Assert.Equal("", play.errors.ToString());
