@@ -55,11 +55,12 @@ public class PullerComp : BaseComp
     public override void reset()
     {
         base.reset();
-        value = 0f;
         mousePressValue = 0f;
         soundPlayed = false;
 
+        // The value is cleared after the update, so a pulled handle is moved back to rest.
         updatePuller(0);
+        value = 0f;
     }
 
     public void FixedUpdate()
