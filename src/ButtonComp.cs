@@ -125,7 +125,9 @@ public class ButtonComp : BaseComp {
     public void setEmissionColor(Color color) {
         emissionColorOn = color;
 
-        if (lightOnQuery != "")
+        if (lightOnQuery == "on")
+            lightOn();
+        else if (lightOnQuery != "" && lightOnQuery != "off")
             lightOnQueryChanged();
     }
 }
