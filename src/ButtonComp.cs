@@ -40,6 +40,8 @@ public class ButtonComp : BaseComp {
 
         if (lightOnQuery == "on")
             lightOn();
+        else if (lightOnQuery != "" && lightOnQuery != "off")
+            lightOnQueryChanged();
         else
             lightOff();
     }
