@@ -58,7 +58,6 @@ public class FinderComp : BaseComp {
     {
         base.reset();
         state = false;
-        switchedOn = false;
         finderCameraDraw.reset();
 
         // After reset the display is off and targetId is 0, so the next boot or switchOn focuses
@@ -68,6 +67,7 @@ public class FinderComp : BaseComp {
         targetId = 0;
 
         setDisplayOn(false);
+        switchedOn = false;
     }
 
     // Update the finder with the current target.
