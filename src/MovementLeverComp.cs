@@ -38,14 +38,12 @@ public class MovementLeverComp : BaseComp{
 	}
 
 	/// <summary>
-	/// Each call scales rot by springBackForce, moving it toward zero, and stops once rot equals
-	/// defaultValue.
+	/// Each call scales rot's distance from defaultValue by springBackForce, moving it toward
+	/// defaultValue, and stops once rot equals defaultValue.
 	/// </summary>
 	private void updateValue(){
-		// With a nonzero defaultValue rot may never match exactly, so this keeps running every
-		// step.
 		if(rot != defaultValue){
-			rot *= springBackForce;
+			rot = defaultValue + (rot - defaultValue) * springBackForce;
 		}else{
 			updated = false;
 		}
