@@ -41,9 +41,9 @@ public class VolumeLeverComp : BaseComp
 	public override void reset()
 	{
 		base.reset();
-		// Set to min first so the default differs and the lever is positioned and the action fired
-		// on reset; if defaultValue equals min nothing moves.
-		value = min;
+		// Set to NaN first so any default differs and the lever is positioned and the action fired
+		// on reset.
+		value = float.NaN;
 		mousePressValue = 0f;
 		soundPlayed = false;
 		updateVolumeLever(defaultValue,execMethod:true);
