@@ -940,7 +940,8 @@ public class RadarComp : BaseComp
     }
 
     /// <summary>
-    /// Does nothing while the display is off or the jammer weapon is scanning.
+    /// Does nothing while the display is off; while the jammer weapon is scanning it only puts the
+    /// zoom level back to the radar.
     /// </summary>
     private void showMap(int zoomLevel)
     {
@@ -952,6 +953,7 @@ public class RadarComp : BaseComp
         if (ship.isJammerWeaponActive())
         {
             computer.sendLogInternal("map disabled while scanning");
+            mapZoomLevel = 0;
             return;
         }
 
