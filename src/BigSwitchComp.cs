@@ -41,7 +41,7 @@ public class BigSwitchComp : BaseComp {
         else if (rot == limitOn)
             turnedOn = true;
 
-        if (dragMultiplier < 0)
+        if (dragMultiplier < 0 && (rot == limitOff || rot == limitOn))
             turnedOn = !turnedOn;
     }
 
