@@ -22,13 +22,12 @@ public class RadarFlashTask : BaseTask
 
 		if (enlapsedFrames < apexFrame)
 		{
-			// Rises to apexFrame, then falls as 1 - frame/50. At frame 20 that falls from 1 to
-			// 0.6.
+			// Rises to 1 at apexFrame, then falls back to 0 at fadeOffFrame.
 			alpha = (1f / apexFrame) * enlapsedFrames;
 		}
 		else
 		{
-			alpha = (1f / fadeOffFrame) * enlapsedFrames;
+			alpha = (1f / (fadeOffFrame - apexFrame)) * (enlapsedFrames - apexFrame);
 			alpha = 1f - alpha;
 		}
 
