@@ -44,13 +44,13 @@ public class BaseComp : MonoBehaviour {
     }
 
     public static void iosHoveredGrabbed() {
-        if (hoveredComponentRef.Target != null) {
+        if (getHOveredComp() != null) {
             getHOveredComp().iosOnGrabbed();
         }
     }
 
     public static void iosHoveredLeft() {
-        if (hoveredComponentRef.Target != null) {
+        if (getHOveredComp() != null) {
             getHOveredComp().iosOnLeft();
         }
     }
