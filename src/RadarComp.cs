@@ -765,7 +765,7 @@ public class RadarComp : BaseComp
                     // The first hit was an object, so a wall-only ray finds where the light zone
                     // actually ends behind it.
                     hitsWallFirst = Physics.Raycast(r, out hitInfo, radius, (1 << wallsLayer));
-                    if (hitInfo.distance < 1f && portHoleRaycast)
+                    if (hitsWallFirst && hitInfo.distance < 1f && portHoleRaycast)
                     {
                         ship.occludePortHole(1f);
                     }

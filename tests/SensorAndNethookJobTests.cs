@@ -44,6 +44,32 @@ public class SensorAndNethookJobTests
 		throw new Exception("no open ground in sight of " + mapObj.name);
 	}
 
+	// A spot 2 from a still map object, with no wall within 1.2 nor anything moving within 3, where
+	// a sweep ray meets the object with no wall behind it in the radar's reach (5.6).
+	static Vector3 openSightOfStillObject()
+	{
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		List<MapObject> mapObjs = GameSimulator.getInstance().getMapObjs();
+		foreach (MapObject mapObj in mapObjs.Where(m => !m.isMovingObject()))
+			for (int a = 0; a < 24; a++)
+			{
+				Vector3 from = mapObj.transform.position + Quaternion.AngleAxis(a * 15f, Vector3.forward) * Vector3.up * 2f;
+				from.z = pawn.position.z;
+				bool wallNear = false, openBehind = false;
+				RaycastHit hit;
+				for (int i = 0; i <= 100; i++)
+				{
+					Ray ray = new Ray(from, new Vector3((float)Math.Cos(Math.PI * 2 / 100 * i), (float)Math.Sin(Math.PI * 2 / 100 * i), 0));
+					wallNear |= Physics.Raycast(ray, out hit, 1.2f, 1 << 10);
+					openBehind |= Physics.Raycast(ray, out hit, 5.6f, (1 << 9) | (1 << 10)) && hit.collider.gameObject == mapObj.gameObject
+						&& !Physics.Raycast(ray, out hit, 5.6f, 1 << 10);
+				}
+				if (!wallNear && openBehind && mapObjs.All(m => !m.isMovingObject() || (m.transform.position - from).magnitude > 3f))
+					return from;
+			}
+		throw new Exception("no still object in open sight");
+	}
+
 	// Within a wall's box, or less than the pawn's half size from it.
 	static bool inWall(GameObject wall, Vector3 p)
 	{
@@ -127,6 +153,14 @@ public class SensorAndNethookJobTests
 		play.run("wait 1");
 		Input.scrollWheel = 0f;
 		Assert.Equal(8f, map.orthographicSize);
+
+		// Once the engine has moved, the sweep closes the porthole only for what is within 1 unit:
+		// an object 2 off with open ground behind it leaves it open.
+		play.startEngine();
+		play.run("drag forwardLeverObj 0 -40\nwait 200");
+		GameObject.Find("mapPlayerPawn").transform.position = openSightOfStillObject();
+		play.run("wait 100");
+		Assert.Equal(0f, LandShip.getInstance().portholeOcclusionObj.transform.localScale.x);
 		Assert.Equal("", play.errors.ToString());
 	}
 
