@@ -40,6 +40,8 @@ public class ButtonComp : BaseComp {
 
         if (lightOnQuery == "on")
             lightOn();
+        else if (lightOnQuery != "" && lightOnQuery != "off")
+            lightOnQueryChanged();
         else
             lightOff();
     }
@@ -125,7 +127,9 @@ public class ButtonComp : BaseComp {
     public void setEmissionColor(Color color) {
         emissionColorOn = color;
 
-        if (lightOnQuery != "")
+        if (lightOnQuery == "on")
+            lightOn();
+        else if (lightOnQuery != "" && lightOnQuery != "off")
             lightOnQueryChanged();
     }
 }

@@ -70,6 +70,7 @@ public class MonitorComp : BaseComp{
 		SystemMenu menu = SystemMenu.getInstance();
 		// -1 clears the menu's mouse highlight when the pointer leaves.
 		menu.setMouseRow(-1);
+		currentRowId = -1;
 	}
 
 	public override void compMouseDown(){
@@ -144,8 +145,9 @@ public class MonitorComp : BaseComp{
 	}
 
 	private void updateMousePick(){
-		// Camera.current can be null outside rendering, so picking is skipped then.
-		Camera cam = Camera.current;
+		// Camera.current is null outside rendering, so the main camera, which renders the cockpit,
+		// is used; picking is skipped without one.
+		Camera cam = Camera.main;
 		if(cam == null){
 			return;
 		}

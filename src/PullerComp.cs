@@ -55,11 +55,12 @@ public class PullerComp : BaseComp
     public override void reset()
     {
         base.reset();
-        value = 0f;
         mousePressValue = 0f;
         soundPlayed = false;
 
+        // The value is cleared after the update, so a pulled handle is moved back to rest.
         updatePuller(0);
+        value = 0f;
     }
 
     public void FixedUpdate()
@@ -111,15 +112,14 @@ public class PullerComp : BaseComp
 
         if (newVal != value)
         {
-            // The handle is placed using the value before this update, so the drawn position
-            // trails the stored value by one call.
-            float xshift = Mathf.Lerp(minShift, maxShift, value);
-            puller.localPosition = new Vector3(puller.localPosition.x, xshift, puller.localPosition.z);
-
             // While held, the spring-back does not change the value, so the player's grip wins
             // over the spring.
             if (!mouseDown)
                 value = newVal;
+
+            // The handle is placed at the value this update leaves.
+            float xshift = Mathf.Lerp(minShift, maxShift, value);
+            puller.localPosition = new Vector3(puller.localPosition.x, xshift, puller.localPosition.z);
 
             if (method != null)
                 method.Invoke(comp, null);
@@ -134,6 +134,8 @@ public class PullerComp : BaseComp
             // Moving the mouse up lowers the value; each pixel counts mouseScrollMult, for example
             // 50 pixels at 0.01 is 0.5.
             value = mousePressValue - (transition * mouseScrollMult);
+            if (value < 0)
+                value = 0f;
         }
 
         // The pull sound plays once per press, on the first drag with a positive value; mouse-up
