@@ -303,7 +303,7 @@ public class BaseEncounter{
                 enu.MoveNext();
 
                 key = enu.Current.Key;
-                string value = enu.Current.Value.ToString().Replace("\"", "").Replace("\\r\\n", "\n");
+                string value = enu.Current.Value.ToString().Replace("\"", "").Replace("\\r\\n", "\n").Replace("\\n", "\n");
                 if (key == "log"){
                     if (skipLog){
                         waintingLog = false;
