@@ -183,11 +183,10 @@ public class MapObject : MonoBehaviour {
     }
 
     protected void endTurn() {
-        // The turn counter is decreased here directly, and tick ends at 0, so FixedUpdate will run
-        // a further turn.
+        // The turn counter is decreased here directly, and tick ends past totalTicks, so FixedUpdate
+        // runs no more of this turn.
         tick = totalTicks + 1;
 	    gameSim.decreaseTurnCounter();
-        tick = 0;
     }
 
     public void startTurn() {

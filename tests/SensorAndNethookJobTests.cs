@@ -24,7 +24,7 @@ public class SensorAndNethookJobTests
 
 	// Map objects lie at random: the pawn is put in the open 1 to 1.5 from one, in its sight and
 	// nearer to it than to any other, where a long walk would bring it.
-	static Transform walkTo(MapObject mapObj)
+	internal static Transform walkTo(MapObject mapObj)
 	{
 		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
 		Vector3 at = mapObj.transform.position;

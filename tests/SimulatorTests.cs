@@ -54,6 +54,26 @@ public class SimulatorTests
 		Assert.Contains("aggressive activity", play.monitor(Computer.mainBuffer));
 		sim.playerTurnOver();
 		Assert.Equal(MapObject.stateAttacking, squid.getState());
+
+		// A turret that locks on beside the pawn attacks in its next turn; its shot ends that turn
+		// there, with nothing more of it to run. The pawn is put by one that sees it past its wall.
+		Transform pawn = GameObject.Find("mapPlayerPawn").transform;
+		TurretMapObj turret = (TurretMapObj)turning.First(m => m is TurretMapObj && SensorAndNethookJobTests.walkTo(m) == pawn
+			&& Physics.Raycast(new Ray(m.transform.position + Vector3.forward, Vector3.Scale(pawn.position - m.transform.position, new Vector3(1, 1, 0))), out RaycastHit hit, 5f, 7 << 9)
+			&& hit.collider.transform == pawn);
+		for (int i = 0; turret.getState() != MapObject.stateAttacking; i++)
+		{
+			Assert.True(i < 6, "the turret never locked on");
+			sim.startMapObjsTurn();
+			play.run("wait 101");
+			sim.playerTurnOver();
+		}
+		float hull = LandShip.getInstance().getHullIntegrity();
+		sim.startMapObjsTurn();
+		play.waitFor(() => turret.getState() != MapObject.stateAttacking, 100);
+		Assert.True(LandShip.getInstance().getHullIntegrity() < hull);
+		Assert.False(turret.isTurnInProgress());
+
 		Assert.Equal("", play.errors.ToString());
 	}
 
