@@ -63,9 +63,9 @@ public class MapObject : MonoBehaviour {
 		sysMenu = SystemMenu.getInstance();
 		mapCamera = GameObject.Find("mapCamera");
 		render = GetComponent<Renderer>();
-		// Starting with tick at totalTicks leaves no turn in progress until startTurn sets tick to
+		// Starting with tick past totalTicks leaves no turn in progress until startTurn sets tick to
 		// 0.
-		tick = totalTicks;
+		tick = totalTicks + 1;
 	}
 
     /// <summary>

@@ -74,6 +74,13 @@ public class SimulatorTests
 		Assert.True(LandShip.getInstance().getHullIntegrity() < hull);
 		Assert.False(turret.isTurnInProgress());
 
+		// Sentinels summoned while a world turn runs take no part in it until the next one starts.
+		sim.startMapObjsTurn();
+		int left = turnsLeft();
+		MapObject sentinel = sim.spawnMapObject("sentinelMapObj", "sentinel-0", sim.getPawnPos() + Vector3.right * 3f);
+		play.run("wait 1");
+		Assert.Equal(left, turnsLeft());
+		Assert.False(sentinel.isTurnInProgress());
 		Assert.Equal("", play.errors.ToString());
 	}
 
