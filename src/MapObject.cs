@@ -42,10 +42,7 @@ public class MapObject : MonoBehaviour {
     protected bool transloadAllEnabled = true;
     protected bool storable = true;
     protected Color depleatedColor = Color.green;
-    /// <summary>
-    /// Colour channels here are beyond the usual 0 to 1 range.
-    /// </summary>
-    protected Color noIntegrityColor = new Color(130F,179F,214F);
+    protected Color noIntegrityColor = new Color(130F/255F,179F/255F,214F/255F);
 
     private GameSimulator gameSim;
     private bool wasAddedToFinder;
