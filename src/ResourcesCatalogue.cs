@@ -15,10 +15,10 @@ public class ResourcesCatalogue {
 
     /// <summary>
     /// Picks one of the common consumables with equal odds. The int overload of Random.Range
-    /// excludes its upper bound, so randomPick is always 0 to 4, one chance in five each.
+    /// excludes its upper bound, so randomPick is always 0 to 5, one chance in six each.
     /// </summary>
     public static Resource instanciateRandomResource() {
-        int randomPick = UnityEngine.Random.Range(0, 5);
+        int randomPick = UnityEngine.Random.Range(0, 6);
         if(randomPick == 0)
              return newFuelResource();
         if(randomPick == 1)

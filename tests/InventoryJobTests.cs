@@ -92,6 +92,11 @@ public class InventoryJobTests
 			ResourcesCatalogue.newRepairKitResource(), ResourcesCatalogue.newBatteryResource(), ResourcesCatalogue.newFuelResource() })
 			land.addResource(r);
 
+		// Loot's random picks (wrecks', turrets') bring decrypters as well as encrypted items.
+		List<string> picks = Enumerable.Range(0, 300).Select(i => ResourcesCatalogue.instanciateRandomResource().name).ToList();
+		Assert.Contains("decrypter", picks);
+		Assert.Contains("encrypted item", picks);
+
 		// The decrypter opens the decrypt menu; both items give way to one of fuel, battery or repair kit.
 		use(play, "decrypter");
 		Assert.Contains("decrypt menu", menu(play));
