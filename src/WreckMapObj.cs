@@ -374,8 +374,8 @@ public class WreckMapObj : BaseAccessPointMapObj
 	protected override void setData(MapObjData data)
 	{
 		base.setData(data);
-		// Signals are not written here; initFromData reads them back from data.
 		data.fieldNotes = fieldNotes;
+		data.zeppelinSignals = zeppelinSignals;
 		data.wreckIsPreviousPlayer = isPreviousPlayer;
 		data.wreckShouldDisplayLog = shouldDisplayLog;
 	}

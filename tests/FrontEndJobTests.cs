@@ -173,6 +173,12 @@ public class FrontEndJobTests
 	public void SaveAndReturnToMenuThenLoadRebuildsTheIslandWithItsOpenGate()
 	{
 		Play play = new Play();
+		// The last worker's data was picked up: this run's worker wreck holds it, a signal with it.
+		play.run("wait 200");
+		ZeppelinSignal signal = new ZeppelinSignal();
+		signal.encounterClassName = "InformerEncounter";
+		GameManager.gameData.previousDataPicked = true;
+		GameManager.gameData.previousPlayerData.zeppelinSignals.Add(signal);
 		play.newRun();
 		play.run("wait 300");
 		List<string> objects = storedObjects();
@@ -188,6 +194,7 @@ public class FrontEndJobTests
 		IslandData island = Assert.Single(saved.islandsData);
 		Assert.Equal(objects.Select(o => o.Split(' ')[0]), island.mapObjsData.Select(d => d.mapObjName));
 		Assert.Equal(pawn, (Vector3)saved.playerPos);
+		Assert.Equal("InformerEncounter", Assert.Single(island.mapObjsData.Single(d => d.wreckIsPreviousPlayer).zeppelinSignals).encounterClassName);
 		island.mapObjsData.Single(d => d.mapObjName == "GateMapObj").isOpen = true;
 		GameDataSerializer.save(saved);
 
@@ -198,6 +205,8 @@ public class FrontEndJobTests
 		Assert.Equal(objects, storedObjects());
 		Assert.Equal(pawn, GameObject.Find("mapPlayerPawn").transform.position);
 		Assert.False(gateWallActive());
+		WreckMapObj worker = (WreckMapObj)GameSimulator.getInstance().getMapObjs().Single(m => m is WreckMapObj && ((WreckMapObj)m).isPreviousPlayer);
+		Assert.Equal("InformerEncounter", Assert.Single(worker.getData().zeppelinSignals).encounterClassName);
 		Assert.Equal(saved.workerId, GameManager.gameData.workerId);
 		Assert.Equal("", play.errors.ToString());
 	}
