@@ -321,5 +321,9 @@ public class SentinelMapObj : BaseAccessPointMapObj {
     public override void initFromData(MapObjData data) {
         base.initFromData(data);
         initStates();
+        // initStates sets a new sentinel's full integrity; a loaded one keeps its saved integrity,
+        // and a destroyed one stays without turns.
+        integrity = data.integrity;
+        executesTurn = integrity > 0f;
     }
 }
