@@ -85,7 +85,7 @@ public class AltarPillarMapObj : BaseAccessPointMapObj {
 
         for (var i = 0; i < pillars.Count; i++) {
             var pillar = pillars[i];
-            averageDistance += (pawn.transform.position - transform.position).magnitude;
+            averageDistance += (pawn.transform.position - pillar.transform.position).magnitude;
         }
 
         // Dividing by Count assumes at least one pillar; the main pillar has added itself by this
