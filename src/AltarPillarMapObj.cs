@@ -227,13 +227,14 @@ public class AltarPillarMapObj : BaseAccessPointMapObj {
 
     public override void takeDamage(float damage) {
         // Any hit destroys a pillar outright whatever the damage amount.
+        var wasStanding = integrity > 0.0f;
         integrity = 0.0f;
         base.takeDamage(damage);
 
         var allZero = true;
         // The cell opens only when every pillar, including this one, has zero integrity; the last
-        // pillar destroyed schedules the opening.
-        if(integrity == 0.0f && !isOpen) {
+        // pillar destroyed schedules the opening, and hits on a destroyed pillar schedule nothing.
+        if(wasStanding && !isOpen) {
             for (int i = 0; i < pillars.Count; i++) {
                 var pillar = pillars[i];
                 if(pillar.integrity > 0.0f) {
