@@ -202,7 +202,7 @@ public class MapObjMover{
 			// Destroyed objects, with integrity 0 or less, are ignored.
 			if(enemiesToLookFor.Contains(obj.gameObject.tag) && obj.getIntegrity() > 0){
 				float dist = (obj.transform.position-transform.position).magnitude;
-				if(dist < closestDist && dist < closestDist){
+				if(dist < closestDist && dist < range){
 					closestDist = dist;
 					closestDetectedObject = obj.gameObject;
 				}
