@@ -267,7 +267,7 @@ public class MapObjMover{
 			}
 		}
 		transform.position += dirVec;
-		moving = true;
+		moving = dirVec != Vector3.zero;
 		// Not highlighted by radar counts as being in shadow.
 		isInShadow = !radar.checkMapPointIsHighlighted(transform.position);
 	}
