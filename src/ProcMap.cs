@@ -364,9 +364,9 @@ public class ProcMap{
 					// make sure at least maxCellNum of them are open
 					if(maxCellNum > 0){
 						// The first non-boundary cell visited is always open: Range(0,100) is
-						// never above -1. After that, a cell stays open only when the roll is at
+						// never above 100. After that, a cell stays open only when the roll is at
 						// most 35, about 36 in 100.
-						chance = -1; // make it open
+						chance = 100; // make it open
 						maxCellNum -= 1;
 					}
 					
