@@ -202,7 +202,7 @@ public class MapObjMover{
 			// Destroyed objects, with integrity 0 or less, are ignored.
 			if(enemiesToLookFor.Contains(obj.gameObject.tag) && obj.getIntegrity() > 0){
 				float dist = (obj.transform.position-transform.position).magnitude;
-				if(dist < closestDist && dist < closestDist){
+				if(dist < closestDist && dist < range){
 					closestDist = dist;
 					closestDetectedObject = obj.gameObject;
 				}
@@ -267,7 +267,7 @@ public class MapObjMover{
 			}
 		}
 		transform.position += dirVec;
-		moving = true;
+		moving = dirVec != Vector3.zero;
 		// Not highlighted by radar counts as being in shadow.
 		isInShadow = !radar.checkMapPointIsHighlighted(transform.position);
 	}

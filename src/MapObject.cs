@@ -42,10 +42,7 @@ public class MapObject : MonoBehaviour {
     protected bool transloadAllEnabled = true;
     protected bool storable = true;
     protected Color depleatedColor = Color.green;
-    /// <summary>
-    /// Colour channels here are beyond the usual 0 to 1 range.
-    /// </summary>
-    protected Color noIntegrityColor = new Color(130F,179F,214F);
+    protected Color noIntegrityColor = new Color(130F/255F,179F/255F,214F/255F);
 
     private GameSimulator gameSim;
     private bool wasAddedToFinder;
@@ -63,9 +60,9 @@ public class MapObject : MonoBehaviour {
 		sysMenu = SystemMenu.getInstance();
 		mapCamera = GameObject.Find("mapCamera");
 		render = GetComponent<Renderer>();
-		// Starting with tick at totalTicks leaves no turn in progress until startTurn sets tick to
+		// Starting with tick past totalTicks leaves no turn in progress until startTurn sets tick to
 		// 0.
-		tick = totalTicks;
+		tick = totalTicks + 1;
 	}
 
     /// <summary>
@@ -183,11 +180,10 @@ public class MapObject : MonoBehaviour {
     }
 
     protected void endTurn() {
-        // The turn counter is decreased here directly, and tick ends at 0, so FixedUpdate will run
-        // a further turn.
+        // The turn counter is decreased here directly, and tick ends past totalTicks, so FixedUpdate
+        // runs no more of this turn.
         tick = totalTicks + 1;
 	    gameSim.decreaseTurnCounter();
-        tick = 0;
     }
 
     public void startTurn() {
