@@ -326,7 +326,9 @@ public class TurretMapObj : BaseAccessPointMapObj
 	public override void initFromData(MapObjData data)
 	{
 		base.initFromData(data);
-		// Restored turrets need the runtime references and flags that save data does not carry.
+		// Restored turrets need the runtime references and flags that save data does not carry; a
+		// destroyed one stays without turns.
 		initStates();
+		executesTurn = integrity > 0f;
 	}
 }

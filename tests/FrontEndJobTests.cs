@@ -201,6 +201,9 @@ public class FrontEndJobTests
 		Assert.Equal(pawn, (Vector3)saved.playerPos);
 		Assert.Equal("InformerEncounter", Assert.Single(island.mapObjsData.Single(d => d.wreckIsPreviousPlayer).zeppelinSignals).encounterClassName);
 		island.mapObjsData.Single(d => d.mapObjName == "GateMapObj").isOpen = true;
+		// A turret destroyed before the save stays down once loaded.
+		MapObjData turret = island.mapObjsData.First(d => d.mapObjName == "TurretMapObj");
+		turret.integrity = 0f;
 		GameDataSerializer.save(saved);
 
 		relaunch(play);
@@ -212,6 +215,7 @@ public class FrontEndJobTests
 		Assert.False(gateWallActive());
 		WreckMapObj worker = (WreckMapObj)GameSimulator.getInstance().getMapObjs().Single(m => m is WreckMapObj && ((WreckMapObj)m).isPreviousPlayer);
 		Assert.Equal("InformerEncounter", Assert.Single(worker.getData().zeppelinSignals).encounterClassName);
+		Assert.False(GameObject.Find(turret.displayName).GetComponent<MapObject>().turnsEnabled());
 		Assert.Equal(saved.workerId, GameManager.gameData.workerId);
 		Assert.Equal("", play.errors.ToString());
 	}
