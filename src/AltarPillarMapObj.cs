@@ -23,7 +23,7 @@ public class AltarPillarMapObj : BaseAccessPointMapObj {
     private bool isOpen;
     private int numSubLocks = 3;
     /// <summary>
-    /// Holds one entry per sub-lock; initStates appends numSubLocks entries each time it runs.
+    /// Holds one entry per sub-lock; initStates refills it with numSubLocks entries each time it runs.
     /// </summary>
     private List<bool> subLocks = new List<bool>(5);
     private bool logUnlocked;
@@ -67,6 +67,7 @@ public class AltarPillarMapObj : BaseAccessPointMapObj {
         if(!pillars.Contains(this))
             pillars.Add(this);
 
+        subLocks.Clear();
         for (int i = 0; i < numSubLocks; i++) {
             subLocks.Add(true);
         }
