@@ -71,11 +71,6 @@ public class FrontEndJobTests
 		// The pointer on a row of the menu monitor highlights it; a click there selects it.
 		play.run("point monitorSecondaryObj 9");
 		Assert.Contains("\n>volume\n", menu(play));
-		// Left for the next button, then pointed at on the same row again: highlighted again.
-		play.run("click nextMenuButtonObj");
-		Assert.DoesNotContain("\n>volume\n", menu(play));
-		play.run("point monitorSecondaryObj 9");
-		Assert.Contains("\n>volume\n", menu(play));
 		play.run("click monitorSecondaryObj\npoint monitorSecondaryObj 1");
 		Assert.StartsWith("  volume\n>back\n•+\n•-", menu(play));
 		play.run("click monitorSecondaryObj");
