@@ -72,9 +72,7 @@ public class Host
 			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
 				send(mb, message);
 		broadcast("Update");
-		Camera.current = Camera.main;
 		broadcast("OnRenderObject");
-		Camera.current = null;
 		Time.advance();
 		frame++;
 	}

@@ -124,10 +124,6 @@ namespace UnityEngine
 			}
 		}
 
-		// The camera rendering now: set by the host around the render callbacks (OnRenderObject), null
-		// outside them, as in Unity.
-		public static Camera current { get; set; }
-
 		// Pinhole mapping, 60 degree vertical field of view, screen centre on the view axis; z = depth along forward.
 		const float tanHalfFov = 0.57735027f;
 
