@@ -65,7 +65,7 @@ public class ProcMap{
 	}
 	
 	private void addTestPoint(Vector3 pos){
-		GameObject mapTestPoint = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("mapTestPointPrefab"));
+		GameObject mapTestPoint = GameObject.Instantiate(Resources.Load<GameObject>("mapTestPointPrefab"));
 		pos.z = mapWallsContainer.transform.position.z;
 		mapTestPoint.transform.position = pos;
 		mapTestPoint.transform.localScale = new Vector3(0.5f, 0.5f, 1);
@@ -74,22 +74,22 @@ public class ProcMap{
 	}
 	
 	private int addWall(Vector3 pos, float rot=0f, float size=0.5f){
-		GameObject wind = (GameObject) GameObject.Instantiate(wallPrefab);
-		wind.transform.parent = mapWallsContainer.transform;
+		GameObject wall = GameObject.Instantiate(wallPrefab);
+		wall.transform.parent = mapWallsContainer.transform;
 		pos.z = mapWallsContainer.transform.position.z;
-		wind.transform.position = pos;
-		wind.transform.localScale = new Vector3(size, size, 1);
-		wind.transform.localEulerAngles = new Vector3(0,0,rot);
+		wall.transform.position = pos;
+		wall.transform.localScale = new Vector3(size, size, 1);
+		wall.transform.localEulerAngles = new Vector3(0,0,rot);
 		
 		int wallId = walls.Count;
-		walls.Add(wind);
+		walls.Add(wall);
 		
 		return wallId;
 	}
 	
 	private int addPerimeterWall(Vector3 p1, Vector3 p2){
-		GameObject wind = (GameObject) GameObject.Instantiate(wallPrefab);
-		wind.transform.parent = mapWallsContainer.transform;
+		GameObject wall = GameObject.Instantiate(wallPrefab);
+		wall.transform.parent = mapWallsContainer.transform;
 		
 		float zPos = mapWallsContainer.transform.position.z;
 		p1.z = zPos;
@@ -99,14 +99,14 @@ public class ProcMap{
 		// Example: a 2-unit gap gives a wall 2.2 long.
 		float dist = dir.magnitude * 1.1f; //lil extra overlap
 		
-		wind.transform.localScale = new Vector3(wallThickness, 1, dist);
-		wind.transform.position = p1 + dir * 0.5f;
+		wall.transform.localScale = new Vector3(wallThickness, 1, dist);
+		wall.transform.position = p1 + dir * 0.5f;
 		// LookRotation points the wall's local z along the segment, which is why the length goes
 		// into scale.z. Walls are later told apart by their localScale.z.
-		wind.transform.rotation = Quaternion.LookRotation(dir, Vector3.forward); 
+		wall.transform.rotation = Quaternion.LookRotation(dir, Vector3.forward); 
 		
 		int wallId = walls.Count;
-		walls.Add(wind);
+		walls.Add(wall);
 		
 		return wallId;
 	}
