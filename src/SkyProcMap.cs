@@ -107,8 +107,8 @@ public class SkyProcMap
 	/* Returns current islands position */
 	public Vector3 getCurrentIslandPos()
 	{
-		int ican = GameManager.gameData.currentIslandId;
-		return islandsCoord[ican];
+		int curIslandId = GameManager.gameData.currentIslandId;
+		return islandsCoord[curIslandId];
 	}
 	/* Returns the islandid of the next */
 	public int getNextIslandId() {
@@ -127,7 +127,7 @@ public class SkyProcMap
 	/* Returns distance from travelBegin to the NextIslandPos */
 	public float getTravelDistance()
 	{
-		Vector3 p1 = (Vector3)GameManager.gameData.zeppelinData.travelStartPos;
+		Vector3 p1 = GameManager.gameData.zeppelinData.travelStartPos;
 		// Assumes a target is set; with nextIslandId at -1 this indexing throws.
 		Vector3 p2 = islandsCoord[nextIslandId];
 		return (p1 - p2).magnitude;
@@ -188,7 +188,7 @@ public class SkyProcMap
 		if(GameManager.gameData.islandsCoord.Count > 0) {
 			islandsCoord.Clear();
 			for(int i = 0; i < GameManager.gameData.islandsCoord.Count; i++) {
-				Vector3 pos = (Vector3)GameManager.gameData.islandsCoord[i];
+				Vector3 pos = GameManager.gameData.islandsCoord[i];
 				islandsCoord.Add(pos);
 			}
 		}
@@ -197,7 +197,7 @@ public class SkyProcMap
 			for(int i = 0; i < maxIslands; i++) {
 				Vector3 pos = findNewIslandPos(minDist);
 				islandsCoord.Add(pos);
-				GameManager.gameData.islandsCoord.Add((Vector3Data)pos);
+				GameManager.gameData.islandsCoord.Add(pos);
 			}
 		}
 
@@ -263,7 +263,7 @@ public class SkyProcMap
 
 		// Saved as well, so the lighthouse survives a reload and is detected by
 		// lighthouseIslandDiscovered.
-		GameManager.gameData.islandsCoord.Add((Vector3Data)nextPos);
+		GameManager.gameData.islandsCoord.Add(nextPos);
 
 		return islandsCoord.Count - 1;
 	}
