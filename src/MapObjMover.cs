@@ -55,7 +55,7 @@ public class MapObjMover{
 		radar = RadarComp.getInstance();
 		this.transform = transform;
 		landShip = LandShip.getInstance();
-		float deg2rad = 0.017453292f;
+		float deg2rad = Mathf.Deg2Rad;
 		targetDirAngle = UnityEngine.Random.Range(0f, 360f);
 		float x = (float)System.Math.Cos(targetDirAngle * deg2rad);
 		float y = (float)System.Math.Sin(targetDirAngle * deg2rad);
@@ -111,15 +111,15 @@ public class MapObjMover{
 		}else if(targetDirAngle < 0){
 			angleIncr = 36f;
 		}
-		float deg2rad = 0.017453292f;
+		float deg2rad = Mathf.Deg2Rad;
 		float x = (float)System.Math.Cos(targetDirAngle * deg2rad);
 		float y = (float)System.Math.Sin(targetDirAngle * deg2rad);
 		Vector3 newDirVec = new Vector3(x, y, 0f);
-		Ray ray2 = new Ray(pos, newDirVec);
-		RaycastHit hit2;
+		Ray lookAheadRay = new Ray(pos, newDirVec);
+		RaycastHit lookAheadHit;
 		// While the new heading is blocked within lookAheadDist, directionProcessingDone stays
 		// false, so move() retries with the next step each tick.
-		if(!Physics.Raycast(ray2, out hit2, lookAheadDist, raycastMask)){
+		if(!Physics.Raycast(lookAheadRay, out lookAheadHit, lookAheadDist, raycastMask)){
 			directionProcessingDone = true;
 		}
 		targetDirVec = newDirVec;
