@@ -209,18 +209,18 @@ public class BaseEncounter{
             string valParams = "";
             // Only an exact "name: args" split into two parts counts; a second ": " leaves the
             // whole text as the method name, which then fails.
-            string[] tmp = command.Split(new string[] { ": " }, StringSplitOptions.None);
-            if (tmp.Length == 2){
-                cmd = tmp[0];
-                valParams = tmp[1];
+            string[] commandParts = command.Split(new string[] { ": " }, StringSplitOptions.None);
+            if (commandParts.Length == 2){
+                cmd = commandParts[0];
+                valParams = commandParts[1];
             }
 
             var methodInfo = this.GetType().GetMethod(cmd);
             if (valParams != ""){
-                string[] tmpParams = valParams.Split(new char[] { '|' });
-                object[] paramsArr = new object[tmpParams.Length];
-                for (int i = 0; i < tmpParams.Length; i++){
-                    string value = tmpParams[i];
+                string[] paramStrings = valParams.Split(new char[] { '|' });
+                object[] paramsArr = new object[paramStrings.Length];
+                for (int i = 0; i < paramStrings.Length; i++){
+                    string value = paramStrings[i];
                     bool boolValue = false;
                     int intValue = 0;
                     float floatValue = 0;
@@ -248,21 +248,21 @@ public class BaseEncounter{
     }
 
     private string replaceInteractiveValues(string log){
-        string logTmp = log;
-        string[] tmpArr = log.Split(new char[] { '@' });
-        for (int i = 1; i < tmpArr.Length; i++){
-            string[] tmp1 = tmpArr[i].Split(new char[] { ' ' });//command or start of command
-            string[] tmp2 = tmp1[0].Split(new char[] { '.' }); //command
-            string[] tmp3 = tmp2[0].Split(new char[] { ',' }); //command
-            string[] tmp4 = tmp3[0].Split(new char[] { ':' }); //command
+        string replacedLog = log;
+        string[] atParts = log.Split(new char[] { '@' });
+        for (int i = 1; i < atParts.Length; i++){
+            string[] spaceParts = atParts[i].Split(new char[] { ' ' });//command or start of command
+            string[] dotParts = spaceParts[0].Split(new char[] { '.' }); //command
+            string[] commaParts = dotParts[0].Split(new char[] { ',' }); //command
+            string[] colonParts = commaParts[0].Split(new char[] { ':' }); //command
 
-            string command = tmp4[0];
+            string command = colonParts[0];
             // A method returning a non-string throws on this cast; a null result replaces the
             // token with an empty string.
             string execResult = (string)execCommand(command);
-            logTmp = logTmp.Replace("@" + command, execResult);
+            replacedLog = replacedLog.Replace("@" + command, execResult);
         }
-        return logTmp;
+        return replacedLog;
     }
 
     public void jumpToMenu(string fullPath, bool skipLog = false){
@@ -329,10 +329,10 @@ public class BaseEncounter{
 
                         string log = computer.translateString(Computer.mainBuffer, value);
                         value = replaceInteractiveValues(log);
-                        string[] logTmp = value.Split(new string[] { "\\r\\n", "\\r", "\\n", "\n" }, StringSplitOptions.None);
-                        for (int j = 0; j < logTmp.Length; j++){
+                        string[] logLines = value.Split(new string[] { "\\r\\n", "\\r", "\\n", "\n" }, StringSplitOptions.None);
+                        for (int j = 0; j < logLines.Length; j++){
                             computer.skipTranslation(Computer.mainBuffer);
-                            computer.sendLogInternal(logTmp[j]);
+                            computer.sendLogInternal(logLines[j]);
                         }
 
                         // Set after all lines are queued so the callback follows the last one.
@@ -340,8 +340,8 @@ public class BaseEncounter{
                     }
                 }
                 else if (key == "exec"){
-                    string[] l = value.Split(new string[] { "\\r\\n", "\\r", "\\n", "\n" }, StringSplitOptions.None);
-                    foreach (string curLog in l){
+                    string[] execLines = value.Split(new string[] { "\\r\\n", "\\r", "\\n", "\n" }, StringSplitOptions.None);
+                    foreach (string curLog in execLines){
                         if (curLog.StartsWith("@")){
                             execs.Add(curLog.Split(new char[] { '@' })[1]);
                         }
