@@ -14,9 +14,9 @@ public class InformerEncounter : BaseEncounter {
 
 		// Map price is always 100..199 above the player's current salt when the encounter is
 		// built.
-		int salt = GameManager.gameData.playerData.salt + Random.Range(100, 200);
+		int mapPrice = GameManager.gameData.playerData.salt + Random.Range(100, 200);
 
-		addSellingResource(ResourcesCatalogue.newMapResource(), salt);
+		addSellingResource(ResourcesCatalogue.newMapResource(), mapPrice);
 		addSellingResource(ResourcesCatalogue.newTowResource(), 5);
 		addSellingResource(ResourcesCatalogue.newFuelResource(), 3);
 		addSellingResource(ResourcesCatalogue.newRepairKitResource(), 4);
