@@ -21,10 +21,10 @@ public class EnemyNauticrawlMapObj : BaseAccessPointMapObj
 		initStates();
 		addResource(ResourcesCatalogue.newFuelResource());
 		addResource(ResourcesCatalogue.newBatteryResource());
-		int r = UnityEngine.Random.Range(0, 3);
-		if(r == 0)
+		int boostPick = UnityEngine.Random.Range(0, 3);
+		if(boostPick == 0)
 			addResource(ResourcesCatalogue.newEngineBoostResource());
-		else if(r == 1)
+		else if(boostPick == 1)
 			addResource(ResourcesCatalogue.newCloakBoostResource());
 		else
 			addResource(ResourcesCatalogue.newHullDeflectorResource());
@@ -107,8 +107,8 @@ public class EnemyNauticrawlMapObj : BaseAccessPointMapObj
 				playerComputer.sendLogWarn("nauticrawl unit scanning user");
 				if(UnityEngine.Random.Range(0, 100) > 50)
 				{
-					int r = UnityEngine.Random.Range(0, 2);
-					string chat = readText("EnemyNauticrawlMapObj.chats", r);
+					int chatId = UnityEngine.Random.Range(0, 2);
+					string chat = readText("EnemyNauticrawlMapObj.chats", chatId);
 					playerComputer.sendLogWarn(playerComputer.translateString(Computer.mainBuffer,"received direct message:") + "\n\""+playerComputer.translateString(Computer.mainBuffer,chat)+"\"");
 				}
 			}
