@@ -120,7 +120,7 @@ public class LandSquidMapObj : MapObject {
                         trackingPlayer = true;
                         playerComputer.sendLogWarn(displayName + " " + playerComputer.translateString(Computer.mainBuffer, "aggressive activity"));
                     }
-                    float pitch = UnityEngine.Random.Range((float)0.5, (float)1);
+                    float pitch = UnityEngine.Random.Range(0.5f, 1f);
                     // The integer overload of Random.Range excludes the max, so this picks roar 1,
                     // 2 or 3.
                     int soundId = UnityEngine.Random.Range(1,4);
@@ -133,12 +133,12 @@ public class LandSquidMapObj : MapObject {
             if (lastPlayedSound == null) {
                 float distWithPlayer = mover.getDistFromPlayer();
 
-                if (distWithPlayer < (float)1.7) {
+                if (distWithPlayer < 1.7f) {
                     LandShip.getInstance().occludePortHole(1f);
                 }
 
                 // Volume rises as the squid nears: 4 units away gives 0.1, 1 unit gives 1.0.
-                float vol = GameUtils.remap(distWithPlayer, (float)4, (float)1, (float)0.1, 1f);
+                float vol = GameUtils.remap(distWithPlayer, 4f, 1f, 0.1f, 1f);
                 
                 // Picks landSquid1 or landSquid2; the upper bound is exclusive.
                 int rand = UnityEngine.Random.Range(1,3);
@@ -230,7 +230,7 @@ public class LandSquidMapObj : MapObject {
         } else if (state == stateAttacking) {
             GL.Color(offensiveColor);
         } 
-        drawUtil.drawLine(transform.position, pawn.transform.position, (float) 0.04);
+        drawUtil.drawLine(transform.position, pawn.transform.position, 0.04f);
 
         GL.End();
     }
