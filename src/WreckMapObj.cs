@@ -187,7 +187,7 @@ public class WreckMapObj : BaseAccessPointMapObj
 		{
 			notesText += computer.translateString(Computer.landMenuBuffer,"data is still insufficient to resolve meaning.");
 		}
-		sysMenu.setCustomMessageScreen(fieldNote.header,notesText,"back","",new SystemMenu.MenuItemCallback(sysMenu.returnToJammerMenu));
+		sysMenu.setCustomMessageScreen(fieldNote.header,notesText,"back","",sysMenu.returnToJammerMenu);
 	}
 	private void drawFieldNotes(ref int vCursor)
 	{
@@ -200,7 +200,7 @@ public class WreckMapObj : BaseAccessPointMapObj
 			for(int i=0;i<fieldNotes.Count;i++)
 			{
 				FieldNote fieldNote = fieldNotes[i];
-				sysMenu.drawMenuItem(0,fieldNote.header,new SystemMenu.MenuItemCallback(fieldNoteSelected),i);
+				sysMenu.drawMenuItem(0,fieldNote.header,fieldNoteSelected,i);
 				vCursor++;
 			}
 		}
@@ -215,35 +215,35 @@ public class WreckMapObj : BaseAccessPointMapObj
 		// Submenus show back to menu 0; the root shows exit instead.
 		if(currentMenu > 0)
 		{
-			sysMenu.drawMenuItem(0,"back",new SystemMenu.MenuItemCallback(selectedMenu),0);
+			sysMenu.drawMenuItem(0,"back",selectedMenu,0);
 		}
 		else
 		{
-			sysMenu.drawMenuItem(0,"unhook (exit)",new SystemMenu.MenuItemCallback(sysMenu.unhookJammerSelected));
+			sysMenu.drawMenuItem(0,"unhook (exit)",sysMenu.unhookJammerSelected);
 		}
 		if(currentMenu==0)
 		{
 			sysMenu.drawLine(0,"");
-			sysMenu.drawMenuItem(vCursor,"storage",new SystemMenu.MenuItemCallback(selectedMenu),1);
+			sysMenu.drawMenuItem(vCursor,"storage",selectedMenu,1);
 			vCursor++;
 			if(weaponCodes.Count>0)
 			{
-				sysMenu.drawMenuItem(vCursor,"knots",new SystemMenu.MenuItemCallback(selectedMenu),2);
+				sysMenu.drawMenuItem(vCursor,"knots",selectedMenu,2);
 				vCursor++;
 			}
 			if(records.Count>0)
 			{
-				sysMenu.drawMenuItem(vCursor,"records",new SystemMenu.MenuItemCallback(selectedMenu),3);
+				sysMenu.drawMenuItem(vCursor,"records",selectedMenu,3);
 				vCursor++;
 			}
 			if(zeppelinSignals.Count>0)
 			{
-				sysMenu.drawMenuItem(vCursor,"signals",new SystemMenu.MenuItemCallback(selectedMenu),4);
+				sysMenu.drawMenuItem(vCursor,"signals",selectedMenu,4);
 				vCursor++;
 			}
 			if(fieldNotes.Count>0)
 			{
-				sysMenu.drawMenuItem(vCursor,"field-notes",new SystemMenu.MenuItemCallback(selectedMenu),5);
+				sysMenu.drawMenuItem(vCursor,"field-notes",selectedMenu,5);
 				vCursor++;
 			}
 
@@ -253,7 +253,7 @@ public class WreckMapObj : BaseAccessPointMapObj
 				Computer.getInstance().skipTranslation(Computer.landMenuBuffer);
 				sysMenu.drawLine(vCursor,"sys");
 				vCursor++;
-				sysMenu.drawMenuItem(vCursor,"display log",new SystemMenu.MenuItemCallback(selectedMenu),100);
+				sysMenu.drawMenuItem(vCursor,"display log",selectedMenu,100);
 				vCursor++;
 			}
 		}
