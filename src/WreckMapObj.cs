@@ -306,7 +306,7 @@ public class WreckMapObj : BaseAccessPointMapObj
 		Computer computer = Computer.getInstance();
 		if(this.zeppelinSignals.Count > 0)
 		{
-			bool recsAdded = false;
+			bool signalsAdded = false;
 			for(int i=0;i<zeppelinSignals.Count;i++)
 			{
 				ZeppelinSignal zeppelinSignal = zeppelinSignals[i];
@@ -315,10 +315,10 @@ public class WreckMapObj : BaseAccessPointMapObj
 				if(ZeppelinSignal.findSignal(zeppelinSignal.encounterClassName,ship.getSignals()) == -1)
 				{
 					ship.addZeppelinSignal(zeppelinSignal);
-					recsAdded = true;
+					signalsAdded = true;
 				}
 			}
-			if(recsAdded)
+			if(signalsAdded)
 			{
 				computer.sendLogInternal("added new signals");
 			}
@@ -326,7 +326,7 @@ public class WreckMapObj : BaseAccessPointMapObj
 		
 		if(this.fieldNotes.Count > 0)
 		{
-			bool recsAdded = false;
+			bool notesAdded = false;
 			for(int i=0;i<fieldNotes.Count;i++)
 			{
 				FieldNote fieldNote = fieldNotes[i];
@@ -335,10 +335,10 @@ public class WreckMapObj : BaseAccessPointMapObj
 					// Stamped before adding so the ship's copy records its source.
 					fieldNote.downloadedFrom = displayName;
 					ship.addFieldNote(fieldNote);
-					recsAdded = true;
+					notesAdded = true;
 				}
 			}
-			if(recsAdded)
+			if(notesAdded)
 			{
 				computer.sendLogInternal("added new field-notes");
 			}
