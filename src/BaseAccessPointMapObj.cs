@@ -336,10 +336,10 @@ public class BaseAccessPointMapObj : MapObject {
         var record = records[recordEntryId];
 
         // Viewing a record removes it from the unread list when the player has it.
-        var recordId = Record.findRecordById(record.id, GameManager.gameData.playerData.records);
-        if(recordId > -1){
-            if(GameManager.gameData.shipData.unreadRecords.Contains(recordId)) {
-                GameManager.gameData.shipData.unreadRecords.Remove(recordId);
+        var recordIndex = Record.findRecordById(record.id, GameManager.gameData.playerData.records);
+        if(recordIndex > -1){
+            if(GameManager.gameData.shipData.unreadRecords.Contains(recordIndex)) {
+                GameManager.gameData.shipData.unreadRecords.Remove(recordIndex);
             }
         }
 
