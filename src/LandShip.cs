@@ -424,8 +424,8 @@ public class LandShip : MonoBehaviour {
 		// Losing electrics drops the hook and the jammer, the radio light and the weapon cover.
 		if (!electricalGrp.isSwitchedOn ()) {
 			unhookJammedTarget ();
-			bool overheat = false;
-			GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, overheat);
+			bool execAction = false;
+			GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 			setJammerActive(false);
 			if (radioEnabled) {
 				enableRadio(false);
@@ -1842,8 +1842,8 @@ public class LandShip : MonoBehaviour {
 		} else {
 			computer.sendLogInternal ("no hooks within range");
 		}
-		bool noSnd = false;
-		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, noSnd);
+		bool execAction = false;
+		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 		setJammerActive (false);
 		outSignal.emit ("jammerButtonShouldBlink");
 	}
@@ -2752,11 +2752,11 @@ public class LandShip : MonoBehaviour {
 		comp.setLocked(false);
 		comp.setRot(comp.limitOn, false);
 
-		bool noSnd = true;
-		GameObject.Find ("radarSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
-		GameObject.Find ("monitorSecondarySwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
-		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(false, noSnd);
-		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
+		bool execAction = true;
+		GameObject.Find ("radarSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
+		GameObject.Find ("monitorSecondarySwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
+		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(false, execAction);
+		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
 
 		outSignal.emit("switchedToZeppelin");
 		computer.clearBuffer (Computer.mainBuffer);
@@ -3091,8 +3091,8 @@ public class LandShip : MonoBehaviour {
 		completeTurn ();
 		
 		weaponTargetMapObj = jammedMapObject;
-		bool noSnd = false;
-		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, noSnd);
+		bool execAction = false;
+		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 		setJammerActive (false);
 		outSignal.emit ("jammerButtonShouldBlink");
 		outSignal.emit ("isWeaponReadyToFire");
