@@ -1119,7 +1119,7 @@ public class LandShip : MonoBehaviour {
 
 		// The expected charge is shown in tenths and rounded down. Its sign picks the charging,
 		// balanced or excessive drain status.
-		int monitorLevel = Mathf.RoundToInt(electricalGrp.getNextBatteryConsumption ()) / 10;
+		int expectedCharge = Mathf.RoundToInt(electricalGrp.getNextBatteryConsumption ()) / 10;
 		row++;
 		computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "cloak") + ": " + "-" + stealthVal);
 		
@@ -1133,7 +1133,7 @@ public class LandShip : MonoBehaviour {
 		computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "engine") + ": " + "+" + engineVal);
 
 		row++;
-		row = computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "expected charge") + ": "+ monitorLevel);
+		row = computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "expected charge") + ": "+ expectedCharge);
 
 
 		computer.drawLabel (Computer.statsBuffer, row, "status");
@@ -1146,13 +1146,13 @@ public class LandShip : MonoBehaviour {
 				row++;
 				computer.sendMessage(Computer.statsBuffer, row, "advise starting engine", out row);
 			}
-		}else if (monitorLevel == 0) {
+		}else if (expectedCharge == 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "balanced", out row);
-		}else if (monitorLevel > 0) {
+		}else if (expectedCharge > 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "charging", out row);
-		}else if (monitorLevel < 0) {
+		}else if (expectedCharge < 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "excessive drain", out row);
 		}
