@@ -1561,18 +1561,18 @@ public class LandShip : MonoBehaviour {
 
 	void updateWaterDrip()
 	{
-		// Despite its name, this value is the damage fraction. Hull at 40 gives 0.6, so the first
+		// This value is the damage fraction. Hull at 40 gives 0.6, so the first
 		// stream emits 6/s and the second 12/s. The second stream only starts above 0.7 damage,
 		// and below 0.5 both stop.
-		float integrity = (100 - getHullIntegrity()) / 100;
+		float damage = (100 - getHullIntegrity()) / 100;
 
 		if (zeppelinOffGround) {
 			// While airborne, the drip fades with altitude and is zero at altitude 100.
-			float sqrAlt = (100 - zeppelinAltitude) / 100;
-			integrity *= sqrAlt;
+			float altitudeFactor = (100 - zeppelinAltitude) / 100;
+			damage *= altitudeFactor;
 		}
 
-		if (integrity < 0.5F) {
+		if (damage < 0.5F) {
 			if(waterDripParticles[0].isPlaying){
 				waterDripParticles[0].Stop();
 				stopSound("waterDrip1");
@@ -1585,8 +1585,8 @@ public class LandShip : MonoBehaviour {
 			var em = waterDripParticles[0].emission;
 			var em2 = waterDripParticles[1].emission;
 
-			em.rateOverTime = Mathf.RoundToInt(10 * integrity);
-			em2.rateOverTime = Mathf.RoundToInt(20 * integrity);
+			em.rateOverTime = Mathf.RoundToInt(10 * damage);
+			em2.rateOverTime = Mathf.RoundToInt(20 * damage);
 
 			if(!waterDripParticles[0].isPlaying)
 			{
@@ -1598,7 +1598,7 @@ public class LandShip : MonoBehaviour {
 					waterDripParticles[0].Play();
 				}
 			}
-			if(integrity > 0.7F && !waterDripParticles[1].isPlaying)
+			if(damage > 0.7F && !waterDripParticles[1].isPlaying)
 			{
 				AudioSource waterDripSource = playSound("waterDrip2", 1, true); //must be looped
 				if(waterDripSource != null)
