@@ -846,14 +846,13 @@ public class LandShip : MonoBehaviour {
 		}
 		// Throttle 0–2 maps onto volume 0.1 up to the current headroom, and an empty active tank
 		// pins the target at 0.2. Both volume and pitch then move at most 0.01 per fixed step.
-		float engineRate = GameUtils.remap (engine.getFuelThrottle (), 0, 2F, 0.1F, maxEngineVolume);
+		float targetVolume = GameUtils.remap (engine.getFuelThrottle (), 0, 2F, 0.1F, maxEngineVolume);
 		if (engine.getActiveTankFuelLevel () == 0) {
-			engineRate = 0.2F;
+			targetVolume = 0.2F;
 		}
-		engineSound.volume = Mathf.MoveTowards (engineSound.volume, engineRate, 0.01F);
+		engineSound.volume = Mathf.MoveTowards (engineSound.volume, targetVolume, 0.01F);
 
-		float engineErogationRate = GameUtils.remap (engine.getFuelErogationRate (true), 0, 0.1F, 0.5F, 2);
-		engineSound.pitch = Mathf.MoveTowards (engineSound.pitch, engineErogationRate, 0.01F);
+		engineSound.pitch = Mathf.MoveTowards (engineSound.pitch, GameUtils.remap (engine.getFuelErogationRate (true), 0, 0.1F, 0.5F, 2), 0.01F);
 		
 	}
 
@@ -965,8 +964,7 @@ public class LandShip : MonoBehaviour {
 		volumetricLight.transform.localEulerAngles = new Vector3 (xAngle, -53, 0);
 		// Shake grows with progress, 0.001 per step of progress, and is corrected against the
 		// current shake by half the difference each call.
-		float shk = (zeppelinProgress / 1000F - ship.getShakingAmount ()) * 0.5F;
-		ship.shake (shk, "cockpitTrembleSound");
+		ship.shake ((zeppelinProgress / 1000F - ship.getShakingAmount ()) * 0.5F, "cockpitTrembleSound");
 		
 		backgroundSound.volume = Mathf.MoveTowards(backgroundSound.volume, 5F, Time.deltaTime * 0.3F);
 		backgroundSound.pitch = Mathf.MoveTowards(backgroundSound.pitch, 5F, Time.deltaTime * 0.3F);
