@@ -411,11 +411,11 @@ public class LandShip : MonoBehaviour {
 			{
 				task.isDone = true;
 			}
-			BigSwitchAnim signalTask = new BigSwitchAnim ();
-			signalTask.bigSwitch = ejectLidObj.GetComponent<BigSwitchComp> ();
-			signalTask.targetRot = ejectLidObj.GetComponent<BigSwitchComp> ().limitOn;
-			signalTask.execAction = false;
-			game.addTask (signalTask);
+			BigSwitchAnim switchAnim = new BigSwitchAnim ();
+			switchAnim.bigSwitch = ejectLidObj.GetComponent<BigSwitchComp> ();
+			switchAnim.targetRot = ejectLidObj.GetComponent<BigSwitchComp> ().limitOn;
+			switchAnim.execAction = false;
+			game.addTask (switchAnim);
 			ejectLidObj.GetComponent<BigSwitchComp>().setLocked(true);
 		}
 
@@ -3287,12 +3287,12 @@ public class LandShip : MonoBehaviour {
 
 		//resets energy flow if panel is closed (user is exiting sequence)
 		if (!state && !energyPanelRequired && !comp.getState()) {
-			BigSwitchAnim signalTask = new BigSwitchAnim ();
-			signalTask.bigSwitch = comp;
-			signalTask.targetRot = comp.limitOn;
-			signalTask.execAction = false;
-			signalTask.callback = resetEnergyFlow;
-			game.addTask(signalTask);
+			BigSwitchAnim switchAnim = new BigSwitchAnim ();
+			switchAnim.bigSwitch = comp;
+			switchAnim.targetRot = comp.limitOn;
+			switchAnim.execAction = false;
+			switchAnim.callback = resetEnergyFlow;
+			game.addTask(switchAnim);
 		}
 	}
 
