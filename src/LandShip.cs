@@ -2638,7 +2638,7 @@ public class LandShip : MonoBehaviour {
 			return false;
 		}
 		// Any level above LIGHT_NORMAL, whether stealth or battery, blocks incoming messages.
-		if (warningLightLevel > 0) { //get rid of alarm life threatning scenarios first (battery and hull)
+		if (warningLightLevel > LIGHT_NORMAL) { //get rid of alarm life threatning scenarios first (battery and hull)
 			return false;
 		}
 		return true;
