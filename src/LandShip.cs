@@ -985,11 +985,9 @@ public class LandShip : MonoBehaviour {
 		s.x = occScale;
 		portholeOcclusionObj.transform.localScale = s;
 		
-		float extLight = GameUtils.remap(portHoleOcclusion, 0, 1, 5.82F, 2.5F);
-		exteriorLight.intensity = extLight;
+		exteriorLight.intensity = GameUtils.remap(portHoleOcclusion, 0, 1, 5.82F, 2.5F);
 		
-		float windLight = GameUtils.remap (portHoleOcclusion, 0, 1, 0.58F, 0);
-		windowLight.intensity = windLight;
+		windowLight.intensity = GameUtils.remap (portHoleOcclusion, 0, 1, 0.58F, 0);
 
 		volumetricLight.range = Mathf.MoveTowards (volumetricLight.range, volumetricLightRange, Time.deltaTime * 0.1f);
 
