@@ -782,9 +782,9 @@ public class LandShip : MonoBehaviour {
 			{
 				// The failure chance in percent falls as flow rises: a flow of 0 gives 50%, 0.5
 				// gives 25%, and 1 or more gives none.
-				int err = 50 - (int)(50 * jammerEnergy);
+				int faultChance = 50 - (int)(50 * jammerEnergy);
 				
-				if(Random.Range(0, 100) < err)
+				if(Random.Range(0, 100) < faultChance)
 				{
 					jammerLevel -= Random.Range(0F, 1F);
 					if(jammerLevel < 0)
@@ -1081,14 +1081,14 @@ public class LandShip : MonoBehaviour {
 	/// equipped. Whenever stealthLevel is at least 50, the cost is raised to a minimum of 2.
 	/// </summary>
 	public float getStealthElectricalConsumption() {
-		float val = GameUtils.remap (stealthPower, 0, 100, 0, stealthMaxElectricalConsumption);
+		float consumption = GameUtils.remap (stealthPower, 0, 100, 0, stealthMaxElectricalConsumption);
 		if (boostStealthRate > 1) {
-			val *= 0.5F; //improves efficiency
+			consumption *= 0.5F; //improves efficiency
 		}
-		if (stealthLevel >= 50 && val < 2) {
-			val = 2;
+		if (stealthLevel >= 50 && consumption < 2) {
+			consumption = 2;
 		}
-		return val;
+		return consumption;
 	}
 
 	public float getBatteryConsumptionLevel() {
@@ -1633,8 +1633,8 @@ public class LandShip : MonoBehaviour {
 				}else if(part.integrity < 50 && Random.Range(0, 100) < 30 && !part.faulty){
 					setPartFaulty(part);
 				}
-				int val = Mathf.RoundToInt (getHullIntegrity ());
-				computer.sendLogInternal (computer.translateString (Computer.mainBuffer, "hit: hull integrity") + " " + val + "%");
+				int hullIntegrity = Mathf.RoundToInt (getHullIntegrity ());
+				computer.sendLogInternal (computer.translateString (Computer.mainBuffer, "hit: hull integrity") + " " + hullIntegrity + "%");
 				updateStats();
 				break;
 			}
@@ -3191,14 +3191,14 @@ public class LandShip : MonoBehaviour {
 	}
 
 	void updateCablesColor() {
-		Color normal = new Color(0.5F, 0.5F, 0.5F);
+		Color cableColor = new Color(0.5F, 0.5F, 0.5F);
 		if (weaponType > 1) {
-			normal = warningLightColor;
+			cableColor = warningLightColor;
 		}
-		weaponCables [0].GetComponent<CableComp>().color = normal;
-		weaponCables [1].GetComponent<CableComp>().color = normal;
+		weaponCables [0].GetComponent<CableComp>().color = cableColor;
+		weaponCables [1].GetComponent<CableComp>().color = cableColor;
 		for (int ii = 0; ii < weaponMatrixPlugs.Count; ii++) {
-			weaponMatrixPlugs[ii].setPlugColor(normal);
+			weaponMatrixPlugs[ii].setPlugColor(cableColor);
 			
 		}
 	}
