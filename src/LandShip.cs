@@ -2166,10 +2166,10 @@ public class LandShip : MonoBehaviour {
 
 		// Dividing by 1/energyMaxVal is the same as multiplying by it, so each flow ranges from 0
 		// to 1.5 rather than 0 to 1.
-		float degrateMul = 1 / energyMaxVal;
-		engineEnergy /= degrateMul;
-		stealthEnergy /= degrateMul;
-		jammerEnergy /= degrateMul;
+		float flowDivisor = 1 / energyMaxVal;
+		engineEnergy /= flowDivisor;
+		stealthEnergy /= flowDivisor;
+		jammerEnergy /= flowDivisor;
 	
 		engine.startTimingRechargeRate ();
 		updateStats ();
