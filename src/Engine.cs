@@ -237,9 +237,9 @@ public class Engine: MonoBehaviour{
 		}
 		float fromMoveVecToVectorMult = 0.1f;
 		float weightToEngineMult = landShip.getWeightToEngineMultiplier();
-		Vector3 newSituation = moveVec*fromMoveVecToVectorMult*weightToEngineMult;
-		gamePawn.position = gamePawn.position + newSituation;
-		moveVec -= newSituation;
+		Vector3 moveStep = moveVec*fromMoveVecToVectorMult*weightToEngineMult;
+		gamePawn.position = gamePawn.position + moveStep;
+		moveVec -= moveStep;
 
 		// Charging only happens once the previous move has nearly finished (under 0.1 left) and no
 		// collision is pending. While moving, the charged distance tracks the remaining motion.
@@ -1112,13 +1112,13 @@ public class Engine: MonoBehaviour{
 	/// Lever input 0-1 maps onto 0-maxFuelThrottle, so 0.5 gives 1 at the default max of 2.
 	/// </summary>
 	public void setFuelThrottle(float value){
-		float cont = GameUtils.remap(value, 0, 1, 0, maxFuelThrottle);
+		float throttle = GameUtils.remap(value, 0, 1, 0, maxFuelThrottle);
 		
-		if(cont > fuelThrottle){
+		if(throttle > fuelThrottle){
 			landShip.resetMaxEngineVolume();
 		}
 		
-		fuelThrottle = cont;
+		fuelThrottle = throttle;
 		landShip.updateStats();
 	}
 	
