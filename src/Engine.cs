@@ -227,9 +227,7 @@ public class Engine: MonoBehaviour{
 	private void updateMoveDist(){
 		if(!switchedOn){return;}
 
-		float movingSpeed = fuelThrottle;
-		
-		maxMoveDist = movingSpeed;
+		maxMoveDist = fuelThrottle;
 		// With the active tank empty, the charge cap drops to 0.1 rather than 0, so a little
 		// motion is still possible.
 		if(getActiveTankFuelLevel() == 0){
@@ -474,8 +472,7 @@ public class Engine: MonoBehaviour{
 		if(heat == 0){return;}
 		if(!landShip.soundIsPlaying("steamSound2")){
 			// Steam volume scales with heat, e.g. heat 70 plays at 0.7.
-			float wallVol = heat / 100f;
-			landShip.playSound("steamSound2", wallVol, false, 0);
+			landShip.playSound("steamSound2", heat / 100f, false, 0);
 		}
 		
 		heat = 0;
@@ -515,8 +512,7 @@ public class Engine: MonoBehaviour{
 		// Lower engine energy weights power more heavily: energy 0 gives 1.5 and energy 1 gives
 		// 0.5.
 		float iPowerWeight = GameUtils.remap(landShip.getEngineEnergy(), 0f, 1f, 1.5f, 0.5f);
-		float expSum = (heat + iPowerVal * iPowerWeight) * boostCoolDownRate;
-		return expSum;
+		return (heat + iPowerVal * iPowerWeight) * boostCoolDownRate;
 	}
 	
 	/// <summary>
@@ -534,8 +530,7 @@ public class Engine: MonoBehaviour{
 		
 		float ieWeight = GameUtils.remap(engineEnergy, 0f, 1f, 1f, 0.5f);
 		
-		float all = condBase * iBurnRateVal * ieWeight;
-		return all;
+		return condBase * iBurnRateVal * ieWeight;
 	}
 	
 	public float getExpectedFuelLevel1(){
