@@ -780,8 +780,7 @@ public class Engine: MonoBehaviour{
 		if(useTank1){
 			GameManager.gameData.shipData.fuelTank1 += amount;
 			if(GameManager.gameData.shipData.fuelTank1 > 100f){
-				float ex = GameManager.gameData.shipData.fuelTank1-100f;
-				GameManager.gameData.shipData.fuelTank2 += ex;
+				GameManager.gameData.shipData.fuelTank2 += GameManager.gameData.shipData.fuelTank1-100f;
 				if(GameManager.gameData.shipData.fuelTank2 > 100f){
 					GameManager.gameData.shipData.fuelTank2 = 100f;
 				}
