@@ -251,12 +251,12 @@ public class ElectricalGroup : MonoBehaviour {
 
 		// Highlights the cells the next turn will add above the lit level, or remove below it;
 		// cells 4 and up use the warn colour, 0..3 the critical colour.
-		int val = Mathf.RoundToInt(Mathf.Abs(newBatteryConsumption));
+		int cellsToMark = Mathf.RoundToInt(Mathf.Abs(newBatteryConsumption));
 		int startLevel = levelLed;
 		if(newBatteryConsumption < 0) {
 			startLevel--;
 		}
-		for(int i = 0; i < val; i++) {
+		for(int i = 0; i < cellsToMark; i++) {
 			if(startLevel < 0 || startLevel > 9) {
 				break;
 			}
