@@ -339,14 +339,14 @@ public class Ship : MonoBehaviour {
     /// original levels.
     /// </summary>
     public void lowerEngineSound() {
-        float val = 0.3f;
+        float volumeCap = 0.3f;
         pausedEngineSoundVolume = engineSound.volume;
-        if(engineSound.volume > val)
-            engineSound.volume = val;
-        val = 0.1f;
+        if(engineSound.volume > volumeCap)
+            engineSound.volume = volumeCap;
+        volumeCap = 0.1f;
         pausedBackgroundSoundVolume = backgroundSound.volume;
-        if(backgroundSound.volume > val)
-            backgroundSound.volume = val;
+        if(backgroundSound.volume > volumeCap)
+            backgroundSound.volume = volumeCap;
     }
 
     public void restoreEngineSound() {
