@@ -23,11 +23,11 @@ public class ShouldEjectTask : BaseTask
 
 		if (enlapsedFrames > waitFrames)
 		{
-			float radarRotElev = 0;
+			float lidRot = 0;
 
 			// The lid rotates 0.005 per frame, so it reaches -30 degrees after 200 frames past
 			// waitFrames.
-			float val = 0.005f * (enlapsedFrames - waitFrames);
+			float progress = 0.005f * (enlapsedFrames - waitFrames);
 
 			bool execAction = true;
 			if (enlapsedFrames == (waitFrames + 200))
@@ -36,8 +36,8 @@ public class ShouldEjectTask : BaseTask
 				execAction = false;
 			}
 
-			radarRotElev = GameUtils.remap (val, 0f, 1f, startVal, -30f);
-			lidSwitch.forceRot (radarRotElev, execAction);
+			lidRot = GameUtils.remap (progress, 0f, 1f, startVal, -30f);
+			lidSwitch.forceRot (lidRot, execAction);
 
 			if (enlapsedFrames == (waitFrames + 200))
 			{
