@@ -1119,8 +1119,8 @@ public class Engine: MonoBehaviour{
 	public void setFuelThrottleVerbose(float value){
 		setFuelThrottle(value);
 		if(switchedOn){
-			int val = (int)(100f*(fuelThrottle/maxFuelThrottle));
-			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "engine power") + ": " + val + "%");
+			int percent = (int)(100f*(fuelThrottle/maxFuelThrottle));
+			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "engine power") + ": " + percent + "%");
 		} else {
 			computer.sendLogWarn("engine is off");
 		}
@@ -1156,8 +1156,8 @@ public class Engine: MonoBehaviour{
 		outSignal.emit("isReadyToMove");
 		outSignal.emit("fuelErogationChanged");
 		if(switchedOn){
-			int val = (int)(100f*(fuelErogationRate/maxFuelErogationRate));
-			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "fuel injection") + ": " + val + "%");
+			int percent = (int)(100f*(fuelErogationRate/maxFuelErogationRate));
+			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "fuel injection") + ": " + percent + "%");
 			if(GameManager.gameData.helperCheck == 2){
 				computer.displayHelperCheck2();
 			}
