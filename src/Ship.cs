@@ -191,10 +191,10 @@ public class Ship : MonoBehaviour {
         rec.id = recordId;
         // The record text must contain ": ". The part before it is the header and the part after
         // is the body, and text after any second ": " is dropped.
-        string[] parts = Computer.getInstance().translateString(-1, GameManager.getInstance().storyScript.readText("records", recordId)).Split(new string[] {": "}, StringSplitOptions.None);
+        string[] textParts = Computer.getInstance().translateString(-1, GameManager.getInstance().storyScript.readText("records", recordId)).Split(new string[] {": "}, StringSplitOptions.None);
 
-        rec.header = parts[0];
-        rec.text = parts[1];
+        rec.header = textParts[0];
+        rec.text = textParts[1];
         return rec;
     }
 
