@@ -227,9 +227,7 @@ public class Engine: MonoBehaviour{
 	private void updateMoveDist(){
 		if(!switchedOn){return;}
 
-		float movingSpeed = fuelThrottle;
-		
-		maxMoveDist = movingSpeed;
+		maxMoveDist = fuelThrottle;
 		// With the active tank empty, the charge cap drops to 0.1 rather than 0, so a little
 		// motion is still possible.
 		if(getActiveTankFuelLevel() == 0){
@@ -237,9 +235,9 @@ public class Engine: MonoBehaviour{
 		}
 		float fromMoveVecToVectorMult = 0.1f;
 		float weightToEngineMult = landShip.getWeightToEngineMultiplier();
-		Vector3 newSituation = moveVec*fromMoveVecToVectorMult*weightToEngineMult;
-		gamePawn.position = gamePawn.position + newSituation;
-		moveVec -= newSituation;
+		Vector3 moveStep = moveVec*fromMoveVecToVectorMult*weightToEngineMult;
+		gamePawn.position = gamePawn.position + moveStep;
+		moveVec -= moveStep;
 
 		// Charging only happens once the previous move has nearly finished (under 0.1 left) and no
 		// collision is pending. While moving, the charged distance tracks the remaining motion.
@@ -474,8 +472,7 @@ public class Engine: MonoBehaviour{
 		if(heat == 0){return;}
 		if(!landShip.soundIsPlaying("steamSound2")){
 			// Steam volume scales with heat, e.g. heat 70 plays at 0.7.
-			float wallVol = heat / 100f;
-			landShip.playSound("steamSound2", wallVol, false, 0);
+			landShip.playSound("steamSound2", heat / 100f, false, 0);
 		}
 		
 		heat = 0;
@@ -515,8 +512,7 @@ public class Engine: MonoBehaviour{
 		// Lower engine energy weights power more heavily: energy 0 gives 1.5 and energy 1 gives
 		// 0.5.
 		float iPowerWeight = GameUtils.remap(landShip.getEngineEnergy(), 0f, 1f, 1.5f, 0.5f);
-		float expSum = (heat + iPowerVal * iPowerWeight) * boostCoolDownRate;
-		return expSum;
+		return (heat + iPowerVal * iPowerWeight) * boostCoolDownRate;
 	}
 	
 	/// <summary>
@@ -534,8 +530,7 @@ public class Engine: MonoBehaviour{
 		
 		float ieWeight = GameUtils.remap(engineEnergy, 0f, 1f, 1f, 0.5f);
 		
-		float all = condBase * iBurnRateVal * ieWeight;
-		return all;
+		return condBase * iBurnRateVal * ieWeight;
 	}
 	
 	public float getExpectedFuelLevel1(){
@@ -785,8 +780,7 @@ public class Engine: MonoBehaviour{
 		if(useTank1){
 			GameManager.gameData.shipData.fuelTank1 += amount;
 			if(GameManager.gameData.shipData.fuelTank1 > 100f){
-				float ex = GameManager.gameData.shipData.fuelTank1-100f;
-				GameManager.gameData.shipData.fuelTank2 += ex;
+				GameManager.gameData.shipData.fuelTank2 += GameManager.gameData.shipData.fuelTank1-100f;
 				if(GameManager.gameData.shipData.fuelTank2 > 100f){
 					GameManager.gameData.shipData.fuelTank2 = 100f;
 				}
@@ -1112,21 +1106,21 @@ public class Engine: MonoBehaviour{
 	/// Lever input 0-1 maps onto 0-maxFuelThrottle, so 0.5 gives 1 at the default max of 2.
 	/// </summary>
 	public void setFuelThrottle(float value){
-		float cont = GameUtils.remap(value, 0, 1, 0, maxFuelThrottle);
+		float throttle = GameUtils.remap(value, 0, 1, 0, maxFuelThrottle);
 		
-		if(cont > fuelThrottle){
+		if(throttle > fuelThrottle){
 			landShip.resetMaxEngineVolume();
 		}
 		
-		fuelThrottle = cont;
+		fuelThrottle = throttle;
 		landShip.updateStats();
 	}
 	
 	public void setFuelThrottleVerbose(float value){
 		setFuelThrottle(value);
 		if(switchedOn){
-			int val = (int)(100f*(fuelThrottle/maxFuelThrottle));
-			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "engine power") + ": " + val + "%");
+			int percent = (int)(100f*(fuelThrottle/maxFuelThrottle));
+			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "engine power") + ": " + percent + "%");
 		} else {
 			computer.sendLogWarn("engine is off");
 		}
@@ -1162,8 +1156,8 @@ public class Engine: MonoBehaviour{
 		outSignal.emit("isReadyToMove");
 		outSignal.emit("fuelErogationChanged");
 		if(switchedOn){
-			int val = (int)(100f*(fuelErogationRate/maxFuelErogationRate));
-			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "fuel injection") + ": " + val + "%");
+			int percent = (int)(100f*(fuelErogationRate/maxFuelErogationRate));
+			computer.sendLogInternal(computer.translateString(Computer.mainBuffer, "fuel injection") + ": " + percent + "%");
 			if(GameManager.gameData.helperCheck == 2){
 				computer.displayHelperCheck2();
 			}

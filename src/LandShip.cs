@@ -411,11 +411,11 @@ public class LandShip : MonoBehaviour {
 			{
 				task.isDone = true;
 			}
-			BigSwitchAnim signalTask = new BigSwitchAnim ();
-			signalTask.bigSwitch = ejectLidObj.GetComponent<BigSwitchComp> ();
-			signalTask.targetRot = ejectLidObj.GetComponent<BigSwitchComp> ().limitOn;
-			signalTask.execAction = false;
-			game.addTask (signalTask);
+			BigSwitchAnim switchAnim = new BigSwitchAnim ();
+			switchAnim.bigSwitch = ejectLidObj.GetComponent<BigSwitchComp> ();
+			switchAnim.targetRot = ejectLidObj.GetComponent<BigSwitchComp> ().limitOn;
+			switchAnim.execAction = false;
+			game.addTask (switchAnim);
 			ejectLidObj.GetComponent<BigSwitchComp>().setLocked(true);
 		}
 
@@ -424,8 +424,8 @@ public class LandShip : MonoBehaviour {
 		// Losing electrics drops the hook and the jammer, the radio light and the weapon cover.
 		if (!electricalGrp.isSwitchedOn ()) {
 			unhookJammedTarget ();
-			bool overheat = false;
-			GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, overheat);
+			bool execAction = false;
+			GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 			setJammerActive(false);
 			if (radioEnabled) {
 				enableRadio(false);
@@ -782,9 +782,9 @@ public class LandShip : MonoBehaviour {
 			{
 				// The failure chance in percent falls as flow rises: a flow of 0 gives 50%, 0.5
 				// gives 25%, and 1 or more gives none.
-				int err = 50 - (int)(50 * jammerEnergy);
+				int faultChance = 50 - (int)(50 * jammerEnergy);
 				
-				if(Random.Range(0, 100) < err)
+				if(Random.Range(0, 100) < faultChance)
 				{
 					jammerLevel -= Random.Range(0F, 1F);
 					if(jammerLevel < 0)
@@ -846,14 +846,13 @@ public class LandShip : MonoBehaviour {
 		}
 		// Throttle 0–2 maps onto volume 0.1 up to the current headroom, and an empty active tank
 		// pins the target at 0.2. Both volume and pitch then move at most 0.01 per fixed step.
-		float engineRate = GameUtils.remap (engine.getFuelThrottle (), 0, 2F, 0.1F, maxEngineVolume);
+		float targetVolume = GameUtils.remap (engine.getFuelThrottle (), 0, 2F, 0.1F, maxEngineVolume);
 		if (engine.getActiveTankFuelLevel () == 0) {
-			engineRate = 0.2F;
+			targetVolume = 0.2F;
 		}
-		engineSound.volume = Mathf.MoveTowards (engineSound.volume, engineRate, 0.01F);
+		engineSound.volume = Mathf.MoveTowards (engineSound.volume, targetVolume, 0.01F);
 
-		float engineErogationRate = GameUtils.remap (engine.getFuelErogationRate (true), 0, 0.1F, 0.5F, 2);
-		engineSound.pitch = Mathf.MoveTowards (engineSound.pitch, engineErogationRate, 0.01F);
+		engineSound.pitch = Mathf.MoveTowards (engineSound.pitch, GameUtils.remap (engine.getFuelErogationRate (true), 0, 0.1F, 0.5F, 2), 0.01F);
 		
 	}
 
@@ -965,8 +964,7 @@ public class LandShip : MonoBehaviour {
 		volumetricLight.transform.localEulerAngles = new Vector3 (xAngle, -53, 0);
 		// Shake grows with progress, 0.001 per step of progress, and is corrected against the
 		// current shake by half the difference each call.
-		float shk = (zeppelinProgress / 1000F - ship.getShakingAmount ()) * 0.5F;
-		ship.shake (shk, "cockpitTrembleSound");
+		ship.shake ((zeppelinProgress / 1000F - ship.getShakingAmount ()) * 0.5F, "cockpitTrembleSound");
 		
 		backgroundSound.volume = Mathf.MoveTowards(backgroundSound.volume, 5F, Time.deltaTime * 0.3F);
 		backgroundSound.pitch = Mathf.MoveTowards(backgroundSound.pitch, 5F, Time.deltaTime * 0.3F);
@@ -987,11 +985,9 @@ public class LandShip : MonoBehaviour {
 		s.x = occScale;
 		portholeOcclusionObj.transform.localScale = s;
 		
-		float extLight = GameUtils.remap(portHoleOcclusion, 0, 1, 5.82F, 2.5F);
-		exteriorLight.intensity = extLight;
+		exteriorLight.intensity = GameUtils.remap(portHoleOcclusion, 0, 1, 5.82F, 2.5F);
 		
-		float windLight = GameUtils.remap (portHoleOcclusion, 0, 1, 0.58F, 0);
-		windowLight.intensity = windLight;
+		windowLight.intensity = GameUtils.remap (portHoleOcclusion, 0, 1, 0.58F, 0);
 
 		volumetricLight.range = Mathf.MoveTowards (volumetricLight.range, volumetricLightRange, Time.deltaTime * 0.1f);
 
@@ -1085,14 +1081,14 @@ public class LandShip : MonoBehaviour {
 	/// equipped. Whenever stealthLevel is at least 50, the cost is raised to a minimum of 2.
 	/// </summary>
 	public float getStealthElectricalConsumption() {
-		float val = GameUtils.remap (stealthPower, 0, 100, 0, stealthMaxElectricalConsumption);
+		float consumption = GameUtils.remap (stealthPower, 0, 100, 0, stealthMaxElectricalConsumption);
 		if (boostStealthRate > 1) {
-			val *= 0.5F; //improves efficiency
+			consumption *= 0.5F; //improves efficiency
 		}
-		if (stealthLevel >= 50 && val < 2) {
-			val = 2;
+		if (stealthLevel >= 50 && consumption < 2) {
+			consumption = 2;
 		}
-		return val;
+		return consumption;
 	}
 
 	public float getBatteryConsumptionLevel() {
@@ -1119,7 +1115,7 @@ public class LandShip : MonoBehaviour {
 
 		// The expected charge is shown in tenths and rounded down. Its sign picks the charging,
 		// balanced or excessive drain status.
-		int monitorLevel = Mathf.RoundToInt(electricalGrp.getNextBatteryConsumption ()) / 10;
+		int expectedCharge = Mathf.RoundToInt(electricalGrp.getNextBatteryConsumption ()) / 10;
 		row++;
 		computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "cloak") + ": " + "-" + stealthVal);
 		
@@ -1133,7 +1129,7 @@ public class LandShip : MonoBehaviour {
 		computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "engine") + ": " + "+" + engineVal);
 
 		row++;
-		row = computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "expected charge") + ": "+ monitorLevel);
+		row = computer.sendMessage(Computer.statsBuffer, 0, row, computer.translateString (Computer.statsBuffer, "expected charge") + ": "+ expectedCharge);
 
 
 		computer.drawLabel (Computer.statsBuffer, row, "status");
@@ -1146,13 +1142,13 @@ public class LandShip : MonoBehaviour {
 				row++;
 				computer.sendMessage(Computer.statsBuffer, row, "advise starting engine", out row);
 			}
-		}else if (monitorLevel == 0) {
+		}else if (expectedCharge == 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "balanced", out row);
-		}else if (monitorLevel > 0) {
+		}else if (expectedCharge > 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "charging", out row);
-		}else if (monitorLevel < 0) {
+		}else if (expectedCharge < 0) {
 			row++;
 			computer.sendMessage(Computer.statsBuffer, row, "excessive drain", out row);
 		}
@@ -1561,18 +1557,18 @@ public class LandShip : MonoBehaviour {
 
 	void updateWaterDrip()
 	{
-		// Despite its name, this value is the damage fraction. Hull at 40 gives 0.6, so the first
+		// This value is the damage fraction. Hull at 40 gives 0.6, so the first
 		// stream emits 6/s and the second 12/s. The second stream only starts above 0.7 damage,
 		// and below 0.5 both stop.
-		float integrity = (100 - getHullIntegrity()) / 100;
+		float damage = (100 - getHullIntegrity()) / 100;
 
 		if (zeppelinOffGround) {
 			// While airborne, the drip fades with altitude and is zero at altitude 100.
-			float sqrAlt = (100 - zeppelinAltitude) / 100;
-			integrity *= sqrAlt;
+			float altitudeFactor = (100 - zeppelinAltitude) / 100;
+			damage *= altitudeFactor;
 		}
 
-		if (integrity < 0.5F) {
+		if (damage < 0.5F) {
 			if(waterDripParticles[0].isPlaying){
 				waterDripParticles[0].Stop();
 				stopSound("waterDrip1");
@@ -1585,8 +1581,8 @@ public class LandShip : MonoBehaviour {
 			var em = waterDripParticles[0].emission;
 			var em2 = waterDripParticles[1].emission;
 
-			em.rateOverTime = Mathf.RoundToInt(10 * integrity);
-			em2.rateOverTime = Mathf.RoundToInt(20 * integrity);
+			em.rateOverTime = Mathf.RoundToInt(10 * damage);
+			em2.rateOverTime = Mathf.RoundToInt(20 * damage);
 
 			if(!waterDripParticles[0].isPlaying)
 			{
@@ -1598,7 +1594,7 @@ public class LandShip : MonoBehaviour {
 					waterDripParticles[0].Play();
 				}
 			}
-			if(integrity > 0.7F && !waterDripParticles[1].isPlaying)
+			if(damage > 0.7F && !waterDripParticles[1].isPlaying)
 			{
 				AudioSource waterDripSource = playSound("waterDrip2", 1, true); //must be looped
 				if(waterDripSource != null)
@@ -1637,8 +1633,8 @@ public class LandShip : MonoBehaviour {
 				}else if(part.integrity < 50 && Random.Range(0, 100) < 30 && !part.faulty){
 					setPartFaulty(part);
 				}
-				int val = Mathf.RoundToInt (getHullIntegrity ());
-				computer.sendLogInternal (computer.translateString (Computer.mainBuffer, "hit: hull integrity") + " " + val + "%");
+				int hullIntegrity = Mathf.RoundToInt (getHullIntegrity ());
+				computer.sendLogInternal (computer.translateString (Computer.mainBuffer, "hit: hull integrity") + " " + hullIntegrity + "%");
 				updateStats();
 				break;
 			}
@@ -1842,8 +1838,8 @@ public class LandShip : MonoBehaviour {
 		} else {
 			computer.sendLogInternal ("no hooks within range");
 		}
-		bool noSnd = false;
-		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, noSnd);
+		bool execAction = false;
+		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 		setJammerActive (false);
 		outSignal.emit ("jammerButtonShouldBlink");
 	}
@@ -2170,10 +2166,10 @@ public class LandShip : MonoBehaviour {
 
 		// Dividing by 1/energyMaxVal is the same as multiplying by it, so each flow ranges from 0
 		// to 1.5 rather than 0 to 1.
-		float degrateMul = 1 / energyMaxVal;
-		engineEnergy /= degrateMul;
-		stealthEnergy /= degrateMul;
-		jammerEnergy /= degrateMul;
+		float flowDivisor = 1 / energyMaxVal;
+		engineEnergy /= flowDivisor;
+		stealthEnergy /= flowDivisor;
+		jammerEnergy /= flowDivisor;
 	
 		engine.startTimingRechargeRate ();
 		updateStats ();
@@ -2640,7 +2636,7 @@ public class LandShip : MonoBehaviour {
 			return false;
 		}
 		// Any level above LIGHT_NORMAL, whether stealth or battery, blocks incoming messages.
-		if (warningLightLevel > 0) { //get rid of alarm life threatning scenarios first (battery and hull)
+		if (warningLightLevel > LIGHT_NORMAL) { //get rid of alarm life threatning scenarios first (battery and hull)
 			return false;
 		}
 		return true;
@@ -2752,11 +2748,11 @@ public class LandShip : MonoBehaviour {
 		comp.setLocked(false);
 		comp.setRot(comp.limitOn, false);
 
-		bool noSnd = true;
-		GameObject.Find ("radarSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
-		GameObject.Find ("monitorSecondarySwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
-		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(false, noSnd);
-		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, noSnd);
+		bool execAction = true;
+		GameObject.Find ("radarSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
+		GameObject.Find ("monitorSecondarySwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
+		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(false, execAction);
+		GameObject.Find ("computerSwitchObj").GetComponent<SwitchComp>().forceSwitch(true, execAction);
 
 		outSignal.emit("switchedToZeppelin");
 		computer.clearBuffer (Computer.mainBuffer);
@@ -3091,8 +3087,8 @@ public class LandShip : MonoBehaviour {
 		completeTurn ();
 		
 		weaponTargetMapObj = jammedMapObject;
-		bool noSnd = false;
-		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, noSnd);
+		bool execAction = false;
+		GameObject.Find ("jammerSwitchObj").GetComponent<SwitchComp> ().forceSwitch (false, execAction);
 		setJammerActive (false);
 		outSignal.emit ("jammerButtonShouldBlink");
 		outSignal.emit ("isWeaponReadyToFire");
@@ -3195,14 +3191,14 @@ public class LandShip : MonoBehaviour {
 	}
 
 	void updateCablesColor() {
-		Color normal = new Color(0.5F, 0.5F, 0.5F);
+		Color cableColor = new Color(0.5F, 0.5F, 0.5F);
 		if (weaponType > 1) {
-			normal = warningLightColor;
+			cableColor = warningLightColor;
 		}
-		weaponCables [0].GetComponent<CableComp>().color = normal;
-		weaponCables [1].GetComponent<CableComp>().color = normal;
+		weaponCables [0].GetComponent<CableComp>().color = cableColor;
+		weaponCables [1].GetComponent<CableComp>().color = cableColor;
 		for (int ii = 0; ii < weaponMatrixPlugs.Count; ii++) {
-			weaponMatrixPlugs[ii].setPlugColor(normal);
+			weaponMatrixPlugs[ii].setPlugColor(cableColor);
 			
 		}
 	}
@@ -3289,12 +3285,12 @@ public class LandShip : MonoBehaviour {
 
 		//resets energy flow if panel is closed (user is exiting sequence)
 		if (!state && !energyPanelRequired && !comp.getState()) {
-			BigSwitchAnim signalTask = new BigSwitchAnim ();
-			signalTask.bigSwitch = comp;
-			signalTask.targetRot = comp.limitOn;
-			signalTask.execAction = false;
-			signalTask.callback = resetEnergyFlow;
-			game.addTask(signalTask);
+			BigSwitchAnim switchAnim = new BigSwitchAnim ();
+			switchAnim.bigSwitch = comp;
+			switchAnim.targetRot = comp.limitOn;
+			switchAnim.execAction = false;
+			switchAnim.callback = resetEnergyFlow;
+			game.addTask(switchAnim);
 		}
 	}
 

@@ -191,10 +191,10 @@ public class Ship : MonoBehaviour {
         rec.id = recordId;
         // The record text must contain ": ". The part before it is the header and the part after
         // is the body, and text after any second ": " is dropped.
-        string[] parts = Computer.getInstance().translateString(-1, GameManager.getInstance().storyScript.readText("records", recordId)).Split(new string[] {": "}, StringSplitOptions.None);
+        string[] textParts = Computer.getInstance().translateString(-1, GameManager.getInstance().storyScript.readText("records", recordId)).Split(new string[] {": "}, StringSplitOptions.None);
 
-        rec.header = parts[0];
-        rec.text = parts[1];
+        rec.header = textParts[0];
+        rec.text = textParts[1];
         return rec;
     }
 
@@ -339,14 +339,14 @@ public class Ship : MonoBehaviour {
     /// original levels.
     /// </summary>
     public void lowerEngineSound() {
-        float val = 0.3f;
+        float volumeCap = 0.3f;
         pausedEngineSoundVolume = engineSound.volume;
-        if(engineSound.volume > val)
-            engineSound.volume = val;
-        val = 0.1f;
+        if(engineSound.volume > volumeCap)
+            engineSound.volume = volumeCap;
+        volumeCap = 0.1f;
         pausedBackgroundSoundVolume = backgroundSound.volume;
-        if(backgroundSound.volume > val)
-            backgroundSound.volume = val;
+        if(backgroundSound.volume > volumeCap)
+            backgroundSound.volume = volumeCap;
     }
 
     public void restoreEngineSound() {
