@@ -1344,9 +1344,9 @@ public class ZeppelinShip : MonoBehaviour {
     private void updateEncounterObj(float dist) {
         // The encounter ship becomes fully visible at the connect distance and invisible at twice
         // that distance, rising from y=8 to around y=2.
-        float nearDist = encounter.getConnectDist() * 2f;
-        float farDist = encounter.getConnectDist();
-        float alpha = GameUtils.remap(dist, farDist, nearDist, 1, 0);
+        float farDist = encounter.getConnectDist() * 2f;
+        float nearDist = encounter.getConnectDist();
+        float alpha = GameUtils.remap(dist, nearDist, farDist, 1, 0);
         if (alpha > 1f) {
             alpha = 1f;
         } else if (alpha < 0) {
