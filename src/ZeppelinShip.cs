@@ -1275,12 +1275,12 @@ public class ZeppelinShip : MonoBehaviour {
     private float computeCoursePercentage(Vector3 playerPosInLine) {
         float perc = 0;
         if (skyMap.isNextIslandSet()) {
-            Vector3 targetCoord = GameManager.gameData.zeppelinData.travelStartPos;
+            Vector3 startCoord = GameManager.gameData.zeppelinData.travelStartPos;
             Vector3 destIslandCoord = skyMap.getNextIslandPos();
             // Progress is measured along the projected point, so sideways drift does not count.
             // The result is 0 when no island is set.
-            float totalToTravel = (targetCoord - destIslandCoord).magnitude;
-            perc = (playerPosInLine - targetCoord).magnitude / totalToTravel;
+            float totalToTravel = (startCoord - destIslandCoord).magnitude;
+            perc = (playerPosInLine - startCoord).magnitude / totalToTravel;
         }
         return perc;
     }
