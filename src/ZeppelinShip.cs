@@ -1199,17 +1199,17 @@ public class ZeppelinShip : MonoBehaviour {
         float lineLen = line.magnitude;
         // getWeightSlowdown returns the fraction to lose, so this holds the fraction kept; at full
         // overload it is 0 and the ship makes no forward progress.
-        float weightSlowdown = 1f - getWeightSlowdown();
+        float weightSpeedFactor = 1f - getWeightSlowdown();
         float tsTravelStepDistance = travelStepDistance;
-        float consumptionMulti = 1f;
+        float speedMulti = 1f;
         if (enginePower > 0.9f) {
-            consumptionMulti = 8f;
+            speedMulti = 8f;
         }
         // Forward progress along the course line per tick. Above 0.9 engine power it is multiplied
         // by 8, and excess storage weight scales it down toward zero.
-        float fuelCons = tsTravelStepDistance * enginePower * consumptionMulti * weightSlowdown;
+        float forwardStep = tsTravelStepDistance * enginePower * speedMulti * weightSpeedFactor;
         line.Normalize();
-        line *= fuelCons;
+        line *= forwardStep;
         Vector3 playerPosInLineCompensated = playerPosInLine + line;
         Vector3 playerPosCompensated = new Vector3(playerPosCopy.x, playerPosCopy.y, playerPosCopy.z);
         // The step aims at the point just ahead on the course line, so a ship pushed off the line
@@ -1237,7 +1237,7 @@ public class ZeppelinShip : MonoBehaviour {
             // Ratio of the remaining distance to the full course length; near 1 far out and near 0
             // at the island, so the sideways push fades on approach.
             float lineStartMultiplier = playerPosToEndDist / totToEnd;
-            float delta = (fuelCons * lineStartMultiplier);
+            float delta = (forwardStep * lineStartMultiplier);
             perpToEnd *= delta;
 
             float lineEndMultiplier = 1 - lineStartMultiplier;
@@ -1250,7 +1250,7 @@ public class ZeppelinShip : MonoBehaviour {
                 lineEndMultiplier = 0.3f;
             }
             nv = lastMoveDelta.normalized; //vel normalized
-            nv *= fuelCons * lineEndMultiplier;
+            nv *= forwardStep * lineEndMultiplier;
 
             // With no previous motion the override is skipped, so a ship standing past the end
             // keeps the ordinary step.
