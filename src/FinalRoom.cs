@@ -161,10 +161,9 @@ public class FinalRoom : MonoBehaviour
         hyperbarTextureOffset = new Vector2();
 
         finalPanelLedOn = false;
-        bool setInverted = true;
-        // Puts the big switch into the inverted position and locks it until unlockFinalPanel is
-        // called.
-        finalPanelObj.GetComponent<BigSwitchComp>().setRot(90f, setInverted);
+        // Puts the big switch at 90 degrees without its switch sound and locks it until
+        // unlockFinalPanel is called.
+        finalPanelObj.GetComponent<BigSwitchComp>().setRot(90f, true);
         finalPanelObj.GetComponent<BigSwitchComp>().setLocked(true);
 
         enteredRoom = false;

@@ -313,8 +313,7 @@ public class ZeppelinShip : MonoBehaviour {
     void loadHyperdriveChargeStates() {
         if (GameManager.gameData.hyperdriveCharge == 100f) {
             var hyperSwitch = migrationLeverObj.GetComponent<BigSwitchComp>();
-            bool change = true;
-            hyperSwitch.setRot(hyperSwitch.limitOff, change);
+            hyperSwitch.setRot(hyperSwitch.limitOff, true);
         }
         updateHyperchargeBar();
     }
