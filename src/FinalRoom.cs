@@ -967,7 +967,7 @@ public class FinalRoom : MonoBehaviour
                 }
                 // This divides by thrustersPower.Count, which Start fills with four entries. The
                 // mean therefore runs from 0 to 0.4, because each entry is capped at value * 0.4.
-                totalThrustPower /= (float)thrustersPower.Count;
+                totalThrustPower /= thrustersPower.Count;
 
                 // Background volume fades as thrust rises: 0 power gives 0.2 and full power gives
                 // 0.

@@ -368,7 +368,7 @@ public class StoryScript
 
 		// The terminal goes at the centroid of the accepted pillars. If no point was accepted,
 		// this divides by zero and gives NaN.
-		avgPoint /= (float)numUniquePoints;
+		avgPoint /= numUniquePoints;
 
 		MapObject mo0 = gameSim.spawnMapObject("AltarTerminalMapObj", pcComp.translateString(-1, "altarTerminal"), avgPoint, true);
 		mo0.setShouldMakeCrystal();

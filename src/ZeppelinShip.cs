@@ -1179,7 +1179,7 @@ public class ZeppelinShip : MonoBehaviour {
         if (storageExceedingWeight > 0) {
             // The share of storage over the limit sets the slowdown, capped at 1: double the
             // allowed weight means a full stop.
-            weightSlowdown = (float)storageExceedingWeight / (float)ship.getMaxStorageWeight();
+            weightSlowdown = (float)storageExceedingWeight / ship.getMaxStorageWeight();
             if (weightSlowdown > 1f) {
                 weightSlowdown = 1f;
             } else if (weightSlowdown < 0) {
