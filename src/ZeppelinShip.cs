@@ -1256,8 +1256,7 @@ public class ZeppelinShip : MonoBehaviour {
             if (nv.magnitude > 0)
                 playerPosCompensated = playerPosCopy + nv + perpToEnd + curPosToEnd * 0.001f;
         }
-        Vector3 lastMoveDeltaT = playerPosCompensated - playerPosOnRail;
-        lastMoveDelta = lastMoveDeltaT;
+        lastMoveDelta = playerPosCompensated - playerPosOnRail;
         // While anchored the wind LED keeps whatever deployAnchor last set it to.
         if (!anchored) {
             if (tWindVec.magnitude < 0.0001f && windDrifting) {
