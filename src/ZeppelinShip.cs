@@ -1286,9 +1286,9 @@ public class ZeppelinShip : MonoBehaviour {
         if (GameManager.gameData.zeppelinData.connectedToEncounter) {
             return;
         }
-        Vector3 apos = new Vector3(playerPosOnRail.x, playerPosOnRail.y, playerPosOnRail.z);
-        Vector3 bpos = new Vector3(playerPos.x, playerPos.y, playerPos.z);
-        Vector3 moveVec = apos - bpos;
+        Vector3 railPos = new Vector3(playerPosOnRail.x, playerPosOnRail.y, playerPosOnRail.z);
+        Vector3 currentPos = new Vector3(playerPos.x, playerPos.y, playerPos.z);
+        Vector3 moveVec = railPos - currentPos;
         // The difference to the rail is fed in at 10% into a velocity that decays by inertia
         // (0.95) every tick, which smooths the movement.
         motionVec += moveVec * 0.1f;
@@ -1659,9 +1659,9 @@ public class ZeppelinShip : MonoBehaviour {
         if (menuHighlightAltitude) {
             highlightMainMenuRow(currRow);
         }
-        float crystalStr = getCrystalStress();
+        float stress = getCrystalStress();
         menuCol = Computer.customColorGreen;
-        if (crystalStr > 0.8f) {
+        if (stress > 0.8f) {
             menuCol = Computer.customColorYellow;
         }
         currRow++;
