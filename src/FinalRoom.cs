@@ -1275,12 +1275,12 @@ public class FinalRoom : MonoBehaviour
     /// </summary>
     void updateThrusterValues()
     {
-        float val = Mathf.Abs(thrustersPower[0] - thrustersPower[1]); ;
+        float leftGap = Mathf.Abs(thrustersPower[0] - thrustersPower[1]);
 
-        float val2 = Mathf.Abs(thrustersPower[2] - thrustersPower[3]);
+        float rightGap = Mathf.Abs(thrustersPower[2] - thrustersPower[3]);
 
-        leftSideThrust = (thrustersPower[0] + thrustersPower[1]) / 2f + val ;
-        rightSideThrust = (thrustersPower[2] + thrustersPower[3]) / 2f + val2;
+        leftSideThrust = (thrustersPower[0] + thrustersPower[1]) / 2f + leftGap;
+        rightSideThrust = (thrustersPower[2] + thrustersPower[3]) / 2f + rightGap;
 
         // Either side going over 0.5 trips a full control reset, and each offending side turns its
         // light to danger.
