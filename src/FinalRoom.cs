@@ -797,16 +797,16 @@ public class FinalRoom : MonoBehaviour
         ZeppelinShip zeppelinShip = ZeppelinShip.getInstance();
         zeppelinShip.enabled = false;
 
-        Animation fxAnim = zeppelinCameraParent.GetComponent<Animation>();
-        zeppelinCameraParent.GetComponent<Animation>()["zeppelinCamUpAnim2"].clip.SampleAnimation(zeppelinCameraParent, (fxAnim["zeppelinCamUpAnim2"].length));
+        Animation anim = zeppelinCameraParent.GetComponent<Animation>();
+        zeppelinCameraParent.GetComponent<Animation>()["zeppelinCamUpAnim2"].clip.SampleAnimation(zeppelinCameraParent, (anim["zeppelinCamUpAnim2"].length));
 
         displayMigrationLog();
 
-        fxAnim = this.gameObject.GetComponent<Animation>();
-        fxAnim["finalRoomTransform"].clip.SampleAnimation(this.gameObject, (fxAnim["finalRoomTransform"].length));
+        anim = this.gameObject.GetComponent<Animation>();
+        anim["finalRoomTransform"].clip.SampleAnimation(this.gameObject, (anim["finalRoomTransform"].length));
 
-        fxAnim = this.gameObject.GetComponent<Animation>();
-        fxAnim["finalRoomTransform2"].clip.SampleAnimation(this.gameObject, (fxAnim["finalRoomTransform2"].length));
+        anim = this.gameObject.GetComponent<Animation>();
+        anim["finalRoomTransform2"].clip.SampleAnimation(this.gameObject, (anim["finalRoomTransform2"].length));
         
         enteredFinalRoom();
         
