@@ -370,14 +370,14 @@ public class StoryScript
 		// this divides by zero and gives NaN.
 		avgPoint /= numUniquePoints;
 
-		MapObject mo0 = gameSim.spawnMapObject("AltarTerminalMapObj", pcComp.translateString(-1, "altarTerminal"), avgPoint, true);
-		mo0.setShouldMakeCrystal();
-		landShip.addFinderTarget(mo0, false);
+		MapObject terminal = gameSim.spawnMapObject("AltarTerminalMapObj", pcComp.translateString(-1, "altarTerminal"), avgPoint, true);
+		terminal.setShouldMakeCrystal();
+		landShip.addFinderTarget(terminal, false);
 		// The pawn is placed after the terminal exists, so it can start away from it.
-		gameSim.placePawnAwayFrom(mo0);
+		gameSim.placePawnAwayFrom(terminal);
 
-		MapObject mo1 = gameSim.spawnArsenal(pcComp.translateString(-1, "royalArsenal"));
-		landShip.addFinderTarget(mo1, false);
+		MapObject arsenal = gameSim.spawnArsenal(pcComp.translateString(-1, "royalArsenal"));
+		landShip.addFinderTarget(arsenal, false);
 
 		spawnWrecksIsland1(gameSim);
 
@@ -414,8 +414,8 @@ public class StoryScript
 		landShip.addFinderTarget(lighthouse, false);
 
 		//secret guardian
-		MapObject mo1 = gameSim.spawnGuardian(pcComp.translateString(-1, "guardian"));
-		landShip.addFinderTarget(mo1, false);
+		MapObject guardian = gameSim.spawnGuardian(pcComp.translateString(-1, "guardian"));
+		landShip.addFinderTarget(guardian, false);
 
 
 
