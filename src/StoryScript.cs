@@ -264,8 +264,8 @@ public class StoryScript
 				wreckMapObj.addResource(ResourcesCatalogue.newBatteryResource());
 				int numSalts = Random.Range(5, 10);
 				wreckMapObj.addResource(ResourcesCatalogue.newSaltResource(numSalts));
-				Record record0 = Ship.getInstance().makeRecord(ResourcesCatalogue.recordFirstCrystal);
-				wreckMapObj.addRecord(record0);
+				Record crystalRecord = Ship.getInstance().makeRecord(ResourcesCatalogue.recordFirstCrystal);
+				wreckMapObj.addRecord(crystalRecord);
 
 				//Working link to a pirate site
 				if (FieldNote.findFieldNoteByName("coat of arms", GameManager.gameData.previousPlayerData.fieldNotes) == -1)
@@ -300,8 +300,8 @@ public class StoryScript
 		//give player record of the altar
 		if (Record.findRecordById(ResourcesCatalogue.recordAltar, GameManager.gameData.playerData.records) == -1)
 		{
-			Record record0 = Ship.getInstance().makeRecord(ResourcesCatalogue.recordAltar);
-			fugitiveWreck.addRecord(record0);
+			Record altarRecord = Ship.getInstance().makeRecord(ResourcesCatalogue.recordAltar);
+			fugitiveWreck.addRecord(altarRecord);
 		}
 
 		//to help player navigate back to worker
@@ -402,11 +402,11 @@ public class StoryScript
 
 		//spawn player, gate and lighthouse
 		gameSim.placePawnInRandomStartPos();
-		GateMapObj gate1 = gameSim.spawnGate();
-		gate1.setRequiresKey(true);
-		gate1.setIcon("lighthouseGateMapObjTexture");
-		gate1.setLog(readText("LighthouseMapObj.gateLog", -1));
-		landShip.addFinderTarget(gate1, false);
+		GateMapObj gate = gameSim.spawnGate();
+		gate.setRequiresKey(true);
+		gate.setIcon("lighthouseGateMapObjTexture");
+		gate.setLog(readText("LighthouseMapObj.gateLog", -1));
+		landShip.addFinderTarget(gate, false);
 
 		LighthouseMapObj lighthouse = gameSim.spawnLighthouse(pcComp.translateString(-1, "lighthouse"));
 		lighthouse.setLog(readText("LighthouseMapObj.log", -1));
@@ -881,8 +881,8 @@ public class StoryScript
 			if (GameManager.gameData.currentIslandId == 1
 				&& Record.findRecordById(ResourcesCatalogue.recordArsenal, GameManager.gameData.playerData.records) == -1)
 			{
-				Record record0 = ship.makeRecord(ResourcesCatalogue.recordArsenal);
-				wreck.addRecord(record0);
+				Record arsenalRecord = ship.makeRecord(ResourcesCatalogue.recordArsenal);
+				wreck.addRecord(arsenalRecord);
 			}
 			else if (isLighthouseIsland
 				&& FieldNote.findFieldNoteByName("final migration", GameManager.gameData.playerData.fieldNotes) == -1)
@@ -899,8 +899,8 @@ public class StoryScript
 				&& !wreck.isPreviousPlayer
 				&& Record.findRecordById(ResourcesCatalogue.recordSkyPirates, GameManager.gameData.playerData.records) == -1)
 			{
-				Record record0 = ship.makeRecord(ResourcesCatalogue.recordSkyPirates);
-				wreck.addRecord(record0);
+				Record piratesRecord = ship.makeRecord(ResourcesCatalogue.recordSkyPirates);
+				wreck.addRecord(piratesRecord);
 			}
 		}
 	}
