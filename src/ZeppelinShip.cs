@@ -1595,9 +1595,9 @@ public class ZeppelinShip : MonoBehaviour {
                 if (lastMoveDelta.magnitude > 0) {
                     // The time to target is estimated from the last rail step as a speed per
                     // second; it is skipped when the ship did not move.
-                    float tts = lastMoveDelta.magnitude / Time.deltaTime;
-                    System.TimeSpan ttsT = System.TimeSpan.FromSeconds(distToTarget / tts);
-                    travelTimeStr = string.Format("{0:D2}m:{1:D2}s", ttsT.Minutes, ttsT.Seconds);
+                    float speed = lastMoveDelta.magnitude / Time.deltaTime;
+                    System.TimeSpan timeToTarget = System.TimeSpan.FromSeconds(distToTarget / speed);
+                    travelTimeStr = string.Format("{0:D2}m:{1:D2}s", timeToTarget.Minutes, timeToTarget.Seconds);
                 }
             } else if (distToTarget < 0.08f) {
                 travelTimeStr = "0";
