@@ -161,10 +161,9 @@ public class FinalRoom : MonoBehaviour
         hyperbarTextureOffset = new Vector2();
 
         finalPanelLedOn = false;
-        bool setInverted = true;
-        // Puts the big switch into the inverted position and locks it until unlockFinalPanel is
-        // called.
-        finalPanelObj.GetComponent<BigSwitchComp>().setRot(90f, setInverted);
+        // Puts the big switch at 90 degrees without its switch sound and locks it until
+        // unlockFinalPanel is called.
+        finalPanelObj.GetComponent<BigSwitchComp>().setRot(90f, true);
         finalPanelObj.GetComponent<BigSwitchComp>().setLocked(true);
 
         enteredRoom = false;
@@ -798,16 +797,16 @@ public class FinalRoom : MonoBehaviour
         ZeppelinShip zeppelinShip = ZeppelinShip.getInstance();
         zeppelinShip.enabled = false;
 
-        Animation fxAnim = zeppelinCameraParent.GetComponent<Animation>();
-        zeppelinCameraParent.GetComponent<Animation>()["zeppelinCamUpAnim2"].clip.SampleAnimation(zeppelinCameraParent, (fxAnim["zeppelinCamUpAnim2"].length));
+        Animation anim = zeppelinCameraParent.GetComponent<Animation>();
+        zeppelinCameraParent.GetComponent<Animation>()["zeppelinCamUpAnim2"].clip.SampleAnimation(zeppelinCameraParent, (anim["zeppelinCamUpAnim2"].length));
 
         displayMigrationLog();
 
-        fxAnim = this.gameObject.GetComponent<Animation>();
-        fxAnim["finalRoomTransform"].clip.SampleAnimation(this.gameObject, (fxAnim["finalRoomTransform"].length));
+        anim = this.gameObject.GetComponent<Animation>();
+        anim["finalRoomTransform"].clip.SampleAnimation(this.gameObject, (anim["finalRoomTransform"].length));
 
-        fxAnim = this.gameObject.GetComponent<Animation>();
-        fxAnim["finalRoomTransform2"].clip.SampleAnimation(this.gameObject, (fxAnim["finalRoomTransform2"].length));
+        anim = this.gameObject.GetComponent<Animation>();
+        anim["finalRoomTransform2"].clip.SampleAnimation(this.gameObject, (anim["finalRoomTransform2"].length));
         
         enteredFinalRoom();
         
@@ -968,7 +967,7 @@ public class FinalRoom : MonoBehaviour
                 }
                 // This divides by thrustersPower.Count, which Start fills with four entries. The
                 // mean therefore runs from 0 to 0.4, because each entry is capped at value * 0.4.
-                totalThrustPower /= (float)thrustersPower.Count;
+                totalThrustPower /= thrustersPower.Count;
 
                 // Background volume fades as thrust rises: 0 power gives 0.2 and full power gives
                 // 0.
@@ -1276,12 +1275,12 @@ public class FinalRoom : MonoBehaviour
     /// </summary>
     void updateThrusterValues()
     {
-        float val = Mathf.Abs(thrustersPower[0] - thrustersPower[1]); ;
+        float leftGap = Mathf.Abs(thrustersPower[0] - thrustersPower[1]);
 
-        float val2 = Mathf.Abs(thrustersPower[2] - thrustersPower[3]);
+        float rightGap = Mathf.Abs(thrustersPower[2] - thrustersPower[3]);
 
-        leftSideThrust = (thrustersPower[0] + thrustersPower[1]) / 2f + val ;
-        rightSideThrust = (thrustersPower[2] + thrustersPower[3]) / 2f + val2;
+        leftSideThrust = (thrustersPower[0] + thrustersPower[1]) / 2f + leftGap;
+        rightSideThrust = (thrustersPower[2] + thrustersPower[3]) / 2f + rightGap;
 
         // Either side going over 0.5 trips a full control reset, and each offending side turns its
         // light to danger.

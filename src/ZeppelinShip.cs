@@ -313,8 +313,7 @@ public class ZeppelinShip : MonoBehaviour {
     void loadHyperdriveChargeStates() {
         if (GameManager.gameData.hyperdriveCharge == 100f) {
             var hyperSwitch = migrationLeverObj.GetComponent<BigSwitchComp>();
-            bool change = true;
-            hyperSwitch.setRot(hyperSwitch.limitOff, change);
+            hyperSwitch.setRot(hyperSwitch.limitOff, true);
         }
         updateHyperchargeBar();
     }
@@ -1180,7 +1179,7 @@ public class ZeppelinShip : MonoBehaviour {
         if (storageExceedingWeight > 0) {
             // The share of storage over the limit sets the slowdown, capped at 1: double the
             // allowed weight means a full stop.
-            weightSlowdown = (float)storageExceedingWeight / (float)ship.getMaxStorageWeight();
+            weightSlowdown = (float)storageExceedingWeight / ship.getMaxStorageWeight();
             if (weightSlowdown > 1f) {
                 weightSlowdown = 1f;
             } else if (weightSlowdown < 0) {
@@ -1199,17 +1198,17 @@ public class ZeppelinShip : MonoBehaviour {
         float lineLen = line.magnitude;
         // getWeightSlowdown returns the fraction to lose, so this holds the fraction kept; at full
         // overload it is 0 and the ship makes no forward progress.
-        float weightSlowdown = 1f - getWeightSlowdown();
+        float weightSpeedFactor = 1f - getWeightSlowdown();
         float tsTravelStepDistance = travelStepDistance;
-        float consumptionMulti = 1f;
+        float speedMulti = 1f;
         if (enginePower > 0.9f) {
-            consumptionMulti = 8f;
+            speedMulti = 8f;
         }
         // Forward progress along the course line per tick. Above 0.9 engine power it is multiplied
         // by 8, and excess storage weight scales it down toward zero.
-        float fuelCons = tsTravelStepDistance * enginePower * consumptionMulti * weightSlowdown;
+        float forwardStep = tsTravelStepDistance * enginePower * speedMulti * weightSpeedFactor;
         line.Normalize();
-        line *= fuelCons;
+        line *= forwardStep;
         Vector3 playerPosInLineCompensated = playerPosInLine + line;
         Vector3 playerPosCompensated = new Vector3(playerPosCopy.x, playerPosCopy.y, playerPosCopy.z);
         // The step aims at the point just ahead on the course line, so a ship pushed off the line
@@ -1237,7 +1236,7 @@ public class ZeppelinShip : MonoBehaviour {
             // Ratio of the remaining distance to the full course length; near 1 far out and near 0
             // at the island, so the sideways push fades on approach.
             float lineStartMultiplier = playerPosToEndDist / totToEnd;
-            float delta = (fuelCons * lineStartMultiplier);
+            float delta = (forwardStep * lineStartMultiplier);
             perpToEnd *= delta;
 
             float lineEndMultiplier = 1 - lineStartMultiplier;
@@ -1250,15 +1249,14 @@ public class ZeppelinShip : MonoBehaviour {
                 lineEndMultiplier = 0.3f;
             }
             nv = lastMoveDelta.normalized; //vel normalized
-            nv *= fuelCons * lineEndMultiplier;
+            nv *= forwardStep * lineEndMultiplier;
 
             // With no previous motion the override is skipped, so a ship standing past the end
             // keeps the ordinary step.
             if (nv.magnitude > 0)
                 playerPosCompensated = playerPosCopy + nv + perpToEnd + curPosToEnd * 0.001f;
         }
-        Vector3 lastMoveDeltaT = playerPosCompensated - playerPosOnRail;
-        lastMoveDelta = lastMoveDeltaT;
+        lastMoveDelta = playerPosCompensated - playerPosOnRail;
         // While anchored the wind LED keeps whatever deployAnchor last set it to.
         if (!anchored) {
             if (tWindVec.magnitude < 0.0001f && windDrifting) {
@@ -1275,12 +1273,12 @@ public class ZeppelinShip : MonoBehaviour {
     private float computeCoursePercentage(Vector3 playerPosInLine) {
         float perc = 0;
         if (skyMap.isNextIslandSet()) {
-            Vector3 targetCoord = GameManager.gameData.zeppelinData.travelStartPos;
+            Vector3 startCoord = GameManager.gameData.zeppelinData.travelStartPos;
             Vector3 destIslandCoord = skyMap.getNextIslandPos();
             // Progress is measured along the projected point, so sideways drift does not count.
             // The result is 0 when no island is set.
-            float totalToTravel = (targetCoord - destIslandCoord).magnitude;
-            perc = (playerPosInLine - targetCoord).magnitude / totalToTravel;
+            float totalToTravel = (startCoord - destIslandCoord).magnitude;
+            perc = (playerPosInLine - startCoord).magnitude / totalToTravel;
         }
         return perc;
     }
@@ -1288,9 +1286,9 @@ public class ZeppelinShip : MonoBehaviour {
         if (GameManager.gameData.zeppelinData.connectedToEncounter) {
             return;
         }
-        Vector3 apos = new Vector3(playerPosOnRail.x, playerPosOnRail.y, playerPosOnRail.z);
-        Vector3 bpos = new Vector3(playerPos.x, playerPos.y, playerPos.z);
-        Vector3 moveVec = apos - bpos;
+        Vector3 railPos = new Vector3(playerPosOnRail.x, playerPosOnRail.y, playerPosOnRail.z);
+        Vector3 currentPos = new Vector3(playerPos.x, playerPos.y, playerPos.z);
+        Vector3 moveVec = railPos - currentPos;
         // The difference to the rail is fed in at 10% into a velocity that decays by inertia
         // (0.95) every tick, which smooths the movement.
         motionVec += moveVec * 0.1f;
@@ -1344,9 +1342,9 @@ public class ZeppelinShip : MonoBehaviour {
     private void updateEncounterObj(float dist) {
         // The encounter ship becomes fully visible at the connect distance and invisible at twice
         // that distance, rising from y=8 to around y=2.
-        float nearDist = encounter.getConnectDist() * 2f;
-        float farDist = encounter.getConnectDist();
-        float alpha = GameUtils.remap(dist, farDist, nearDist, 1, 0);
+        float farDist = encounter.getConnectDist() * 2f;
+        float nearDist = encounter.getConnectDist();
+        float alpha = GameUtils.remap(dist, nearDist, farDist, 1, 0);
         if (alpha > 1f) {
             alpha = 1f;
         } else if (alpha < 0) {
@@ -1597,9 +1595,9 @@ public class ZeppelinShip : MonoBehaviour {
                 if (lastMoveDelta.magnitude > 0) {
                     // The time to target is estimated from the last rail step as a speed per
                     // second; it is skipped when the ship did not move.
-                    float tts = lastMoveDelta.magnitude / Time.deltaTime;
-                    System.TimeSpan ttsT = System.TimeSpan.FromSeconds(distToTarget / tts);
-                    travelTimeStr = string.Format("{0:D2}m:{1:D2}s", ttsT.Minutes, ttsT.Seconds);
+                    float speed = lastMoveDelta.magnitude / Time.deltaTime;
+                    System.TimeSpan timeToTarget = System.TimeSpan.FromSeconds(distToTarget / speed);
+                    travelTimeStr = string.Format("{0:D2}m:{1:D2}s", timeToTarget.Minutes, timeToTarget.Seconds);
                 }
             } else if (distToTarget < 0.08f) {
                 travelTimeStr = "0";
@@ -1661,9 +1659,9 @@ public class ZeppelinShip : MonoBehaviour {
         if (menuHighlightAltitude) {
             highlightMainMenuRow(currRow);
         }
-        float crystalStr = getCrystalStress();
+        float stress = getCrystalStress();
         menuCol = Computer.customColorGreen;
-        if (crystalStr > 0.8f) {
+        if (stress > 0.8f) {
             menuCol = Computer.customColorYellow;
         }
         currRow++;
