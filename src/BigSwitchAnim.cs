@@ -24,17 +24,17 @@ public class BigSwitchAnim : BaseTask
 		// LerpAngle takes the shortest path. On the final frame setRot is used instead when
 		// execAction asks for the action.
 		float rot = Mathf.LerpAngle (startRot, targetRot, step * enlapsedFrames);
-		bool execActionFirst = true;
-		bigSwitch.forceRot (rot, execActionFirst);
+		bool soundOff = true;
+		bigSwitch.forceRot (rot, soundOff);
 
 		if (enlapsedFrames == duration)
 		{
 			if (execAction)
 			{
-				bigSwitch.setRot (targetRot, execActionFirst);
+				bigSwitch.setRot (targetRot, soundOff);
 			}
 			else
-				bigSwitch.forceRot (targetRot, execActionFirst);
+				bigSwitch.forceRot (targetRot, soundOff);
 			isDone = true;
 		}
 	}
