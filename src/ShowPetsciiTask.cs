@@ -11,7 +11,7 @@ public class ShowPetsciiTask : BaseTask
 	public bool computerFaulty;
 	public JSONNode tiles;
 
-	private int tile = 0;
+	private int tileIndex = 0;
 	private int x = 0;
 	private int y = 0;
 	
@@ -23,12 +23,12 @@ public class ShowPetsciiTask : BaseTask
 		int tilesPerFrame = UnityEngine.Random.Range (0, 10);
 		for (int i = 0; i < tilesPerFrame; i++)
 		{
-			JSONNode tile = tiles [this.tile];
-			int c = tile ["char"].AsInt;
+			JSONNode tile = tiles [tileIndex];
+			int charCode = tile ["char"].AsInt;
 			int bg = tile ["bg"].AsInt;
 			int fg = tile ["fg"].AsInt;
 
-			computer.sendAscii (bufferId, x, y, c, bg, fg);
+			computer.sendAscii (bufferId, x, y, charCode, bg, fg);
 
 			// About 9% of tiles are overdrawn with character 0 when faulty.
 			if (computerFaulty && UnityEngine.Random.Range (0, 100) > 90)
@@ -43,13 +43,13 @@ public class ShowPetsciiTask : BaseTask
 			}
 			
 			// Stops at the last tile. An empty tiles list would fail on the first lookup.
-			if (this.tile == tiles.Count - 1)
+			if (tileIndex == tiles.Count - 1)
 			{
 				isDone = true;
 				break;
 			}
 			
-			this.tile++;
+			tileIndex++;
 		}
 		
 		computer.bufferUpdateComplete (bufferId);
