@@ -299,9 +299,9 @@ public class SystemMenu : MonoBehaviour
             return;
         }
 
-        int col = 115;
+        int color = 115;
 
-        computer.drawRect(renderBufferId, 0, drawItemCursor, barCount, drawItemCursor+1, col);
+        computer.drawRect(renderBufferId, 0, drawItemCursor, barCount, drawItemCursor+1, color);
 
         drawItemCursor++;
     }
@@ -317,13 +317,13 @@ public class SystemMenu : MonoBehaviour
             return;
         }
         
-        int col = 69;
+        int color = 69;
 
         int w = 0;
         int h = 0;
         computer.getBufferRenderSize(renderBufferId, ref w, ref h);
 
-        computer.drawRect(renderBufferId, 0, drawItemCursor, w, drawItemCursor+1, col);
+        computer.drawRect(renderBufferId, 0, drawItemCursor, w, drawItemCursor+1, color);
 
         if (label != "")
         {
