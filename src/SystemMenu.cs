@@ -1144,13 +1144,13 @@ public class SystemMenu : MonoBehaviour
 
         offset++;
 
-        List<string> l = zeppelinShip.getIslandsName();
+        List<string> islandNames = zeppelinShip.getIslandsName();
 
-        if (l.Count > 1)
+        if (islandNames.Count > 1)
         {
-            for (int i = 0; i < l.Count; i++)
+            for (int i = 0; i < islandNames.Count; i++)
             {
-                string islandName = l[i];
+                string islandName = islandNames[i];
                 offset++;
                 drawMenuItem(offset, islandName, islandPressed, islandName);
             }
@@ -1163,7 +1163,7 @@ public class SystemMenu : MonoBehaviour
 
         drawMenuItem(getBottomLine(), "back", backToMainZeppMenuPressed);
 
-        if (selectedEntryId < l.Count)
+        if (selectedEntryId < islandNames.Count)
         {
             zeppelinShip.highlightIsland(selectedEntryId);
         }
@@ -1274,10 +1274,10 @@ public class SystemMenu : MonoBehaviour
 
         GameManager g = GameManager.getInstance();
 
-        string[] t = computer.translateString(renderBufferId, g.storyScript.readText("weapons", wC.id)).Split(new string[]{": "}, StringSplitOptions.None);
+        string[] codeText = computer.translateString(renderBufferId, g.storyScript.readText("weapons", wC.id)).Split(new string[]{": "}, StringSplitOptions.None);
 
-        string header = t[0];
-        string description = t[1];
+        string header = codeText[0];
+        string description = codeText[1];
 
         setCustomMessageScreen(header, description+"\n\n"+computer.translateString(renderBufferId, "knot-matrix")+":\n"+wC.codeStr, "back", "", displayWeaponCodesSelected);
     }
