@@ -3042,7 +3042,7 @@ public class SystemMenu : MonoBehaviour
 
         int firstActionId = 0;
         int cancelGameDataEntryId = -1;
-        int secondActionId = -1;
+        int creditEntryId = -1;
 
         firstActionId = 0;
         drawMenuItem(0, "alert", iosFirstStartMenuSequence, 0);
@@ -3070,7 +3070,7 @@ public class SystemMenu : MonoBehaviour
         drawMenuItem(0, computer.translateString(renderBufferId, "language"), displayLangSettingSelected);
 
 
-        secondActionId = numMenuItems;
+        creditEntryId = numMenuItems;
         drawMenuItem(0, "credits", gameCreditsSelected);
 
         drawMenuItem(0, "debugJumpToEnd", debugFinalRoomSelected);
@@ -3100,7 +3100,7 @@ public class SystemMenu : MonoBehaviour
                 computer.sendMessage(Computer.mainBuffer, "Clearing your save file means restarting the whole narrative experience from scratch.");
             }
         }
-        else if (selectedEntryId == secondActionId)
+        else if (selectedEntryId == creditEntryId)
         {
             ship.playSound("computerProcessingShort", 0.1f);
             gameCreditsSelected(null);
@@ -3132,12 +3132,12 @@ public class SystemMenu : MonoBehaviour
 
         foreach (string label in gM.getBindedKeys().Keys)
         {
-            string kV = label;
+            string bindingLine = label;
 
-            kV += ": "+(gM.getBindedKeyForAction(label));
+            bindingLine += ": "+(gM.getBindedKeyForAction(label));
 
             computer.skipTranslation(Computer.mainBuffer);
-            computer.sendMessage(Computer.mainBuffer, kV);
+            computer.sendMessage(Computer.mainBuffer, bindingLine);
         }
 
         computer.skipTranslation(Computer.mainBuffer);
