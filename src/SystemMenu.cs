@@ -2024,8 +2024,7 @@ public class SystemMenu : MonoBehaviour
         // The consumed encrypted item is removed after the reward is added and the message set up.
         if (currentResource != null)
         {
-            Resource dec = currentResource;
-            ship.discardResource(dec);
+            ship.discardResource(currentResource);
             currentResource = null;
         }
     }
