@@ -3464,14 +3464,14 @@ public class SystemMenu : MonoBehaviour
 
         zeppelinShip.setIsEmittingBroadcast();
 
-        EmitBroadcastTask mTask = new EmitBroadcastTask();
+        EmitBroadcastTask broadcastTask = new EmitBroadcastTask();
 
-        mTask.buttons = zeppelinShip.getMatrixButtons();
-        mTask.zeppShip = zeppelinShip;
-        mTask.ship = Ship.getInstance();
-        mTask.code = currentMessage[0];
+        broadcastTask.buttons = zeppelinShip.getMatrixButtons();
+        broadcastTask.zeppShip = zeppelinShip;
+        broadcastTask.ship = Ship.getInstance();
+        broadcastTask.code = currentMessage[0];
 
-        GameManager.getInstance().addTask(mTask);
+        GameManager.getInstance().addTask(broadcastTask);
 
         // Emptying the message switches drawMatrixCode to its broadcasting view, because that view
         // shows only when the length is not 1.
