@@ -475,31 +475,31 @@ public class SystemMenu : MonoBehaviour
     /// </summary>
     private bool handleLongPage()
     {
-        bool hadStartEnd = false;
+        bool swallowed = false;
 
         // While globalItemCursor is below longTextOffset the element is scrolled off the top.
         // Counting it here keeps later elements in step with the offset.
         if (globalItemCursor-longTextOffset < 0)
         {
             globalItemCursor++;
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor == 0 && globalItemCursor > 0)
         {
             drawStartScrollItem();
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor == getBottomLine()+1)
         {
             drawEndScrollItem();
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor > getBottomLine()+1)
         {
-            hadStartEnd = true;
+            swallowed = true;
         }
 
-        return hadStartEnd;
+        return swallowed;
     }
 
     /// <summary>
