@@ -75,8 +75,8 @@ public class LedsLevelIndicatorComp : BaseComp {
         }
 
         Material material = materials[currentStep];
-        float ss = this.impedenceStep*currentStep;
-        if (level > ss) {
+        float threshold = this.impedenceStep*currentStep;
+        if (level > threshold) {
             material.SetColor("_EmissionColor", this.emissionColorOn);
         } else {
             material.SetColor("_EmissionColor", this.offColor);
@@ -88,11 +88,11 @@ public class LedsLevelIndicatorComp : BaseComp {
     }
 
     private void updateLeds() {
-        float ke = (float)queryMethod.Invoke(this.queryComponent, null);
+        float newLevel = (float)queryMethod.Invoke(this.queryComponent, null);
         // A jump bigger than one LED step is animated LED by LED, sweeping down from the top when
         // the value drops to zero and up from the bottom otherwise.
-        if (Mathf.Abs(ke - this.level) > this.impedenceStep) {
-            if (ke == 0f) {
+        if (Mathf.Abs(newLevel - this.level) > this.impedenceStep) {
+            if (newLevel == 0f) {
                 this.currentStep = this.materials.Count -1;
                 this.animStep = -1;
             } else {
@@ -102,21 +102,21 @@ public class LedsLevelIndicatorComp : BaseComp {
             // Runs the sweep once per LED except the last, two frames apart, as passed to
             // addRepeatedCallback.
             this.game.addRepeatedCallback(this.materials.Count -1, 2, this.updateLedsAnim);
-            this.level = ke;
+            this.level = newLevel;
             return;
         }
         
         // Small changes update every LED immediately without animation.
-        for (int wx = 0; wx < materials.Count; wx++) {
-            float d = this.impedenceStep * wx;
-            Material material = materials[wx];
-            if (ke > d) {
+        for (int i = 0; i < materials.Count; i++) {
+            float threshold = this.impedenceStep * i;
+            Material material = materials[i];
+            if (newLevel > threshold) {
                 material.SetColor("_EmissionColor", this.emissionColorOn);
             } else {
                 material.SetColor("_EmissionColor", this.offColor);
             }
         }
 
-        this.level = ke;
+        this.level = newLevel;
     }
 }
