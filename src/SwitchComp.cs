@@ -99,13 +99,13 @@ public class SwitchComp : BaseComp
 		{
 			// The action has the form "GameObjectName.ComponentName.MethodName". The method must
 			// take a bool, and with forceFeedback it must return one.
-			string[] actioString = action.Split('.');
+			string[] actionParts = action.Split('.');
 			Component com =
-				GameObject.Find(actioString[0]).
-				GetComponent(actioString[1]);
+				GameObject.Find(actionParts[0]).
+				GetComponent(actionParts[1]);
 
 			System.Type type = com.GetType();
-			MethodInfo info = type.GetMethod(actioString[2]);
+			MethodInfo info = type.GetMethod(actionParts[2]);
 
 			if (forceFeedback)
 			{
