@@ -40,7 +40,7 @@ public class RadarComp : BaseComp
     private int faultTimer = 0;
     private GameSimulator gameSim;
     private bool state;
-    private float radians;
+    private float deg2Rad;
     private Vector3 origin;
     /// <summary>
     /// 101 entries because the sweep runs i = 0..100 inclusive; motionScan reads indices 0..99
@@ -108,7 +108,7 @@ public class RadarComp : BaseComp
             }
         }
 
-        radians = (float)(Math.PI / 180);
+        deg2Rad = (float)(Math.PI / 180);
 
         bootSignal.connect("game.Computer.isBooted", computerBooted);
 
@@ -607,8 +607,8 @@ public class RadarComp : BaseComp
             // may repeat or be skipped.
             j = (j + i) % 100;
             float currentAngle = degrees * j;
-            float x = (float)Math.Cos((float)(currentAngle * radians));
-            float y = (float)Math.Sin((float)(currentAngle * radians));
+            float x = (float)Math.Cos(currentAngle * deg2Rad);
+            float y = (float)Math.Sin(currentAngle * deg2Rad);
             Vector3 direction = new Vector3(x, y, 0);
             Ray r = new Ray(origin, direction);
             RaycastHit hitInfo;
