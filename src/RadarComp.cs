@@ -284,12 +284,12 @@ public class RadarComp : BaseComp
     /// </summary>
     public void forceMapObjInRadar(MapObject mapObj)
     {
-        Vector3 v3 = playerPawn.transform.position;
-        v3.z = 0;
-        Vector3 v3_2 = mapObj.transform.position;
-        v3_2.z = 0;
+        Vector3 pawnPos = playerPawn.transform.position;
+        pawnPos.z = 0;
+        Vector3 mapObjPos = mapObj.transform.position;
+        mapObjPos.z = 0;
 
-        float distance = (v3 - v3_2).magnitude;
+        float distance = (pawnPos - mapObjPos).magnitude;
         addMapObject(mapObj, distance);
     }
 
@@ -740,12 +740,12 @@ public class RadarComp : BaseComp
         }
 
         int numSegments = 100;
-        float pi = (float)(Math.PI * 2 / numSegments);
+        float angleStep = (float)(Math.PI * 2 / numSegments);
 
         for (int i = 0; i <= numSegments; i++)
         {
-            float x = (float)Math.Cos(pi * i);
-            float y = (float)Math.Sin(pi * i);
+            float x = (float)Math.Cos(angleStep * i);
+            float y = (float)Math.Sin(angleStep * i);
             Vector3 direction = new Vector3(x, y, 0);
             Ray r = new Ray(origin, direction);
             RaycastHit hitInfo;
