@@ -14,7 +14,7 @@ public class CableComp : MonoBehaviour {
     private Vector3 offset1;
     private Vector3[] pts;
 
-    private float dump = 0.88f;
+    private float damping = 0.88f;
     private Vector3 gravityVec;
     private Vector3 springDelta;
     private Vector3 midVec;
@@ -56,7 +56,7 @@ public class CableComp : MonoBehaviour {
         springDelta += gravityVec;
         midVec += springDelta;
         prevMidVec = midVec;
-        springDelta *= dump;
+        springDelta *= damping;
         // Only x and y swing; z stays on the line between the ends.
         midVec.z = startObj.transform.position.z + (endObj.transform.position.z - startObj.transform.position.z) * 0.5f;
 
