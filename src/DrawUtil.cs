@@ -57,8 +57,8 @@ public class DrawUtil {
 	public void drawPointInGrid(Vector3 point, float size) {
 		// With width 1 this truncates x and y toward zero, so -0.5 snaps to 0, not -1.
 		int gridWidth = 1;
-		Vector3 gridPoint = new Vector3((int)(gridWidth * (int)(point.x / gridWidth)),
-						(int)(gridWidth * (int)(point.y / gridWidth)),
+		Vector3 gridPoint = new Vector3(gridWidth * (int)(point.x / gridWidth),
+						gridWidth * (int)(point.y / gridWidth),
 						point.z);
 		drawPoint(gridPoint, size);
 	}
@@ -86,14 +86,14 @@ public class DrawUtil {
 	/// </summary>
 	public void drawLightning(Vector3 p1, Vector3 p2, float thickness, float vibrateAmplitude) {
 		int sizeFragment = 10;
-		float spedPerStep = 1.0f/(float)sizeFragment;
+		float spedPerStep = 1.0f/sizeFragment;
 		float stepSize = (p2 - p1).magnitude/sizeFragment;
 		Vector3 newPos;
 
 		Vector3 curPos = p1;
 
 		for(int i = 0; i < sizeFragment; i++) {
-			float speedVal = spedPerStep * (float)(i+1);
+			float speedVal = spedPerStep * (i+1);
 			Vector3 dir = p2 - curPos;
 			dir.Normalize();
 			Vector3 step = dir * stepSize;
