@@ -186,12 +186,12 @@ public class ZeppelinRadarCameraDraw : MonoBehaviour {
         // Each island takes three consecutive slots in the shader arrays, so island N owns indices
         // N*3 to N*3+2. With 30 slots, island ids 0 to 9 fit; id 10 or higher indexes past the
         // arrays and throws.
-        int numIslands = 3;
-        int islandArrayPos = islandId * numIslands;
+        int blobsPerIsland = 3;
+        int islandArrayPos = islandId * blobsPerIsland;
         Vector4 shaderIslandPos = new Vector4(islandPos.x, islandPos.y, islandPos.z + 1, 1);
 
         float islandScale = 0.05f;
-        for (int i = 0; i < numIslands; ++i)
+        for (int i = 0; i < blobsPerIsland; ++i)
         {
             // Each of the three blobs is jittered by up to 0.05 in x and y around the island
             // centre, giving an irregular shape. The z written to the shader is the island's z
