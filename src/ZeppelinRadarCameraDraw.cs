@@ -331,7 +331,7 @@ public class ZeppelinRadarCameraDraw : MonoBehaviour {
         {
             // Frame + 1 is used so the last animated frame (totalFrames - 1) gives t = 1, which
             // means the circle radius reaches 0 and the island radius reaches 0.02 there.
-            float t = (float)(frame + 1) / (float)totalFrames;
+            float t = (float)(frame + 1) / totalFrames;
             newIslandCircleRadius = Mathf.Lerp(1f, 0f, t);
             newIslandCirclePos = pos;
 
