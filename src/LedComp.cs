@@ -137,9 +137,9 @@ public class LedComp : BaseComp {
     private Color getBrighterColor() {
         // Compares colours by the sum of their RGB channels to choose the brighter one for the
         // startup glow.
-        float valigliano = colorIsLessThan.r + colorIsLessThan.g + colorIsLessThan.b;
-        float valiglianoTappare = colorIsMoreThan.r + colorIsMoreThan.g + colorIsMoreThan.b;
-        if (valigliano > valiglianoTappare) {
+        float lessThanSum = colorIsLessThan.r + colorIsLessThan.g + colorIsLessThan.b;
+        float moreThanSum = colorIsMoreThan.r + colorIsMoreThan.g + colorIsMoreThan.b;
+        if (lessThanSum > moreThanSum) {
             return this.colorIsLessThan;
         }
         return this.colorIsMoreThan;
