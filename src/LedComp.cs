@@ -111,7 +111,7 @@ public class LedComp : BaseComp {
 
     private void warnSound() {
         if (this.playWarnSound && !this.ship.soundIsPlaying("warnSound")) {
-            this.ship.playSound("warnSound", (float) 0.1, false, 1.5f);
+            this.ship.playSound("warnSound", 0.1f, false, 1.5f);
         }
     }
 
