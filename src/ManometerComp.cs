@@ -41,10 +41,10 @@ public class ManometerComp : BaseComp {
     }
 
     private void updateVal() {
-        float pctx = currentValue / valueMax;
+        float fraction = currentValue / valueMax;
         // Lerp clamps the fraction to 0 to 1, so values outside 0 to valueMax pin the needle at an
         // end.
-        float newRot = Mathf.Lerp(indicatorMinDeg, indicatorMaxDeg, pctx);
+        float newRot = Mathf.Lerp(indicatorMinDeg, indicatorMaxDeg, fraction);
         indicator.localEulerAngles = new Vector3(0f, 0f, newRot);
     }
 
