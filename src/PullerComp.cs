@@ -118,8 +118,8 @@ public class PullerComp : BaseComp
                 value = newVal;
 
             // The handle is placed at the value this update leaves.
-            float xshift = Mathf.Lerp(minShift, maxShift, value);
-            puller.localPosition = new Vector3(puller.localPosition.x, xshift, puller.localPosition.z);
+            float shift = Mathf.Lerp(minShift, maxShift, value);
+            puller.localPosition = new Vector3(puller.localPosition.x, shift, puller.localPosition.z);
 
             if (method != null)
                 method.Invoke(comp, null);
