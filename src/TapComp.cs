@@ -19,7 +19,7 @@ public class TapComp : BaseComp
 	public string action;
 	public string releaseAction;
 	public string sound;
-	private float mouseStartX;
+	private float mouseStart;
 	private bool mouseDown;
 	private float value;
 	private float mousePressValue;
@@ -72,9 +72,9 @@ public class TapComp : BaseComp
 		base.compMouseDown ();
 
 		if (useX)
-			mouseStartX = Input.mousePosition.x;
+			mouseStart = Input.mousePosition.x;
 		else if (useMinusY)
-			mouseStartX = Input.mousePosition.y;
+			mouseStart = Input.mousePosition.y;
 		mouseDown = true;
 		mousePressValue = value;
 	}
@@ -122,15 +122,15 @@ public class TapComp : BaseComp
 	{
 		if (mouseDown)
 		{
-			float diffX = 0;
+			float dragDelta = 0;
 
 			if (useX)
-				diffX = Input.mousePosition.x - mouseStartX;
+				dragDelta = Input.mousePosition.x - mouseStart;
 			else if (useMinusY)
-				diffX = mouseStartX - Input.mousePosition.y;
+				dragDelta = mouseStart - Input.mousePosition.y;
 			// Drag distance in pixels is scaled by max * mouseScrollMult. With max 1 and mult
 			// 0.01, a 50 px drag adds 0.5.
-			float newVal = mousePressValue + (diffX * (max * mouseScrollMult));
+			float newVal = mousePressValue + (dragDelta * (max * mouseScrollMult));
 
 			if (locked)
 			{
