@@ -160,14 +160,14 @@ public class MonitorComp : BaseComp{
 		BoxCollider collider = gameObject.GetComponent<BoxCollider>();
 		/** Top of monitor. */
 		Vector3 top = collider.bounds.center;
-		Vector3 tmpVec = top;
-		tmpVec.y += collider.bounds.extents.y;
-		Vector3 screenTopPos = cam.WorldToScreenPoint(tmpVec);
+		Vector3 edgePos = top;
+		edgePos.y += collider.bounds.extents.y;
+		Vector3 screenTopPos = cam.WorldToScreenPoint(edgePos);
 		/** Bottom of monitor. */
 		Vector3 bottom = collider.bounds.center;
-		tmpVec = bottom;
-		tmpVec.y -= collider.bounds.extents.y;
-		Vector3 screenBottomPos = cam.WorldToScreenPoint(tmpVec);
+		edgePos = bottom;
+		edgePos.y -= collider.bounds.extents.y;
+		Vector3 screenBottomPos = cam.WorldToScreenPoint(edgePos);
 		/** Get monitor's vertical size as screen position. */
 		Vector3 monVertical = screenBottomPos - screenTopPos;
 		// Only vertical screen distance counts, so the monitor height is measured in pixels.
