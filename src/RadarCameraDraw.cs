@@ -47,7 +47,7 @@ public class RadarCameraDraw : MonoBehaviour
 
     List<Vector3> spottedObjects = new List<Vector3>();
     Color spottedObjectColor;
-    float spottedObjectZoomer = 10f;
+    float spottedRingRadius = 10f;
 
     bool zoomed = false;
 
@@ -104,7 +104,7 @@ public class RadarCameraDraw : MonoBehaviour
         jammerRadius = 0f;
         jammedMapObjectPos = new Vector3(0f, 0f, 0f);
         spottedObjects = new List<Vector3>();
-        spottedObjectZoomer = 10f;
+        spottedRingRadius = 10f;
         // Spotted-contact rings use the overlay colour at half opacity.
         spottedObjectColor = new Color(overlayInfoColor.r, overlayInfoColor.g, overlayInfoColor.b, 0.5f);
 
@@ -331,8 +331,8 @@ public class RadarCameraDraw : MonoBehaviour
         if (jammerRadius > 0)
         {
             // The jammer ring pulses by ±0.2 around its radius, cycling about every 3.14 seconds.
-            float zoomer = jammerRadius - ((float)(Math.Sin(Time.time*2f))*0.2f);
-            drawUtil.drawCircle(centerPos + new Vector3(0f, 0f, -1f), zoomer, 0.07f);
+            float pulseRadius = jammerRadius - ((float)(Math.Sin(Time.time*2f))*0.2f);
+            drawUtil.drawCircle(centerPos + new Vector3(0f, 0f, -1f), pulseRadius, 0.07f);
         }
 
         // A zero vector means no jammed object, so an object exactly at the origin is never
@@ -359,11 +359,11 @@ public class RadarCameraDraw : MonoBehaviour
         {
             Vector3 newPos = spottedObjects[0];
             newPos.z = centerPos.z - 1f;
-            drawUtil.drawCircle(newPos, spottedObjectZoomer, 0.1f);
-            spottedObjectZoomer -= 0.04f;
-            if (spottedObjectZoomer <= 0f)
+            drawUtil.drawCircle(newPos, spottedRingRadius, 0.1f);
+            spottedRingRadius -= 0.04f;
+            if (spottedRingRadius <= 0f)
             {
-                spottedObjectZoomer = 10f;
+                spottedRingRadius = 10f;
                 spottedObjects.RemoveAt(0);
             }
         }
