@@ -553,11 +553,10 @@ public class RadarCameraDraw : MonoBehaviour
             if (periscopeMapObjId > -1 && periscopeMapObjId < mapObjs.Count)
             {
                 Vector3 mOPos = mapObjs[periscopeMapObjId].transform.position;
-                Vector3 c = centerPos;
 
                 GL.Begin(GL.QUADS);
                 GL.Color(spottedObjectColor);
-                drawLine(mOPos, c, 0.04f);
+                drawLine(mOPos, centerPos, 0.04f);
                 GL.End();
             }
         }
