@@ -59,14 +59,14 @@ public class IosStartMenu : MonoBehaviour
 
     public void wakeUpMenu() {
         blinkMenuButtons = -1;
-        LightFlickerTask lft = new LightFlickerTask();
-        lft.light = mainLight.GetComponent<Light>();
+        LightFlickerTask flickerTask = new LightFlickerTask();
+        flickerTask.light = mainLight.GetComponent<Light>();
         // The flicker starts from intensity 6; wakeUpDone runs only when the task's 20-unit
         // duration ends.
-        lft.light.intensity = 6;
-        lft.duration = 20;
-        lft.callback = wakeUpDone;
-        GameManager.getInstance().addTask(lft);
+        flickerTask.light.intensity = 6;
+        flickerTask.duration = 20;
+        flickerTask.callback = wakeUpDone;
+        GameManager.getInstance().addTask(flickerTask);
         Ship.getInstance().playSound("lightBuldOnSound", 0.5f);
     }
 
