@@ -128,30 +128,30 @@ public class MovementLeverComp : BaseComp{
 		}else{
 			dif = (mouseDownPos.x - mousePos.x) * dragMultiplier;
 		}
-		float newMouseDownRot = mouseDownRot + dif;
+		float newRot = mouseDownRot + dif;
 		float usePot = 1f;
 		// Clamped to the range between limitOff and limitOn.
-		if(newMouseDownRot >= limitOn){
-			newMouseDownRot = limitOn;
-		}else if(newMouseDownRot <= limitOff){
-			newMouseDownRot = limitOff;
+		if(newRot >= limitOn){
+			newRot = limitOn;
+		}else if(newRot <= limitOff){
+			newRot = limitOff;
 		}
 		// Checks the previous rot, so the action is skipped while the lever was resting at a
 		// limit.
 		if(rot != limitOn && rot != limitOff){
 			if(usePotentiometer){
-				executeAction(action, new object[]{newMouseDownRot, usePot});
+				executeAction(action, new object[]{newRot, usePot});
 			}else{
-				executeAction(action, new object[]{newMouseDownRot});
+				executeAction(action, new object[]{newRot});
 			}
 		}
-		rot = newMouseDownRot;
+		rot = newRot;
 		if(rotAxis == 0){
-			leverTrn.localEulerAngles = new Vector3(newMouseDownRot, 0f, 0f);
+			leverTrn.localEulerAngles = new Vector3(newRot, 0f, 0f);
 		}else if(rotAxis == 1){
-			leverTrn.localEulerAngles = new Vector3(0f, newMouseDownRot, 0f);
+			leverTrn.localEulerAngles = new Vector3(0f, newRot, 0f);
 		}else{
-			leverTrn.localEulerAngles = new Vector3(0f, 0f, newMouseDownRot);
+			leverTrn.localEulerAngles = new Vector3(0f, 0f, newRot);
 		}
 	}
 
