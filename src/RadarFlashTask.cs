@@ -33,8 +33,7 @@ public class RadarFlashTask : BaseTask
 
 		// A lower bloom threshold means a brighter flash. The threshold is restored to 0.4 at the
 		// end.
-		float val = GameUtils.remap (alpha, 0f, 1f, 0.4f, 0f);
-		bloomComp.bloomThreshold = val;
+		bloomComp.bloomThreshold = GameUtils.remap (alpha, 0f, 1f, 0.4f, 0f);
 
 		if (enlapsedFrames == fadeOffFrame)
 		{
