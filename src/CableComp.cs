@@ -14,7 +14,7 @@ public class CableComp : MonoBehaviour {
     private Vector3 offset1;
     private Vector3[] pts;
 
-    private float dump = 0.88f;
+    private float damping = 0.88f;
     private Vector3 gravityVec;
     private Vector3 springDelta;
     private Vector3 midVec;
@@ -35,8 +35,8 @@ public class CableComp : MonoBehaviour {
     /// </summary>
     public Vector3 splineInterp(float t) {
         int numSections = pts.Length - 3;
-        int currPt = Mathf.Min(Mathf.FloorToInt(t * (float)numSections), numSections - 1);
-        float u = t * (float)numSections - (float)currPt;
+        int currPt = Mathf.Min(Mathf.FloorToInt(t * numSections), numSections - 1);
+        float u = t * numSections - currPt;
 
         Vector3 a = pts[currPt];
         Vector3 b = pts[currPt + 1];
@@ -56,7 +56,7 @@ public class CableComp : MonoBehaviour {
         springDelta += gravityVec;
         midVec += springDelta;
         prevMidVec = midVec;
-        springDelta *= dump;
+        springDelta *= damping;
         // Only x and y swing; z stays on the line between the ends.
         midVec.z = startObj.transform.position.z + (endObj.transform.position.z - startObj.transform.position.z) * 0.5f;
 

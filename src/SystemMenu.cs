@@ -299,9 +299,9 @@ public class SystemMenu : MonoBehaviour
             return;
         }
 
-        int col = 115;
+        int color = 115;
 
-        computer.drawRect(renderBufferId, 0, drawItemCursor, barCount, drawItemCursor+1, col);
+        computer.drawRect(renderBufferId, 0, drawItemCursor, barCount, drawItemCursor+1, color);
 
         drawItemCursor++;
     }
@@ -317,13 +317,13 @@ public class SystemMenu : MonoBehaviour
             return;
         }
         
-        int col = 69;
+        int color = 69;
 
         int w = 0;
         int h = 0;
         computer.getBufferRenderSize(renderBufferId, ref w, ref h);
 
-        computer.drawRect(renderBufferId, 0, drawItemCursor, w, drawItemCursor+1, col);
+        computer.drawRect(renderBufferId, 0, drawItemCursor, w, drawItemCursor+1, color);
 
         if (label != "")
         {
@@ -475,31 +475,31 @@ public class SystemMenu : MonoBehaviour
     /// </summary>
     private bool handleLongPage()
     {
-        bool hadStartEnd = false;
+        bool swallowed = false;
 
         // While globalItemCursor is below longTextOffset the element is scrolled off the top.
         // Counting it here keeps later elements in step with the offset.
         if (globalItemCursor-longTextOffset < 0)
         {
             globalItemCursor++;
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor == 0 && globalItemCursor > 0)
         {
             drawStartScrollItem();
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor == getBottomLine()+1)
         {
             drawEndScrollItem();
-            hadStartEnd = true;
+            swallowed = true;
         }
         else if (drawItemCursor > getBottomLine()+1)
         {
-            hadStartEnd = true;
+            swallowed = true;
         }
 
-        return hadStartEnd;
+        return swallowed;
     }
 
     /// <summary>
@@ -1144,13 +1144,13 @@ public class SystemMenu : MonoBehaviour
 
         offset++;
 
-        List<string> l = zeppelinShip.getIslandsName();
+        List<string> islandNames = zeppelinShip.getIslandsName();
 
-        if (l.Count > 1)
+        if (islandNames.Count > 1)
         {
-            for (int i = 0; i < l.Count; i++)
+            for (int i = 0; i < islandNames.Count; i++)
             {
-                string islandName = l[i];
+                string islandName = islandNames[i];
                 offset++;
                 drawMenuItem(offset, islandName, islandPressed, islandName);
             }
@@ -1163,7 +1163,7 @@ public class SystemMenu : MonoBehaviour
 
         drawMenuItem(getBottomLine(), "back", backToMainZeppMenuPressed);
 
-        if (selectedEntryId < l.Count)
+        if (selectedEntryId < islandNames.Count)
         {
             zeppelinShip.highlightIsland(selectedEntryId);
         }
@@ -1274,10 +1274,10 @@ public class SystemMenu : MonoBehaviour
 
         GameManager g = GameManager.getInstance();
 
-        string[] t = computer.translateString(renderBufferId, g.storyScript.readText("weapons", wC.id)).Split(new string[]{": "}, StringSplitOptions.None);
+        string[] codeText = computer.translateString(renderBufferId, g.storyScript.readText("weapons", wC.id)).Split(new string[]{": "}, StringSplitOptions.None);
 
-        string header = t[0];
-        string description = t[1];
+        string header = codeText[0];
+        string description = codeText[1];
 
         setCustomMessageScreen(header, description+"\n\n"+computer.translateString(renderBufferId, "knot-matrix")+":\n"+wC.codeStr, "back", "", displayWeaponCodesSelected);
     }
@@ -2024,8 +2024,7 @@ public class SystemMenu : MonoBehaviour
         // The consumed encrypted item is removed after the reward is added and the message set up.
         if (currentResource != null)
         {
-            Resource dec = currentResource;
-            ship.discardResource(dec);
+            ship.discardResource(currentResource);
             currentResource = null;
         }
     }
@@ -3042,7 +3041,7 @@ public class SystemMenu : MonoBehaviour
 
         int firstActionId = 0;
         int cancelGameDataEntryId = -1;
-        int secondActionId = -1;
+        int creditEntryId = -1;
 
         firstActionId = 0;
         drawMenuItem(0, "alert", iosFirstStartMenuSequence, 0);
@@ -3070,7 +3069,7 @@ public class SystemMenu : MonoBehaviour
         drawMenuItem(0, computer.translateString(renderBufferId, "language"), displayLangSettingSelected);
 
 
-        secondActionId = numMenuItems;
+        creditEntryId = numMenuItems;
         drawMenuItem(0, "credits", gameCreditsSelected);
 
         drawMenuItem(0, "debugJumpToEnd", debugFinalRoomSelected);
@@ -3100,7 +3099,7 @@ public class SystemMenu : MonoBehaviour
                 computer.sendMessage(Computer.mainBuffer, "Clearing your save file means restarting the whole narrative experience from scratch.");
             }
         }
-        else if (selectedEntryId == secondActionId)
+        else if (selectedEntryId == creditEntryId)
         {
             ship.playSound("computerProcessingShort", 0.1f);
             gameCreditsSelected(null);
@@ -3132,12 +3131,12 @@ public class SystemMenu : MonoBehaviour
 
         foreach (string label in gM.getBindedKeys().Keys)
         {
-            string kV = label;
+            string bindingLine = label;
 
-            kV += ": "+(gM.getBindedKeyForAction(label));
+            bindingLine += ": "+(gM.getBindedKeyForAction(label));
 
             computer.skipTranslation(Computer.mainBuffer);
-            computer.sendMessage(Computer.mainBuffer, kV);
+            computer.sendMessage(Computer.mainBuffer, bindingLine);
         }
 
         computer.skipTranslation(Computer.mainBuffer);
@@ -3465,14 +3464,14 @@ public class SystemMenu : MonoBehaviour
 
         zeppelinShip.setIsEmittingBroadcast();
 
-        EmitBroadcastTask mTask = new EmitBroadcastTask();
+        EmitBroadcastTask broadcastTask = new EmitBroadcastTask();
 
-        mTask.buttons = zeppelinShip.getMatrixButtons();
-        mTask.zeppShip = zeppelinShip;
-        mTask.ship = Ship.getInstance();
-        mTask.code = currentMessage[0];
+        broadcastTask.buttons = zeppelinShip.getMatrixButtons();
+        broadcastTask.zeppShip = zeppelinShip;
+        broadcastTask.ship = Ship.getInstance();
+        broadcastTask.code = currentMessage[0];
 
-        GameManager.getInstance().addTask(mTask);
+        GameManager.getInstance().addTask(broadcastTask);
 
         // Emptying the message switches drawMatrixCode to its broadcasting view, because that view
         // shows only when the length is not 1.
