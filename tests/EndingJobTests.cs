@@ -80,6 +80,9 @@ public class EndingJobTests
 		Vector3 last;
 		do
 		{
+			// The engine burns only its active tank, tank 1 here (about 7.5 a move), and stops once it is empty: kept full,
+			// it lets no long walk run dry before the moves below.
+			GameManager.gameData.shipData.fuelTank1 = 100;
 			last = pawn.position;
 			play.run("drag forwardLeverObj 0 -40\nwait 200");
 		} while ((pawn.position - last).magnitude > 0.2f);
@@ -221,6 +224,7 @@ public class EndingJobTests
 	{
 		for (int move = 0; move < maxMoves; move++)
 		{
+			GameManager.gameData.shipData.fuelTank1 = 100;
 			play.run("drag forwardLeverObj 0 -40");
 			for (int i = 0; i < 250; i++)
 			{
